@@ -312,8 +312,8 @@ public class Caped : MonoBehaviour, CharacterMoveListener, CharacterMoveRule, Ca
             : progress;
         
         transform.rotation = Quaternion.Slerp(
-            Quaternion.LookRotation(((Vector3)startState.FacingDirection).FromTopDownToWorldSpace()),
-            Quaternion.LookRotation(((Vector3)endState.FacingDirection).FromTopDownToWorldSpace()),
+            Quaternion.LookRotation(startState.FacingDirection.FromTopDownToWorldSpace()),
+            Quaternion.LookRotation(endState.FacingDirection.FromTopDownToWorldSpace()),
             adjustedProgress);
 
         var endToStartOffset = Character.Grid.GetWorldVectorFromGridVector(

@@ -270,9 +270,9 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
             : null;
         return new CharacterState(
             this, pivot, facingDir,
-            slopeInclination: 0.5f, verticalLayer: 0, capeTile: capeTile, headDown: false,
+            slopeInclination: 0.5f, verticalLayer: 0, nextCapePiece: capeTile, headDown: false,
             playerControlEnabled: PlayerControlEnabled,
-            aiRuntimeState: runtimeState);
+            aiState: runtimeState);
     }
 
     private void GlanceAtCamera()

@@ -38,7 +38,7 @@ public class CharacterMover
         }
     }
 
-    public bool TryPlayerMove(Level level, LevelState startState, Vector2Int topDownDirection, bool continuePreviousMove)
+    public bool TryPlayerMove(Level level, LevelState startState, Vector2Int topDownDirection, bool continuePreviousMove = false)
     {
         // Input arriving during a running move is dropped rather than queued.
         if (CurrentMoveAction != null)
@@ -54,7 +54,7 @@ public class CharacterMover
         }
 
         DisallowMoveReason disallowedReason = level.TryQueuePlayerMove(Character, topDownDirection, StoredProgress);
-        if (disallowedReason == DisallowMoveReason.None)
+        if (disallowedReason == DisallowMoveReason.Allowed)
         {
             level.RecordSuccessfulMoveAction(Character, topDownDirection);
             return true;
@@ -153,6 +153,6 @@ public class CharacterMover
     public bool CanMove(Vector2Int topDownDirection)
     {
         // A null config also blocks moving, since move timing comes from it.
-        return Character.CanMove(topDownDirection) == DisallowMoveReason.None && Config != null;
+        return Character.CanMove(topDownDirection) == DisallowMoveReason.Allowed && Config != null;
     }
 }

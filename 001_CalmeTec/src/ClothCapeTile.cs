@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using CalmeTec;
 using NaughtyAttributes;
 using UnityEngine;
-using Grid = CalmeTec.Grid;
+using Grid = CalmeTec.Grid3;
 
 /// <summary>
 /// Cloth cape piece whose mesh is rebuilt by bending a source piece along the cape path, with tear

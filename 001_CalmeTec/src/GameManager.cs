@@ -199,7 +199,7 @@ public class GameManager : Singleton<GameManager>
 
         if (AnalyticsEnabled)
         {
-			AnalyticsHelper.InitializeIfNeeded(this, googleAnalyticsTrackingID: "UA-000000000-0", googleAnalyticsOfflineQueueFile: "GUA-offline-queue.dat");
+			AnalyticsHelper.InitializeIfNeeded(this, GATrackingID: "UA-000000000-0", offlineCacheFileName: "GUA-offline-queue.dat");
         }
     }
 

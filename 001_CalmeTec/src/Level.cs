@@ -550,7 +550,7 @@ public class Level : AutoTestActor
 
     public Vector3Int GetMoveDestinationCoordinates(Vector3Int startTile, Vector2Int topDownDirection)
     {
-        var verticalMove = GetVerticalMove(startTile, topDownDirection, out float _, out var _);
+        var verticalMove = GetVerticalMove(startTile, topDownDirection, out int _, out var _);
         var destinationCoordinates = startTile + topDownDirection.FromTopDownToWorldSpace() * GamePlayStepLength + Vector3Int.up * verticalMove;
         return destinationCoordinates;
     }
@@ -1086,7 +1086,7 @@ public class Level : AutoTestActor
         return GetSupportTileType(gridCoords, boxesContainingCoords);
     }
 
-    public Caped GetCapedForCapeInTile(Vector3Int coords, bool useGroundLevelCapeTileCoords)
+    public Caped GetCapedForCapeInTile(Vector3Int coords, bool useGroundLevelCapeTileCoords = true)
     {
         foreach (var obj in LevelObjects)
         {
@@ -1315,13 +1315,13 @@ public class Level : AutoTestActor
     }
 
     /// <summary>
-    /// A state already decided as Yes or No shows or hides the hint at once; only Undecided states
-    /// start a new search.
+    /// A state already decided as Yes or No shows or hides the hint at once; only Uninitialized
+    /// states start a new search.
     /// </summary>
     public void TryRemindAboutUndo(LevelState startState)
     {
         StopUndoRemindCheck();
-        if (startState.UndoRecommended != LevelState.UndoRecommendedType.Undecided)
+        if (startState.UndoRecommended != LevelState.UndoRecommendedType.Uninitialized)
         {
             if (startState.UndoRecommended == LevelState.UndoRecommendedType.Yes)
             {

@@ -121,7 +121,7 @@ public class LevelPlayerController
         if (Singleton<GameManager>.instance != null && Singleton<GameManager>.instance.DeveloperControlsEnabled)
         {
             if (Input.GetKeyDown(KeyCode.U) && Input.GetKey(KeyCode.LeftShift))
-                Level.ReachedGoal(null, null, instant: true); // Developer Mode Only
+                Level.ReachedGoal(null, null, isDeveloperSkip: true); // Developer Mode Only
         }
     }
 

@@ -115,7 +115,7 @@ public class LevelSelect : UnlockGraph
     {
         if(waitFirst)
         {
-            UnlockActionSequencer.QueueWaitWithDuration(0, 0.8f);
+            UnlockActionSequencer.QueueWaitWithDuration(0, 0.8f, true);
         }
 
         _Worlds[CurrentWorldIndex].ScheduleUnlockAnimations();
@@ -198,7 +198,7 @@ public class LevelSelect : UnlockGraph
         return TrySelectWorld(CurrentWorldIndex - 1, selectLastLevelButton: true);
     }
 
-    public bool TrySelectWorld(int newIndex, bool selectLastLevelButton)
+    public bool TrySelectWorld(int newIndex, bool selectLastLevelButton = false)
     {
         if (newIndex < 0 || newIndex >= _Worlds.Count)
         {

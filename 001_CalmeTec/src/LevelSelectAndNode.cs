@@ -1,3 +1,4 @@
+using CalmeTec;
 using UnityEngine;
 
 public class LevelSelectAndNode : LevelSelectNode
@@ -8,7 +9,7 @@ public class LevelSelectAndNode : LevelSelectNode
 
         // Once the node is unlocked and its target is still locked, it unlocks the target and
         // reports a change even if the base call did not.
-        if(_UnlockOnComplete != null && this.IsUnlocked && this.UnlockOnCompleteState == Unlock.UnlockableState.Locked)
+        if(_UnlockOnComplete != null && this.IsUnlocked && this.UnlockOnCompleteState == UnlockCondition.State.Locked)
         {
             UnlockManager.Unlock(_UnlockOnComplete);
 

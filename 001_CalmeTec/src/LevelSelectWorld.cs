@@ -118,7 +118,7 @@ public class LevelSelectWorld : MonoBehaviour
         }
     }
 
-    public GameObject GetSelectedButtonOnWorldEnter(bool selectLastLevelButton)
+    public GameObject GetSelectedButtonOnWorldEnter(bool selectLastLevelButton = false)
     {
         if (selectLastLevelButton)
         {

@@ -32,9 +32,9 @@ public class MirrorPlayerMovement : AIBehaviour
         {
             return null;
         }
-        // Example: a pivot going from (2,3) to (4,3) gives (2,0), which is clamped to a unit
-        // direction before mirroring.
-        Vector2Int playerMove = level.LastSuccessfulPlayerMoveAction.EndState.GridPivot - level.LastSuccessfulPlayerMoveAction.StartState.GridPivot;
+        // Example: a pivot going from (2,0,3) to (4,0,3) gives (2,0,0), which is clamped to the
+        // unit top-down direction (1,0) before mirroring.
+        Vector3Int playerMove = level.LastSuccessfulPlayerMoveAction.EndState.GridPivot - level.LastSuccessfulPlayerMoveAction.StartState.GridPivot;
         Vector2Int newMove = playerMove.ToClampedTopDownDirection();
         // if x mirrors, invert x move
         if (XMovement == FollowMode.DontFollow)

@@ -199,13 +199,13 @@ public class OptionsController : MonoBehaviour
     {
         if (GameManager.instance == null) return;
 
-        GameManager.instance.AudioHelper.SetPerceptualVolume("SFXVolume", sliderValue, saveToPlayerPrefs: true);
+        GameManager.instance.AudioHelper.SetPerceptualVolume("SFXVolume", sliderValue, setInPlayerPrefs: true);
     }
 
     public void SetMusicVolume(float sliderValue)
     {
         if (GameManager.instance == null) return;
 
-        GameManager.instance.AudioHelper.SetPerceptualVolume("MusicVolume", sliderValue, saveToPlayerPrefs: true);
+        GameManager.instance.AudioHelper.SetPerceptualVolume("MusicVolume", sliderValue, setInPlayerPrefs: true);
     }
 }

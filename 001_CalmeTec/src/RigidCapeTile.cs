@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
 using static LevelState;
 using CapeState = System.ValueTuple<LevelObjectState, CapeTileState>;
-using Grid = CalmeTec.Grid;
+using Grid = CalmeTec.Grid3;
 
 /// <summary>
 /// Rigid cape piece that hops along the path, tilts with the slope, and can veto the character's

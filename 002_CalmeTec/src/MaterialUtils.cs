@@ -4,7 +4,7 @@ namespace CalmeTec
 {
     public static class MaterialUtils
     {
-        public static void SubstituteMaterial(Renderer renderer, string nameContains, Material material)
+        public static void SubstituteMaterial(this Renderer renderer, string nameContains, Material material)
         {
             
             // renderer.materials returns a new array of per-renderer instances, so the array must
@@ -18,7 +18,7 @@ namespace CalmeTec
             renderer.materials = materials;
         }
 
-        public static void SubstituteMaterialColor(Renderer renderer, string nameContains, Color color, string colorName = "_BaseColor")
+        public static void SubstituteMaterialColor(this Renderer renderer, string nameContains, Color color, string colorName = "_BaseColor")
         {
             // Each access builds a new array, but its elements are the renderer's own instances,
             // so SetColor applies without writing the array back.

@@ -11,7 +11,7 @@ namespace CalmeTec
         /// Returns null until Rewired is ready. After the first lookup the player is cached, and
         /// later calls return it whatever id they pass.
         /// </summary>
-        public Rewired.Player Get(int playerId)
+        public Rewired.Player Get(int playerId = 0)
         {
             if(!Rewired.ReInput.isReady)
             {

@@ -32,7 +32,7 @@ public static class Mathl
     /// Mathf.Round sends halves to the even integer. 7.3 with increment 0.5 gives 7.5, but 0.25
     /// with 0.5 gives 0.
     /// </summary>
-    public static float RoundToPrecision( float value, float increment ) =>
+    public static float RoundToPrecision( this float value, float increment ) =>
         Mathf.Round( value / increment ) * increment;
 }
 
@@ -168,12 +168,73 @@ public static class Vector2Extensions
     /// </summary>
     public static Vector3 FromTopDownToWorldSpace( this Vector2 value ) =>
         new Vector3( value.x, 0f, value.y );
+
+    public static Vector3Int FromTopDownToWorldSpace( this Vector2Int value ) =>
+        new Vector3Int( value.x, 0, value.y );
+
+    /// <summary>
+    /// A quarter turn seen from above, changing the caller's variable: down becomes left, left
+    /// becomes up, up becomes right and right becomes down.
+    /// </summary>
+    public static void RotateClockwise( this ref Vector2Int value ) =>
+        value = new Vector2Int( value.y, -value.x );
+
+    /// <summary>
+    /// The reverse of RotateClockwise: down becomes right, right becomes up.
+    /// </summary>
+    public static void RotateCounterClockwise( this ref Vector2Int value ) =>
+        value = new Vector2Int( -value.y, value.x );
+
+    /// <summary>
+    /// "Up", "Down", "Left", "Right" or "Zero"; other vectors give their components, e.g. "1,1".
+    /// </summary>
+    public static string DirectionName( this Vector2Int value )
+    {
+        if (value == Vector2Int.up) return "Up";
+        if (value == Vector2Int.down) return "Down";
+        if (value == Vector2Int.left) return "Left";
+        if (value == Vector2Int.right) return "Right";
+        if (value == Vector2Int.zero) return "Zero";
+        return value.x + "," + value.y;
+    }
 }
 
 public static class Vector3Extensions
 {  
     public static Vector2 ToTopDownSpace( this Vector3 value ) =>
         new Vector2( value.x, value.z );
+
+    public static Vector2Int ToTopDownSpace( this Vector3Int value ) =>
+        new Vector2Int( value.x, value.z );
+}
+
+public static class BoundsIntExtensions
+{
+    /// <summary>
+    /// Grows the caller's box to hold the point on its max face, as the inclusive grid queries
+    /// count it. From a zero-size box at a, the result spans a to the point.
+    /// </summary>
+    public static void Encapsulate( this ref BoundsInt bounds, Vector3Int point ) =>
+        bounds.SetMinMax( Min( bounds.min, point ), Max( bounds.max, point ) );
+
+    public static void Encapsulate( this ref BoundsInt bounds, BoundsInt other ) =>
+        bounds.SetMinMax( Min( bounds.min, other.min ), Max( bounds.max, other.max ) );
+
+    /// <summary>
+    /// The overlap of the two boxes. Boxes that only touch give a zero size on that axis, and
+    /// boxes apart give zero size too, never a negative one.
+    /// </summary>
+    public static BoundsInt GetIntersection( this BoundsInt a, BoundsInt b )
+    {
+        Vector3Int min = Max( a.min, b.min );
+        return new BoundsInt( min, Max( Min( a.max, b.max ) - min, Vector3Int.zero ) );
+    }
+
+    static Vector3Int Min( Vector3Int a, Vector3Int b ) =>
+        new Vector3Int( Mathf.Min( a.x, b.x ), Mathf.Min( a.y, b.y ), Mathf.Min( a.z, b.z ) );
+
+    static Vector3Int Max( Vector3Int a, Vector3Int b ) =>
+        new Vector3Int( Mathf.Max( a.x, b.x ), Mathf.Max( a.y, b.y ), Mathf.Max( a.z, b.z ) );
 }
 
 }

@@ -184,7 +184,7 @@ namespace CalmeTec
         /// fade to black runs first, and the top layer is replaced after SceneFadeOutDuration
         /// seconds of real time.
         /// </summary>
-        public bool TransitionToScene(string scenePath, bool fadeOutMusic, Action onUnloadCallback = null)
+        public bool TransitionToScene(string scenePath, bool fadeOutMusic = true, Action onUnloadCallback = null)
         {
             if (IsLoadingOrFadingOut)
             {

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// The start: does the Unity player's part and no more. Usage:
+    ///   dotnet run --project example [save folder]
+    /// then type commands (see Host.Execute); the end of input quits.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Application.persistentDataPath = args.Length > 0
+                ? Path.GetFullPath(args[0])
+                : Path.Combine(AppContext.BaseDirectory, "savedata");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Screen.SetResolution(1280, 720, false);
+
+            Scenes.RegisterAll();
+            var host = new Host(Console.Out);
+            host.Start();
+            string line;
+            while (!host.Quit && (line = Console.ReadLine()) != null)
+            {
+                if (!host.Execute(line)) break;
+            }
+            PlayerPrefs.Save();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,114 @@
+// Stand-in for Unity's UnityEngine.Camera: a perspective (or orthographic) projection over Screen, computed from its transform; draws nothing.
+using System;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public class Camera : Behaviour
+    {
+        Matrix4x4? customProjection, customWorldToCamera;
+        float? customAspect;
+
+        // The first enabled Camera of an active GameObject.
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in FindObjectsOfType<Camera>())
+                    if (c != null && c.enabled && c.gameObject.activeInHierarchy) return c;
+                return null;
+            }
+        }
+
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public float depth { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        // Host/test view: how many times Render() was called.
+        public int HostRenderCount { get; private set; }
+
+        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        public float aspect
+        {
+            get => customAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
+            set => customAspect = value;
+        }
+        public void ResetAspect() => customAspect = null;
+
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (customProjection.HasValue) return customProjection.Value;
+                if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+                float h = orthographicSize, w = h * aspect;
+                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
+            }
+            set => customProjection = value;
+        }
+        public void ResetProjectionMatrix() => customProjection = null;
+
+        // Camera space as Unity's: right-handed, looking down -z (the transform's forward is +z); scale is ignored.
+        public Matrix4x4 worldToCameraMatrix
+        {
+            get => customWorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+            set => customWorldToCamera = value;
+        }
+        public void ResetWorldToCameraMatrix() => customWorldToCamera = null;
+
+        public void Render() => HostRenderCount++;
+
+        // Screen pixels, origin bottom-left; z = distance in front of the camera along its forward.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector4 view = worldToCameraMatrix * new Vector4(position.x, position.y, position.z, 1f);
+            Vector4 clip = projectionMatrix * view;
+            float w = Math.Abs(clip.w) < 1e-12f ? 1e-12f : clip.w;
+            return new Vector3((clip.x / w + 1f) * 0.5f * pixelWidth, (clip.y / w + 1f) * 0.5f * pixelHeight, -view.z);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 s = WorldToScreenPoint(position);
+            return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+
+        Vector3 Unproject(Matrix4x4 inverseViewProjection, float nx, float ny, float nz)
+        {
+            Vector4 p = inverseViewProjection * new Vector4(nx, ny, nz, 1f);
+            return new Vector3(p.x / p.w, p.y / p.w, p.z / p.w);
+        }
+
+        // The ray starts on the near plane and goes through the given screen pixel.
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
+            float nx = 2f * position.x / pixelWidth - 1f, ny = 2f * position.y / pixelHeight - 1f;
+            Vector3 near = Unproject(inv, nx, ny, -1f), far = Unproject(inv, nx, ny, 1f);
+            return new Ray(near, far - near);
+        }
+
+        public Ray ViewportPointToRay(Vector3 position) => ScreenPointToRay(ViewportToScreenPoint(position));
+
+        // z of the given point is the distance in front of the camera along its forward.
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            Ray ray = ScreenPointToRay(position);
+            Vector3 fwd = transform.rotation * Vector3.forward;
+            float along = Vector3.Dot(ray.direction, fwd);
+            float t = Math.Abs(along) < 1e-12f ? 0f : (position.z - Vector3.Dot(ray.origin - transform.position, fwd)) / along;
+            return ray.origin + ray.direction * t;
+        }
+    }
+}

@@ -1,0 +1,168 @@
+// Stand-in for Unity's UnityEngine.EventSystems (event system, event data, handler interfaces) (engine not available here).
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => this != null && enabled && gameObject.activeInHierarchy;
+    }
+
+    public enum MoveDirection { Left, Up, Right, Down, None }
+
+    public abstract class AbstractEventData
+    {
+        protected bool m_Used;
+        public virtual bool used => m_Used;
+        public virtual void Use() => m_Used = true;
+        public virtual void Reset() => m_Used = false;
+    }
+
+    public class BaseEventData : AbstractEventData
+    {
+        private readonly EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public GameObject selectedObject
+        {
+            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
+            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
+        }
+    }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 moveVector { get; set; }
+        public MoveDirection moveDir { get; set; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 scrollDelta { get; set; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+
+    public static class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+        // Calls the handler on every active, enabled component of target that implements T.
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            if (target == null) return false;
+            bool any = false;
+            foreach (Component c in target.GetComponents<Component>())
+            {
+                if (!(c is T handler)) continue;
+                if (c is Behaviour b && !(b.enabled && b.gameObject.activeInHierarchy)) continue;
+                functor(handler, eventData);
+                any = true;
+            }
+            return any;
+        }
+
+        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
+        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
+        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove((AxisEventData)d);
+        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
+    }
+
+    [RequireComponent(typeof(EventSystem))]
+    public abstract class BaseInputModule : UIBehaviour
+    {
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+
+        static EventSystem()
+        {
+            EngineHost.Resetting += () => s_Systems.Clear();
+        }
+
+        // The first enabled EventSystem; setting moves an enabled one to the front.
+        public static EventSystem current
+        {
+            get => s_Systems.Count > 0 ? s_Systems[0] : null;
+            set
+            {
+                int i = s_Systems.IndexOf(value);
+                if (i > 0)
+                {
+                    s_Systems.RemoveAt(i);
+                    s_Systems.Insert(0, value);
+                }
+            }
+        }
+
+        private GameObject m_CurrentSelected;
+
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+
+        public bool alreadySelecting { get; private set; }
+
+        protected virtual void OnEnable()
+        {
+            if (!s_Systems.Contains(this)) s_Systems.Add(this);
+        }
+
+        protected virtual void OnDisable()
+        {
+            s_Systems.Remove(this);
+        }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            SetSelectedGameObject(selected, new BaseEventData(this));
+        }
+
+        // Sends OnDeselect to the old selection's IDeselectHandlers and OnSelect to the new one's ISelectHandlers.
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (alreadySelecting)
+            {
+                Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+                return;
+            }
+            if (selected == m_CurrentSelected) return;
+            alreadySelecting = true;
+            try
+            {
+                ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
+                m_CurrentSelected = selected;
+                ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
+            }
+            finally
+            {
+                alreadySelecting = false;
+            }
+            UIHostEvents.RaiseSelectionChanged(selected);
+        }
+    }
+}

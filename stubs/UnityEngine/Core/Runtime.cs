@@ -1,0 +1,132 @@
+// Stand-in for Unity's Time, Debug, Application, Screen, Resolution and Cursor (engine not available here).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class Time
+    {
+        internal static double timeD, unscaledD, realtimeD, levelLoadD;
+        static float scale = 1f;
+
+        public static float time { get { return (float)timeD; } }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get { return (float)unscaledD; } }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float timeSinceLevelLoad { get { return (float)(timeD - levelLoadD); } }
+        public static float realtimeSinceStartup { get { return (float)realtimeD; } }
+        public static int frameCount { get; private set; }
+        public static float timeScale { get { return scale; } set { scale = Math.Max(0f, value); } }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float smoothDeltaTime { get { return deltaTime; } }
+
+        internal static void BeginFrame(float dt)
+        {
+            frameCount++;
+            unscaledDeltaTime = dt;
+            unscaledD += dt;
+            realtimeD += dt;
+            deltaTime = dt * scale;
+            timeD += deltaTime;
+        }
+        internal static void LevelLoaded() { levelLoadD = timeD; }
+        internal static void Reset()
+        {
+            timeD = unscaledD = realtimeD = levelLoadD = 0;
+            deltaTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            scale = 1f;
+            fixedDeltaTime = 0.02f;
+        }
+    }
+
+    public class Debug
+    {
+        public static bool Quiet;
+        public static bool isDebugBuild { get { return true; } }
+
+        static void Write(string prefix, object message) { Console.WriteLine(prefix + (message == null ? "Null" : message.ToString())); }
+
+        public static void Log(object message) { if (!Quiet) Write("[log] ", message); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Write("[warning] ", message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Write("[error] ", message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write("[error] ", exception); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
+    }
+
+    public class Application
+    {
+        static string dataPathValue;
+
+        public static bool isPlaying { get { return true; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isFocused { get { return true; } }
+        public static bool IsPlaying(Object obj) { return true; }
+        public static string productName { get; set; } = "Game";
+        public static string version { get; set; } = "1.0";
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(dataPathValue)) dataPathValue = Path.Combine(Directory.GetCurrentDirectory(), "persistent");
+                Directory.CreateDirectory(dataPathValue);
+                return dataPathValue;
+            }
+            set { dataPathValue = value; }
+        }
+        public static void Quit()
+        {
+            PlayerPrefs.Save();
+            EngineHost.QuitRequested = true;
+            Console.WriteLine("[application] quit");
+        }
+        public static void OpenURL(string url) { Console.WriteLine("[application] open url: " + url); }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+    }
+
+    public class Screen
+    {
+        static Resolution[] resolutionList;
+
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static float dpi { get; set; } = 96f;
+        public static bool fullScreen { get; set; } = true;
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution[] resolutions
+        {
+            get { return resolutionList ?? new[] { currentResolution }; }
+            set { resolutionList = value; }
+        }
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
+    }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+}
