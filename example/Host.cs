@@ -82,6 +82,10 @@ namespace Example
             if (stack != null && stack.IsLoadingOrFadingOut) return false;
             var level = Level.LastInitializedLevel;
             if (level != null && level.ActionSequencer != null && level.IsTurnInProgress && !level.AIControlled) return false;
+            foreach (var select in Object.FindObjectsOfType<LevelSelect>())
+            {
+                if (select.UnlockActionSequencer != null && !select.UnlockActionSequencer.IsTrackComplete(0)) return false;
+            }
             return true;
         }
 
@@ -231,6 +235,10 @@ namespace Example
             foreach (var gone in ShownTexts.Keys.Where(k => k == null || !found.Contains(k)).ToList()) ShownTexts.Remove(gone);
             ChangedTexts.Clear();
 
+            foreach (var s in Object.FindObjectsOfType<Slider>().Where(IsShown)) Value(s, s.value.ToString("0.00", CultureInfo.InvariantCulture));
+            foreach (var t in Object.FindObjectsOfType<Toggle>().Where(IsShown)) Value(t, t.isOn ? "on" : "off");
+            foreach (var d in Object.FindObjectsOfType<TMP_Dropdown>().Where(IsShown)) Value(d, d.captionText != null ? d.captionText.text : d.value.ToString());
+
             if (SelectionChanged)
             {
                 SelectionChanged = false;
@@ -245,6 +253,15 @@ namespace Example
             if (level != LastLevelReport && level != "") Out.Write(level);
             LastLevelReport = level;
             Out.Flush();
+        }
+
+        readonly Dictionary<Component, string> Values = new Dictionary<Component, string>();
+
+        void Value(Component c, string v)
+        {
+            if (Values.TryGetValue(c, out var before) && before == v) return;
+            Values[c] = v;
+            Out.WriteLine($"[value] {c.name} = {v}");
         }
 
         /// <summary>Prints the whole current screen.</summary>

@@ -109,7 +109,7 @@ namespace Example
             var complete = Obj("Complete", b.transform, ui: true, active: false);
             b.gameObject.Add<AudioSourcePlayer>();
             return b.gameObject.Add<LevelSelectWorldButton>("BackgroundColoredImages", new[] { b.GetComponent<Image>() },
-                "Text", b.GetComponentInChildren<TMPro.TMP_Text>(), "Button", b, "ActiveWhenUnlocked", unlocked,
+                "Text", b.GetComponentInChildren<TMPro.TMP_Text>(true), "Button", b, "ActiveWhenUnlocked", unlocked,
                 "ActiveWhenComplete", complete, "UnlockSound", Assets.WorldUnlockSound, "CompleteSound", Assets.WorldCompleteSound);
         }
     }

@@ -155,7 +155,7 @@ namespace Example
             Button("Back", canvas.transform, -100, back.OnPopScene);
             Set(options, "SFXVolumeSlider", sfx);
             Set(options, "MusicVolumeSlider", music);
-            Set(options, "KeyboardLayoutLabel", layout.GetComponentInChildren<TMPro.TMP_Text>());
+            Set(options, "KeyboardLayoutLabel", layout.GetComponentInChildren<TMPro.TMP_Text>(true));
             Set(options, "DisableInLevel", new[] { saves.gameObject });
             Window(canvas, sfx.gameObject, scene);
         }

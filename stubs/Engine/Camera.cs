@@ -10,14 +10,19 @@ namespace UnityEngine
         Matrix4x4? customProjection, customWorldToCamera;
         float? customAspect;
 
-        // The first enabled Camera of an active GameObject.
+        // The first enabled Camera of an active GameObject, preferring one tagged "MainCamera" as Unity does.
         public static Camera main
         {
             get
             {
+                Camera first = null;
                 foreach (var c in FindObjectsOfType<Camera>())
-                    if (c != null && c.enabled && c.gameObject.activeInHierarchy) return c;
-                return null;
+                {
+                    if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) continue;
+                    if (c.CompareTag("MainCamera")) return c;
+                    if (first == null) first = c;
+                }
+                return first;
             }
         }
 

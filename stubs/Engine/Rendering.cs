@@ -11,7 +11,16 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        public static Shader Find(string name) => new Shader { name = name };
+        static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
+        // Any name is found; the same name gives the same Shader.
+        public static Shader Find(string name)
+        {
+            lock (found)
+            {
+                if (!found.TryGetValue(name ?? "", out var s)) found[name ?? ""] = s = new Shader { name = name };
+                return s;
+            }
+        }
         public static int PropertyToID(string name)
         {
             lock (ids)
@@ -101,13 +110,13 @@ namespace UnityEngine
         public Material material
         {
             get { Instance(); return sharedMaterial; }
-            set => sharedMaterial = value;
+            set { sharedMaterial = value; instanced = true; }
         }
 
         public Material[] materials
         {
             get { Instance(); return sharedMaterials; }
-            set => sharedMaterials = value;
+            set { sharedMaterials = value; instanced = true; }
         }
 
         void Instance()

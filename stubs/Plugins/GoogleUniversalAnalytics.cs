@@ -20,7 +20,8 @@ namespace Strobotnik.GUA
         }
 
         static GoogleUniversalAnalytics instance;
-        static GoogleUniversalAnalytics() { EngineHost.Resetting += () => instance = null; }
+        // A reset keeps the instance (callers cache it in statics) and its initialization, and drops the kept hits.
+        static GoogleUniversalAnalytics() { EngineHost.Resetting += () => { if (instance != null) { instance.HostHits.Clear(); instance.current = null; } }; }
         public static GoogleUniversalAnalytics Instance => instance ?? (instance = new GoogleUniversalAnalytics());
 
         // Host/test view: every hit sent, in order; each is also one line of the offline queue file.

@@ -57,6 +57,13 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // As when play mode ends: every object of the run counts as destroyed from now on.
+            foreach (var go in objects)
+            {
+                go.isDestroyed = true;
+                foreach (var c in go.components) c.isDestroyed = true;
+            }
+            foreach (var so in scriptables) so.isDestroyed = true;
             objects.Clear(); behaviours.Clear(); scriptables.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             suspend = 0;
         }
