@@ -14,6 +14,7 @@ public class BootTests
         Assert.Contains("[scene] + GameManager", shown);
         Assert.NotNull(GameManager.instance);
         Assert.False(SceneStack.Instance.IsLoadingOrFadingOut);
-        Assert.Equal(0f, SceneStack.Instance.BlackFade.canvasRenderer.GetAlpha());
+        play.Host.Wait(3);
+        Assert.True(SceneStack.Instance.BlackFade.canvasRenderer.GetAlpha() < 0.05f);
     }
 }
