@@ -12,7 +12,7 @@ namespace Example
     public class GameAssets
     {
         // Unlock conditions: one per level ("complete"), gates, and the conditions built on them.
-        public readonly UnlockCondition TutorialDone, L11, L12, L13, Gate1Open, L21, L22, L23, World2Done, GameComplete;
+        public readonly UnlockCondition TutorialDone, L11, L12, L13, Gate1Open, L21, L22, L23, L24, L25, World2Done, GameComplete;
         public readonly UnlockConditionCount Gate1Goals;
         public readonly AllLevelsInWorldsComplete World1Complete;
         public readonly UnlockConditionAnd AllWorldsDone;
@@ -37,6 +37,8 @@ namespace Example
             L21 = Cond("Level2-1Complete");
             L22 = Cond("Level2-2Complete");
             L23 = Cond("Level2-3Complete");
+            L24 = Cond("Level2-4Complete");
+            L25 = Cond("Level2-5Complete");
             World2Done = Cond("World2Complete", "ACH_WORLD_2");
             GameComplete = Cond("GameComplete");
             Gate1Goals = Asset<UnlockConditionCount>("Gate1Goals", "Conditions", new UnlockConditionBase[] { L11, L12, L13 }, "RequiredCount", 2);
@@ -45,7 +47,7 @@ namespace Example
             AllWorldsDone = Asset<UnlockConditionAnd>("AllWorldsDone", "_Conditions", new UnlockConditionBase[] { World1Complete, World2Done });
             AllConditions = Asset<UnlockConditionList>("AllUnlockConditions", "_List", new UnlockConditionBase[]
             {
-                TutorialDone, L11, L12, L13, Gate1Open, L21, L22, L23, World2Done, GameComplete, Gate1Goals, World1Complete, AllWorldsDone
+                TutorialDone, L11, L12, L13, Gate1Open, L21, L22, L23, L24, L25, World2Done, GameComplete, Gate1Goals, World1Complete, AllWorldsDone
             });
 
             UndoSound = Snd("undo"); ResetSound = Snd("reset"); LevelEndSound = Snd("level_end");

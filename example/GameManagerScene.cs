@@ -34,7 +34,7 @@ namespace Example
             manager.Add<SceneStack>("_BlackFade", black);
             manager.Add<UnlockManager>("AllUnlockConditions", a.AllConditions);
             manager.Add<GameManager>("_GoToTutorialIfNotUnlocked", a.TutorialDone, "_LevelSelectScene", LevelSelect,
-                "_GameIntroScene", Intro, "_TutorialScene", Tutorial, "_AnalyticsEnabled", false, "_DeveloperControlsEnabled", true,
+                "_GameIntroScene", Intro, "_TutorialScene", Tutorial, "_AnalyticsEnabled", AnalyticsEnabled, "_DeveloperControlsEnabled", DeveloperControls, "_RunAutoTest", RunAutoTest,
                 "_InLevelUI", levelUI, "_UndoSound", a.UndoSound, "_ResetSound", a.ResetSound, "Mixer", mixer);
             manager.Add<AudioSourcePlayer>("IsGlobalPlayer", true, "Output", sfxGroup);
             manager.Add<SteamAchievementManager>("AllAchievements", new[]

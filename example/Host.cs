@@ -82,6 +82,7 @@ namespace Example
             if (stack != null && stack.IsLoadingOrFadingOut) return false;
             var level = Level.LastInitializedLevel;
             if (level != null && level.ActionSequencer != null && level.IsTurnInProgress && !level.AIControlled) return false;
+            if (GameManager.instance != null && GameManager.instance.InLevelUI != null && GameManager.instance.InLevelUI.MenuTransitionInProgress) return false;
             foreach (var select in Object.FindObjectsOfType<LevelSelect>())
             {
                 if (select.UnlockActionSequencer != null && !select.UnlockActionSequencer.IsTrackComplete(0)) return false;
@@ -139,6 +140,8 @@ namespace Example
         static GameObject FindShown(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
+            // "Parent/Child": a child of a named object (e.g. one knight's move target "Knight/move1-0").
+            if (name.Contains("/")) return FindShown(name.Substring(0, name.LastIndexOf('/')))?.transform.Find(name.Substring(name.LastIndexOf('/') + 1))?.gameObject;
             var all = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy && g.name == name).ToList();
             return all.FirstOrDefault(g => g.GetComponent<Selectable>() != null && IsOnScreen(g.transform)) ?? all.FirstOrDefault(g => g.GetComponent<Selectable>() != null) ?? all.FirstOrDefault();
         }
@@ -278,6 +281,7 @@ namespace Example
             foreach (var s in Object.FindObjectsOfType<ScrollRect>().Where(IsShown)) sb.AppendLine($"[show] {s.name} scrolled {(1 - s.verticalNormalizedPosition) * 100:0} %");
             var sel = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
             if (sel != null) sb.AppendLine("[show] selected: " + sel.name);
+            foreach (var c in Object.FindObjectsOfType<CameraController>()) sb.AppendLine($"[show] camera orbit radius {c.Position.Radius:0.#}");
             Out.Write(sb.ToString());
             Out.Write(MapReport());
             Out.Write(LevelReport());
@@ -338,6 +342,17 @@ namespace Example
             {
                 if (goal.IsReached()) sb.AppendLine($"[level] {goal.name} at {At(goal.GridPivot)} reached");
             }
+            // The selected knight's move arrows (those shown, and those the mouse can click) and the seasonal decor.
+            foreach (var arrows in Object.FindObjectsOfType<SelectedMovementDirectionIndicators>())
+            {
+                if (level.SelectedCharacter == null || arrows.GetComponent<SelectedIndicator>().Character != level.SelectedCharacter) continue;
+                var shown = arrows.GetComponentsInChildren<Transform>().Where(t => t.name.EndsWith("Indicator")).Select(t => t.name.Replace("Indicator", ""));
+                var clickable = level.SelectedCharacter.GetComponentsInChildren<UIRayClickableMoveCharacter>().Where(m => m.GetComponent<Collider>().enabled).Select(m => m.name);
+                sb.AppendLine($"[level] arrows around {level.SelectedCharacter.name}: {string.Join(" ", shown)}; clickable: {string.Join(" ", clickable)}");
+            }
+            if (level.CameraMover?.TargetTransform != null) sb.AppendLine("[level] camera goes to " + level.CameraMover.TargetTransform.name);
+            var seasonal = level.GetComponentsInChildren<SeasonalObject>(true);
+            if (seasonal.Length > 0) sb.AppendLine("[level] seasonal shown: " + string.Join(" ", seasonal.Where(o => o.gameObject.activeSelf).Select(o => o.name)));
             if (level.Win) sb.AppendLine("[level] WIN");
             return sb.ToString();
         }

@@ -35,6 +35,8 @@ namespace Example
             var l21 = LevelNode(w2, "Level2-1", 2, 1, "Drawbridges", a.L21, 0, gate);
             var l22 = LevelNode(w2, "Level2-2", 2, 2, "Capes", a.L22, 1, l21);
             var l23 = LevelNode(w2, "Level2-3", 2, 3, "Far away", a.L23, 2, l21);
+            LevelNode(w2, "Level2-4", 2, 4, "Clockwork", a.L24, 5, l21);
+            LevelNode(w2, "Level2-5", 2, 5, "Dead end", a.L25, 6, l21);
             var and = Node<LevelSelectAndNode>(w2, "World2Done", 3, 0, a.World2Done, l21, l22, l23);
             var end = Node<LevelSelectAndNode>(w2, "GameEnd", 4, 0, a.GameComplete);
             Set(end, "_AdditionalUnlockConditions", new UnlockConditionBase[] { a.AllWorldsDone });
@@ -50,6 +52,7 @@ namespace Example
             var select = root.Add<LevelSelect>("TitleScreen", TitleScreen, "_Worlds", new[] { w1.GetComponentInChildren<LevelSelectWorld>(true), w2.GetComponentInChildren<LevelSelectWorld>(true) },
                 "BackgroundBlackCover", cover);
             back.onClick.AddListener(select.ExitToTitle);
+            root.Add<LevelSelectAutoTestActor>();
         }
 
         static Transform Page(Transform parent, string name)

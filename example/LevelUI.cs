@@ -37,7 +37,7 @@ namespace Example
 
             var fader = Fader("MenuFader", root.transform);
 
-            var pause = Obj("PauseMenu", root.transform, ui: true, active: false);
+            var pause = Obj("PauseMenu", root.transform, ui: true);
             var pauseWindow = pause;
             var pauseEaser = Eased(pause, dirY: 1);
             Text("PauseTitle", pause.transform, "Paused", 150);
@@ -46,7 +46,7 @@ namespace Example
             Button("PauseControls", pause.transform, 0, ui.OnControls, "Controls");
             Button("ExitToLevelSelect", pause.transform, -50, () => ui.OnExitToLevelSelect(true), "Exit to level select");
             Button("ClearPlayerData", pause.transform, -100, () => ui.OnClearPlayerData(true), "Clear player data");
-            Window(pauseWindow, resume.gameObject);
+            Window(pauseWindow, null);
 
             var end = Obj("LevelEnd", root.transform, ui: true, active: false);
             var endWindow = end;
@@ -75,7 +75,7 @@ namespace Example
             Set(ui, "InLevelPointerUI", pointer);
             Set(ui, "LevelEndSound", a.LevelEndSound);
 
-            // As saved in the scene: both menus start eased out.
+            // As saved in the scene: both menus start eased out (the pause menu active, off screen).
             pause.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
             pause.GetComponent<RectTransform>().anchorMax = new Vector2(1, 2);
             end.GetComponent<RectTransform>().anchorMin = new Vector2(0, -1);

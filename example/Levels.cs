@@ -13,7 +13,7 @@ namespace Example
     /// Ground: '.' floor, 'm' mud, '~' water (no ground). Objects are placed by tile column/row,
     /// row 0 being the bottom line.
     /// </summary>
-    public static class Levels
+    public static partial class Levels
     {
         public sealed class Def
         {
@@ -66,20 +66,52 @@ namespace Example
             new Def
             {
                 Name = "Level2-1", World = 2, Number = 1, Title = "Drawbridges",
-                Map = new[] { "...", "...", "..." },
-                Objects = b => { b.Knight("Knight", 0, 0, 'N', music: true); b.Knight("Squire", 2, 0, 'N', material: 1); b.Goal(1, 2); },
+                // A caped knight climbs onto the squire's head and on; the squire (too heavy for
+                // bridges) then walks away from under the cape. Bridges open north, south, north.
+                Map = new[] { "......", "~~~~~~", "......", "......", "......" },
+                Objects = b =>
+                {
+                    b.Cape(b.Knight("Knight", 1, 0, 'E', music: true), 1);
+                    b.Ramp(2, 0, 'E'); b.Platform(3, 0); b.Platform(5, 0); b.Ramp(5, 1, 'S');
+                    b.Traits(b.Knight("Squire", 4, 0, 'N', material: 1), extraTags: Scenes.Assets.NoBridge);
+                    b.Bridge(0, 3, 'N'); b.Bridge(1, 3, 'S'); b.Bridge(5, 3, 'N', Scenes.Assets.NoBridge);
+                    b.EdgeWall(2, 0, 'E', height: 2); b.EdgeWall(2, 2, 'E'); b.Door(4, 1, 'N');
+                    b.Goal(5, 4);
+                },
             },
             new Def
             {
                 Name = "Level2-2", World = 2, Number = 2, Title = "Capes",
-                Map = new[] { "...", "...", "..." },
-                Objects = b => { b.Knight("Knight", 0, 0, 'N', music: true); b.Goal(2, 2); },
+                // Cloth capes (the squire's, the iron knight's that won't tear) and the lord's rigid
+                // train; the knight keeps off mud unless a cape covers it and pins capes it stands on.
+                Map = new[] { "m.....", "m.....", "......", "......", "......" },
+                Objects = b =>
+                {
+                    b.Traits(b.Knight("Knight", 1, 3, 'W', music: true, refusesMud: true), stopsCapes: true);
+                    b.Cape(b.Knight("Squire", 0, 2, 'N', material: 1), 2);
+                    b.Cape(b.Knight("Iron", 3, 2, 'N', material: 2), 1);
+                    b.Cape(b.Traits(b.Knight("Lord", 4, 1, 'W'), tearsCapes: true), 1, rigid: true);
+                    b.Puddle(1, 2);
+                    b.Goal(5, 4);
+                },
             },
             new Def
             {
                 Name = "Level2-3", World = 2, Number = 3, Title = "Far away",
-                Map = new[] { "...", "...", "..." },
-                Objects = b => { b.Knight("Knight", 0, 0, 'N', music: true); b.Goal(2, 2); },
+                Map = new[] { "...~.", "...~.", "...~.", "...~." },
+                Objects = FarAway,
+            },
+            new Def
+            {
+                Name = "Level2-4", World = 2, Number = 4, Title = "Clockwork", AIControlled = true,
+                Map = new[] { "...~.~.~.", "...~.~.~.", "...~.~.~.", "...~.~.~." },
+                Objects = Clockwork,
+            },
+            new Def
+            {
+                Name = "Level2-5", World = 2, Number = 5, Title = "Dead end",
+                Map = new[] { "....", "....", "...." },
+                Objects = DeadEnd,
             },
         };
 
@@ -105,9 +137,10 @@ namespace Example
 
             b.Ground(def.Map);
             def.Objects(b);
+            DeveloperParts(root.transform);
         }
 
-        public sealed class Builder
+        public sealed partial class Builder
         {
             readonly Transform Root;
             readonly GameAssets A;
@@ -166,7 +199,7 @@ namespace Example
                 var ch = go.Add<Character>("_MoveConfig", A.MoveConfig, "_PlayerControlEnabled", true, "_CharacterId", name,
                     "_CharacterMaterials", material == 0 ? A.RedKnight : material == 1 ? A.BlueKnight : A.MetalKnight,
                     "AudioPlayer", audio, "Sounds", A.KnightSounds, "CharacterAnimator", animator,
-                    "_GameplayTags", new[] { A.Knight }, "_HasVerticalLayer", true, "_SupportsTileAbove", true,
+                    "_GameplayTags", new[] { A.Knight }, "_HasVerticalLayer", true, "_SupportsTileAbove", true, "_IsObstacle", true,
                     "_LocalCoordinatesSize", new Vector3Int(0, 2, 0), "_GridBoxAlignment", Vector3Int.one);
                 go.Add<DontMoveToUnsupportedTile>();
                 go.Add<DontMoveIfSupportsObject>();

@@ -30,6 +30,9 @@ namespace Example
         /// <summary>The project's assets (unlock conditions, sounds, configs), made once per registration.</summary>
         public static GameAssets Assets { get; private set; }
 
+        /// <summary>The build's analytics switch (GameManager's serialized flag): off unless the start is run with --analytics.</summary>
+        public static bool AnalyticsEnabled;
+
         static readonly List<string> _Registered = new List<string>();
         public static IReadOnlyList<string> Registered => _Registered;
 
@@ -45,6 +48,7 @@ namespace Example
         public static void RegisterAll()
         {
             _Registered.Clear();
+            PlatformLog.Hook();
             Assets = new GameAssets();
             Register(TitleScreen, BuildTitleScreen);
             Register(TitleBackground, () => BuildBackground("TitleBackground"));
@@ -85,6 +89,7 @@ namespace Example
             Button("Follow", canvas.transform, -100, title.OnFollow);
             Button("Quit", canvas.transform, -150, title.OnQuit);
             Window(canvas, play.gameObject, scene);
+            canvas.Add<AutoTestActorPressButton>("Button", play);
         }
 
         /// <summary>A backdrop scene: a camera looking at the scenery (nothing else to show).</summary>
@@ -117,8 +122,9 @@ namespace Example
             }
             Button("Delete", canvas.transform, -60, controller.ShowDeleteDialog, "Delete current save");
             var back = Obj("BackButtonBehaviour", canvas.transform).Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
-            Button("Back", canvas.transform, -120, back.OnPopScene);
+            Button("BackFromSlots", canvas.transform, -120, back.OnPopScene, "Back");
             Window(canvas, first.gameObject, scene);
+            canvas.Add<AutoTestActorPressButton>("Button", first);
 
             // The confirmation dialog: a modal window, hidden until asked for.
             var fader = Fader("DialogFader", canvas.transform);
@@ -153,6 +159,8 @@ namespace Example
             var saves = Button("SaveSlots", canvas.transform, -50, options.OnOpenSaveSlotsMenu, "Save slots");
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             Button("Back", canvas.transform, -100, back.OnPopScene);
+            var privacy = canvas.Add<AnalyticsPrivacyInfo>("PrivacyInfoURL", "https://example.com/privacy");
+            Button("Privacy", canvas.transform, -150, privacy.OpenPrivacyInfoPage, "Privacy info");
             Set(options, "SFXVolumeSlider", sfx);
             Set(options, "MusicVolumeSlider", music);
             Set(options, "KeyboardLayoutLabel", layout.GetComponentInChildren<TMPro.TMP_Text>(true));
@@ -169,7 +177,7 @@ namespace Example
             var mouseUI = Toggle("MouseUI", canvas.transform, 100);
             var mouseMove = Toggle("MouseMovement", canvas.transform, 50);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
-            Button("Back", canvas.transform, -100, back.OnPopScene);
+            Button("BackFromGameplay", canvas.transform, -100, back.OnPopScene, "Back");
             Set(options, "MouseUIToggle", mouseUI);
             Set(options, "MouseMovementToggle", mouseMove);
             Window(canvas, mouseUI.gameObject, scene);
@@ -185,7 +193,7 @@ namespace Example
             var renderScale = Dropdown("RenderScale", canvas.transform, 100);
             var fullscreen = Toggle("Fullscreen", canvas.transform, 50);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
-            Button("Back", canvas.transform, -100, back.OnPopScene);
+            Button("BackFromGraphics", canvas.transform, -100, back.OnPopScene, "Back");
             Set(options, "ResolutionDropdown", resolution);
             Set(options, "RenderScaleDropdown", renderScale);
             Set(options, "FullscreenToggle", fullscreen);
@@ -235,6 +243,7 @@ namespace Example
             var go = canvas.Add<GoToSceneController>();
             var cont = Button("Continue", canvas.transform, 0, go.GoToTutorial);
             Window(canvas, cont.gameObject, scene);
+            canvas.Add<AutoTestActorPressButton>("Button", cont);
         }
     }
 }

@@ -17,4 +17,18 @@ public class BootTests
         play.Host.Wait(3);
         Assert.True(SceneStack.Instance.BlackFade.canvasRenderer.GetAlpha() < 0.05f);
     }
+
+    [Fact]
+    public void ASecondGameManagerDestroysItselfAndTheTitleLoadsTheManagersOnlyOnce()
+    {
+        var play = new Play();
+        var first = GameManager.instance;
+        var copy = Object.Instantiate(first.gameObject);
+        play.Host.Frame();
+        Assert.True(copy == null);
+        Assert.Same(first, GameManager.instance);
+        string back = play.Run("click Play", "press Back");
+        Assert.Contains("[scene] + TitleScreen", back);
+        Assert.DoesNotContain("[scene] + GameManager", back);
+    }
 }

@@ -72,6 +72,7 @@ public class FollowMoveListBehaviour : AIBehaviour
         public override AIRuntimeState Copy()
         {
             var runtimeState = new MoveListBehaviourState();
+            runtimeState.Behaviour = Behaviour;
             runtimeState.SetFrom(this);
             return runtimeState;
         }

@@ -141,8 +141,8 @@ public class Level : AutoTestActor
     }
 
     /// <summary>
-    /// Turning AI control on starts player-controller setup, and turning it off cancels setup and
-    /// drops the controller. The code does this exactly as written.
+    /// Turning AI control off starts player-controller setup (as Awake does for a level without
+    /// AI), and turning it on cancels setup and drops the controller.
     /// </summary>
     public bool AIControlled
     {
@@ -155,7 +155,7 @@ public class Level : AutoTestActor
             if (value != _AIControlled)
             {
                 _AIControlled = value;
-                if (_AIControlled)
+                if (!_AIControlled)
                 {
                     if (InitPlayerControllerCR == null)
                     {

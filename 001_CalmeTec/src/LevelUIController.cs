@@ -202,6 +202,8 @@ public class LevelUIController : MonoBehaviour
     {
         if (PauseMenuActive || MenuTransitionInProgress) return;
 
+        // The menu is switched off after a level end; its buttons can be selected only when active.
+        if (PauseMenu != null) PauseMenu.gameObject.SetActive(true);
         // Acknowledge selection of buttons
         UISelectable.Select(SelectOnMenuEnter, UISelectable.SelectReason.UserAction);
 

@@ -14,7 +14,7 @@ public class TurnWhenHitObstacle : AIBehaviour
 
         public override AIRuntimeState Copy()
         {
-            return new TurningRuntimeState(PreferTurningLeft);
+            return new TurningRuntimeState(PreferTurningLeft) { Behaviour = Behaviour };
         }
 
         public override void SetFrom(AIRuntimeState state)

@@ -221,6 +221,7 @@ namespace UnityEngine
                         uv = src.uv, uv2 = src.uv2, colors = src.colors, triangles = src.triangles, bounds = src.bounds
                     };
                 }
+                if (shared == null) shared = new Mesh(); // as Unity: a filter without a mesh gets a new one
                 instanced = true;
                 return shared;
             }

@@ -6,8 +6,8 @@ namespace UnityEngine
 {
     public struct Vector2Int : IEquatable<Vector2Int>
     {
-        int m_X;
-        int m_Y;
+        [SerializeField, Newtonsoft.Json.JsonProperty("x")] int m_X;
+        [SerializeField, Newtonsoft.Json.JsonProperty("y")] int m_Y;
 
         public Vector2Int(int x, int y) { m_X = x; m_Y = y; }
 

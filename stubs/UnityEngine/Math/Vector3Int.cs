@@ -6,9 +6,9 @@ namespace UnityEngine
 {
     public struct Vector3Int : IEquatable<Vector3Int>
     {
-        int m_X;
-        int m_Y;
-        int m_Z;
+        [SerializeField, Newtonsoft.Json.JsonProperty("x")] int m_X;
+        [SerializeField, Newtonsoft.Json.JsonProperty("y")] int m_Y;
+        [SerializeField, Newtonsoft.Json.JsonProperty("z")] int m_Z;
 
         public Vector3Int(int x, int y, int z) { m_X = x; m_Y = y; m_Z = z; }
 

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.Linq;
+using CalmeTec;
+using UnityEngine;
+using static Example.Kit;
+
+namespace Example
+{
+    public static partial class Levels
+    {
+        /// <summary>Drawbridges, capes, stacking platforms and knight variants.</summary>
+        public sealed partial class Builder
+        {
+            /// <summary>Gives a knight tags and the flags a stander has on someone's cape (tears it or pins it).</summary>
+            public Character Traits(Character ch, bool tearsCapes = false, bool stopsCapes = false, params GameplayTag[] extraTags)
+            {
+                Set(ch, "_GameplayTags", new[] { A.Knight }.Concat(extraTags).ToList());
+                Set(ch, "_TearCapeIfOnTop", tearsCapes);
+                return Set(ch, "_StopCapeIfOnTop", stopsCapes);
+            }
+
+            /// <summary>A knight standing on a platform (one knight's height up).</summary>
+            public Character KnightUp(string name, int col, int row, char facing, int material = 0)
+            {
+                var ch = Knight(name, col, row, facing, material: material);
+                ch.transform.position = Pos(col, row, 2);
+                return ch;
+            }
+
+            /// <summary>
+            /// A drawbridge over the tile (a flat plank at ground height). Raised, it lets moves onto it
+            /// only towards 'open' and never for the refused tags.
+            /// </summary>
+            public Drawbridge Bridge(int col, int row, char open, params GameplayTag[] refuse)
+            {
+                // Unrotated, a bridge is entered going north.
+                var go = Place("Drawbridge", col, row, 0, open);
+                var rotator = Obj("Rotator", go.transform);
+                return go.Add<Drawbridge>("_LocalCoordinatesSize", new Vector3Int(2, 0, 2), "_GridBoxAlignment", new Vector3Int(0, 1, 0),
+                    "_HasVerticalLayer", true, "Rotator", rotator.transform, "DontAllowTagsToOpen", refuse.ToList(),
+                    "AudioPlayer", go.Add<AudioSourcePlayer>(), "BridgeDownSound", A.BridgeDownSound, "BridgeUpSound", A.BridgeUpSound);
+            }
+
+            /// <summary>
+            /// A cape behind the knight, 'tiles' long: cloth pieces (covering puddles) or rigid ones
+            /// (a page carrying the train, as tall as a knight and in the way like one).
+            /// </summary>
+            public Caped Cape(Character ch, int tiles, bool rigid = false)
+            {
+                var piece = EngineHost.CreatePrefab(rigid ? "RigidCape" : "ClothCape");
+                if (rigid)
+                {
+                    piece.Add<RigidCapeTile>("_LocalCoordinatesSize", new Vector3Int(0, 2, 0), "_GridBoxAlignment", Vector3Int.one,
+                        "_HasVerticalLayer", true, "_IsObstacle", true, "_SupportsTileAbove", true,
+                        "CharacterAnimator", piece.Add<Animator>(), "AudioPlayer", piece.Add<AudioSourcePlayer>(), "Sounds", A.KnightSounds,
+                        "HopAnimationTrigger", "Hop", "CantMoveAnimationTrigger", "CantMove");
+                    piece.Add<DontMoveToUnsupportedTile>();
+                }
+                else
+                {
+                    piece.Add<ClothCapeTile>("_LocalCoordinatesSize", Vector3Int.zero, "_GridBoxAlignment", Vector3Int.one,
+                        "_HasVerticalLayer", true, "PiecePrefabs", ClothPieces());
+                    piece.Add<CoversPuddles>();
+                }
+                return ch.gameObject.Add<Caped>("CapePieceOffsets", Enumerable.Repeat(new Vector2Int(0, -1), tiles).ToList(), "CapePrefab", piece);
+            }
+
+            CapePiecePrefabConfig Pieces;
+
+            /// <summary>The cloth meshes: one flat strip (z from -0.5 to 0.5) serves every piece shape.</summary>
+            CapePiecePrefabConfig ClothPieces()
+            {
+                if (Pieces != null) return Pieces;
+                var strip = new Mesh
+                {
+                    name = "CapeStrip",
+                    vertices = new[] { new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 0, -0.5f), new Vector3(-0.5f, 0, 0.5f), new Vector3(0.5f, 0, 0.5f) },
+                    normals = new[] { Vector3.up, Vector3.up, Vector3.up, Vector3.up },
+                    uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) },
+                    triangles = new[] { 0, 2, 1, 1, 2, 3 },
+                };
+                var go = EngineHost.CreatePrefab("CapePiece");
+                go.Add<MeshFilter>().sharedMesh = strip;
+                go.Add<MeshRenderer>().sharedMaterial = GameAssets.Mat("KnightCape");
+                Pieces = Asset<CapePiecePrefabConfig>("CapePieces", "PieceStraight", go, "PieceEnd", go, "PieceStraight_TornBack", go,
+                    "PieceStraight_TornFront", go, "PieceEnd_TornFront", go, "PieceStraight_TornFront_TornBack", go);
+                return Pieces;
+            }
+
+            /// <summary>A wall standing on one edge of a tile ('N', 'S', 'E' or 'W'), between two tiles.</summary>
+            public Wall EdgeWall(int col, int row, char side, int height = 4)
+            {
+                var offset = side switch { 'N' => new Vector2(0, 0.5f), 'S' => new Vector2(0, -0.5f), 'E' => new Vector2(0.5f, 0), _ => new Vector2(-0.5f, 0) };
+                var go = Place("EdgeWall", col + offset.x, row + offset.y);
+                var size = side == 'N' || side == 'S' ? new Vector3Int(2, height, 0) : new Vector3Int(0, height, 2);
+                return go.Add<Wall>("_LocalCoordinatesSize", size, "_GridBoxAlignment", new Vector3Int(0, 1, 0));
+            }
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.IO;
+using CalmeTec;
+using Example;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.LWRP;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class MenuTests
+{
+    /// <summary>What the stand-ins write straight to the console (open url, quit) while the lines run.</summary>
+    static string Console_(Action run)
+    {
+        var before = Console.Out;
+        var w = new StringWriter();
+        Console.SetOut(w);
+        try { run(); } finally { Console.SetOut(before); }
+        return w.ToString();
+    }
+
+    static readonly string[] IntoTutorialAndWin = { "click Play", "click Slot2", "click Continue", "up", "up", "press UISubmit" };
+
+    // ------------------------------------------------------------------ title menu
+
+    [Fact]
+    public void TitleMenuPushesOptionsControlsAndCreditsOverTheTitleAndPopsThemBack()
+    {
+        var play = new Play();
+        foreach (var menu in new[] { "Options", "Controls", "Credits" })
+        {
+            string opened = play.Run("click " + menu);
+            Assert.Contains("[scene] + " + menu, opened);
+            Assert.DoesNotContain("[scene] - TitleScreen", opened);
+            Assert.Contains("[scene] - " + menu, play.Run("click Back"));
+        }
+        Assert.Contains("[text] MoveVerticalPrompt: W", play.Output.ToString());
+        Assert.Contains("[scene] - Options", play.Run("click Options", "press Back"));
+    }
+
+    [Fact]
+    public void FollowPrintsTheAddressAndQuitQuits()
+    {
+        var play = new Play();
+        Assert.Contains("[application] open url: https://twitter.com/example_studio", Console_(() => play.Run("click Follow")));
+        Assert.False(play.Host.Quit);
+        play.Run("click Quit");
+        Assert.True(play.Host.Quit);
+    }
+
+    // ------------------------------------------------------------------ save slots
+
+    [Fact]
+    public void EachSlotShowsItsOwnCompletionAndTheChosenSlotIsRememberedAcrossARestart()
+    {
+        var first = new Play();
+        string slots = first.Run("click Play");
+        Assert.Contains("[scene] - TitleScreen", slots);
+        Assert.Contains("[text] CurrentSlot: Currently in use: Save 1", slots);
+        first.Run(IntoTutorialAndWin);
+
+        var again = new Play(dataFolder: first.DataFolder);
+        string shown = again.Run("click Play");
+        Assert.Contains("[text] CurrentSlot: Currently in use: Save 2", shown);
+        string done = UnlockManager.GetCompletedPercentageString();
+        Assert.NotEqual("0.0%", done);
+        Assert.Contains("[text] CurrentSlotCompleted: Completed: " + done, shown);
+        Assert.Contains("[text] Slot1Completed: 0.0%", shown);
+        Assert.Contains("[text] Slot2Completed: " + done, shown);
+    }
+
+    [Fact]
+    public void DeletingAsksForConfirmationThenClearsOnlyThatSlot()
+    {
+        var play = new Play();
+        play.Run(IntoTutorialAndWin);
+        play.Run("press Back", "click Play");
+        Assert.Contains("[text] DialogText: Delete this save?", play.Run("click Delete"));
+        play.Run("click CancelDelete", "wait 1");
+        Assert.True(UnlockManager.IsUnlocked(Scenes.Assets.TutorialDone));
+
+        string cleared = play.Run("click Delete", "click ConfirmDelete", "wait 1");
+        Assert.Contains("[text] Slot2Completed: 0.0%", cleared);
+        Assert.False(UnlockManager.IsUnlocked(Scenes.Assets.TutorialDone));
+        Assert.Contains("[scene] - SaveSlots", play.Run("click BackFromSlots"));
+    }
+
+    // ------------------------------------------------------------------ into the game
+
+    [Fact]
+    public void ANewSlotGoesToTheIntroAndTutorialAndAPlayedOneToTheLevelSelect()
+    {
+        var play = new Play();
+        Assert.Contains("[scene] + Intro", play.Run("click Play", "click Slot2"));
+        Assert.Contains("[scene] + Tutorial", play.Run("click Continue"));
+        Assert.Contains("[scene] + LevelSelect", play.Run("up", "up", "press UISubmit"));
+        string again = play.Run("press Back", "click Play", "click Slot2");
+        Assert.Contains("[scene] + LevelSelect", again);
+        Assert.DoesNotContain("Intro", again);
+    }
+
+    // ------------------------------------------------------------------ credits
+
+    [Fact]
+    public void CreditsScrollByThemselvesAndWithTheStickAndReturnToTheTitle()
+    {
+        var play = new Play();
+        play.Run("click Credits");
+        var scroll = Object.FindObjectOfType<ScrollRect>();
+        Assert.Equal(1f, scroll.verticalNormalizedPosition);
+        play.Run("wait 3");
+        float auto = scroll.verticalNormalizedPosition;
+        Assert.True(auto < 1f);
+        play.Run("down");
+        Assert.True(scroll.verticalNormalizedPosition < auto - 0.03f);
+        string back = play.Run("click Back");
+        Assert.Contains("[scene] - Credits", back);
+        Assert.Contains("[selected] Play", back);
+    }
+
+    [Fact]
+    public void CreditsWithNothingBelowReturnToTheLevelSelect()
+    {
+        var play = new Play();
+        play.Run("click Play", "click Slot1", "click Continue", "up", "up", "press UISubmit");
+        Assert.True(SceneStack.Instance.TransitionToScene(Scenes.Credits));
+        play.Host.Settle();
+        Assert.Contains("[scene] + LevelSelect", play.Run("click Back"));
+    }
+
+    // ------------------------------------------------------------------ options
+
+    [Fact]
+    public void VolumesSetTheMixerInDecibelsAndAreRestoredAfterARestart()
+    {
+        var first = new Play();
+        first.Run("click Options", "set MusicVolume 0.5", "set SFXVolume 0.25", "click Back");
+        var mixer = (AudioMixer)Kit.Get(GameManager.instance, "Mixer");
+        Assert.True(mixer.GetFloat("MusicVolume", out float db));
+        Assert.Equal(AudioSettingsHelper.ConvertPerceptualToDB(0.5f), db, 3);
+
+        var again = new Play(dataFolder: first.DataFolder);
+        mixer = (AudioMixer)Kit.Get(GameManager.instance, "Mixer");
+        Assert.True(mixer.GetFloat("SFXVolume", out db));
+        Assert.Equal(AudioSettingsHelper.ConvertPerceptualToDB(0.25f), db, 3);
+        string shown = again.Run("click Options");
+        Assert.Contains("[value] MusicVolume = 0.50", shown);
+        Assert.Contains("[value] SFXVolume = 0.25", shown);
+    }
+
+    [Fact]
+    public void ResolutionFullscreenAndRenderScaleApplyAndTheChosenModeIsRestored()
+    {
+        Screen.resolutions = new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
+        Screen.SetResolution(1280, 720, false);
+        try
+        {
+            var first = new Play();
+            string graphics = first.Run("click Options", "click Graphics");
+            Assert.Contains("[value] Resolution = 1280 x 720", graphics);
+            first.Run("set Resolution 1", "set RenderScale 0", "set Fullscreen on");
+            Assert.Equal(1920, Screen.width);
+            Assert.True(Screen.fullScreen);
+            Assert.Equal(0.5f, ((LightweightRenderPipelineAsset)GraphicsSettings.renderPipelineAsset).renderScale);
+            Assert.Contains("[scene] - GraphicsOptions", first.Run("click BackFromGraphics"));
+
+            Screen.SetResolution(1280, 720, false);
+            var again = new Play(dataFolder: first.DataFolder);
+            Assert.Equal(1920, Screen.width);
+            Assert.Equal(0.5f, ((LightweightRenderPipelineAsset)GraphicsSettings.renderPipelineAsset).renderScale);
+            string shown = again.Run("click Options", "click Graphics");
+            Assert.Contains("[value] Resolution = 1920 x 1080", shown);
+            Assert.Contains("[value] RenderScale = Half render resolution", shown);
+        }
+        finally
+        {
+            Screen.resolutions = null;
+        }
+    }
+
+    [Fact]
+    public void TheKeyboardLayoutTogglesTheMapsAndItsLabelAndIsRestored()
+    {
+        var first = new Play();
+        Assert.Contains("[text] KeyboardLayout: Layout: AZERTY", first.Run("click Options", "click KeyboardLayout"));
+        Assert.Contains("[text] MoveVerticalPrompt: Z", first.Run("click Back", "click Controls"));
+
+        var again = new Play(dataFolder: first.DataFolder);
+        Assert.Contains("[text] KeyboardLayout: Layout: AZERTY", again.Run("click Options"));
+        Assert.Contains("[text] KeyboardLayout: Layout: QWERTY", again.Run("click KeyboardLayout"));
+    }
+
+    [Fact]
+    public void TheMouseTogglesAreSavedAndShownAfterARestart()
+    {
+        var first = new Play();
+        string gameplay = first.Run("click Options", "click Gameplay");
+        Assert.Contains("[value] MouseUI = off", gameplay);
+        Assert.Contains("[value] MouseMovement = on", gameplay);
+        first.Run("set MouseUI on", "set MouseMovement off");
+        Assert.Contains("[scene] - GameplayOptions", first.Run("click BackFromGameplay"));
+
+        var again = new Play(dataFolder: first.DataFolder);
+        Assert.True(GameManager.instance.MouseUIAlwaysOn);
+        Assert.False(GameManager.instance.MouseMovementEnabled);
+        string shown = again.Run("click Options", "click Gameplay");
+        Assert.Contains("[value] MouseUI = on", shown);
+        Assert.Contains("[value] MouseMovement = off", shown);
+    }
+}
