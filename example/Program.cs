@@ -21,9 +21,9 @@ namespace Example
                 : Path.Combine(AppContext.BaseDirectory, "savedata");
             Directory.CreateDirectory(Application.persistentDataPath);
             Scenes.UseProgramFolderForActionLogs();
-            // The display: the modes it lists, and the window the player starts in.
+            // The display: the modes it lists, and the window the player starts in (in the mode it was left in).
             Screen.resolutions = new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
-            Screen.SetResolution(1280, 720, false);
+            Screen.SetResolution(1280, 720, Screen.fullScreen);
 
             Scenes.RegisterAll();
             var host = new Host(Console.Out);

@@ -106,7 +106,13 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 96f;
-        public static bool fullScreen { get; set; } = true;
+        // The player keeps the window mode across runs itself, in its prefs.
+        const string FullScreenKey = "Screenmanager Fullscreen mode";
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetInt(FullScreenKey, 0) == 1; }
+            set { PlayerPrefs.SetInt(FullScreenKey, value ? 1 : 0); }
+        }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions
         {
