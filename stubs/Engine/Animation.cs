@@ -8,18 +8,7 @@ namespace UnityEngine
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
-    }
-
-    public class RuntimeAnimatorController : Object { }
-
-    public class AnimationClip : Object
-    {
-        public float length { get; set; }
     }
 
     public class Animator : Behaviour
@@ -29,13 +18,10 @@ namespace UnityEngine
         readonly Dictionary<int, Param> byHash = new Dictionary<int, Param>();
         readonly List<AnimatorControllerParameter> order = new List<AnimatorControllerParameter>();
 
-        // Host/test view: names of triggers set, in order (a trigger stays set until ResetTrigger, as nothing consumes it).
+        // Host/test view: names of triggers set, in order (a trigger stays set, as nothing consumes it).
         public readonly List<string> HostTriggers = new List<string>();
 
-        public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorControllerParameter[] parameters => order.ToArray();
-        public int parameterCount => order.Count;
 
         // Stable FNV-1a hash of the name.
         public static int StringToHash(string name)
@@ -71,22 +57,13 @@ namespace UnityEngine
             p.B = true;
             HostTriggers.Add(p.Info.name);
         }
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) { var p = Find(id, AnimatorControllerParameterType.Trigger); if (p != null) p.B = false; }
 
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) { var p = Find(id, AnimatorControllerParameterType.Bool); if (p != null) p.B = value; }
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => Find(id, AnimatorControllerParameterType.Bool)?.B ?? false;
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) { var p = Find(id, AnimatorControllerParameterType.Float); if (p != null) p.F = value; }
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public float GetFloat(int id) => Find(id, AnimatorControllerParameterType.Float)?.F ?? 0f;
 
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) { var p = Find(id, AnimatorControllerParameterType.Int); if (p != null) p.I = value; }
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => Find(id, AnimatorControllerParameterType.Int)?.I ?? 0;
     }
 }

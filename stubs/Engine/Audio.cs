@@ -33,8 +33,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
         public float time { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => (playing && !paused) || oneShotsLeft.Count > 0;
@@ -54,11 +52,6 @@ namespace UnityEngine
             time = 0f;
             oneShotsLeft.Clear();
         }
-
-        public void Pause() { if (playing) paused = true; }
-        public void UnPause() { paused = false; }
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -119,7 +112,6 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => values.Remove(name);
 
         // Stub-only: what the mixer asset would declare.
         public AudioMixerSnapshot AddSnapshot(string name)
@@ -130,19 +122,16 @@ namespace UnityEngine.Audio
         }
 
         public AudioMixerGroup AddGroup(string name) => new AudioMixerGroup(this, name);
-
-        public AudioMixerSnapshot FindSnapshot(string name) => snapshots.Find(s => s.name == name);
     }
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixerGroup(AudioMixer mixer, string name) { audioMixer = mixer; this.name = name; }
-        public AudioMixer audioMixer { get; }
+        public AudioMixerGroup(AudioMixer mixer, string name) { this.name = name; }
     }
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixerSnapshot(AudioMixer mixer, string name) { audioMixer = mixer; this.name = name; }
+        public AudioMixerSnapshot(AudioMixer mixer, string name) { this.name = name; }
         public AudioMixer audioMixer { get; }
 
         public void TransitionTo(float timeToReach)

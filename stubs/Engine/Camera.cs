@@ -31,10 +31,6 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         // Host/test view: how many times Render() was called.
         public int HostRenderCount { get; private set; }
@@ -44,9 +40,7 @@ namespace UnityEngine
         public float aspect
         {
             get => customAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
-            set => customAspect = value;
         }
-        public void ResetAspect() => customAspect = null;
 
         public Matrix4x4 projectionMatrix
         {
@@ -57,17 +51,13 @@ namespace UnityEngine
                 float h = orthographicSize, w = h * aspect;
                 return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
             }
-            set => customProjection = value;
         }
-        public void ResetProjectionMatrix() => customProjection = null;
 
         // Camera space as Unity's: right-handed, looking down -z (the transform's forward is +z); scale is ignored.
         public Matrix4x4 worldToCameraMatrix
         {
             get => customWorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-            set => customWorldToCamera = value;
         }
-        public void ResetWorldToCameraMatrix() => customWorldToCamera = null;
 
         public void Render() => HostRenderCount++;
 
@@ -79,15 +69,6 @@ namespace UnityEngine
             float w = Math.Abs(clip.w) < 1e-12f ? 1e-12f : clip.w;
             return new Vector3((clip.x / w + 1f) * 0.5f * pixelWidth, (clip.y / w + 1f) * 0.5f * pixelHeight, -view.z);
         }
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 s = WorldToScreenPoint(position);
-            return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
 
         Vector3 Unproject(Matrix4x4 inverseViewProjection, float nx, float ny, float nz)
         {
@@ -102,18 +83,6 @@ namespace UnityEngine
             float nx = 2f * position.x / pixelWidth - 1f, ny = 2f * position.y / pixelHeight - 1f;
             Vector3 near = Unproject(inv, nx, ny, -1f), far = Unproject(inv, nx, ny, 1f);
             return new Ray(near, far - near);
-        }
-
-        public Ray ViewportPointToRay(Vector3 position) => ScreenPointToRay(ViewportToScreenPoint(position));
-
-        // z of the given point is the distance in front of the camera along its forward.
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            Ray ray = ScreenPointToRay(position);
-            Vector3 fwd = transform.rotation * Vector3.forward;
-            float along = Vector3.Dot(ray.direction, fwd);
-            float t = Math.Abs(along) < 1e-12f ? 0f : (position.z - Vector3.Dot(ray.origin - transform.position, fwd)) / along;
-            return ray.origin + ray.direction * t;
         }
     }
 }

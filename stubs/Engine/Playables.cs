@@ -8,11 +8,6 @@ namespace UnityEngine
     public struct PropertyName : IEquatable<PropertyName>
     {
         readonly string id;
-        public PropertyName(string name) { id = name ?? ""; }
-        public static implicit operator PropertyName(string name) => new PropertyName(name);
-        public static bool operator ==(PropertyName a, PropertyName b) => a.Equals(b);
-        public static bool operator !=(PropertyName a, PropertyName b) => !a.Equals(b);
-        public static bool IsNullOrEmpty(PropertyName prop) => string.IsNullOrEmpty(prop.id);
         public bool Equals(PropertyName other) => (id ?? "") == (other.id ?? "");
         public override bool Equals(object other) => other is PropertyName p && Equals(p);
         public override int GetHashCode() => (id ?? "").GetHashCode();
@@ -21,9 +16,7 @@ namespace UnityEngine
 
     public interface IExposedPropertyTable
     {
-        void SetReferenceValue(PropertyName id, Object value);
         Object GetReferenceValue(PropertyName id, out bool idValid);
-        void ClearReferenceValue(PropertyName id);
     }
 
     [Serializable]
@@ -110,7 +103,6 @@ namespace UnityEngine.Playables
         internal GraphData data;
 
         public static PlayableGraph Create(string name = null) => new PlayableGraph { data = new GraphData() };
-        public bool IsValid() => data != null;
         public IExposedPropertyTable GetResolver() => data?.resolver;
         public void SetResolver(IExposedPropertyTable resolver) { if (data != null) data.resolver = resolver; }
         public void Destroy() { data?.nodes.Clear(); }
@@ -173,16 +165,12 @@ namespace UnityEngine.Playables
             return n;
         }
 
-        public static bool IsNull<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node == null;
-        public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node != null;
         public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable => new PlayableGraph { data = N(playable).graph };
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => N(playable).inputs.Count;
         public static Playable GetInput<U>(this U playable, int inputIndex) where U : struct, IPlayable => new Playable(N(playable).inputs[inputIndex]);
         public static float GetInputWeight<U>(this U playable, int inputIndex) where U : struct, IPlayable => N(playable).weights[inputIndex];
         public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable => N(playable).weights[inputIndex] = weight;
-        public static double GetTime<U>(this U playable) where U : struct, IPlayable => N(playable).time;
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => N(playable).time = value;
-        public static double GetDuration<U>(this U playable) where U : struct, IPlayable => N(playable).duration;
         public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable => N(playable).duration = value;
 
         public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable
@@ -235,17 +223,12 @@ namespace UnityEngine.Playables
 
         public Object GetGenericBinding(Object key) => key != null && bindings.TryGetValue(key, out var v) ? v : null;
         public void SetGenericBinding(Object key, Object value) { if (key != null) bindings[key] = value; }
-        public void ClearGenericBinding(Object key) { if (key != null) bindings.Remove(key); }
 
-        public void SetReferenceValue(PropertyName id, Object value) => references[id] = value;
         public Object GetReferenceValue(PropertyName id, out bool idValid)
         {
             idValid = references.TryGetValue(id, out var v);
             return v;
         }
-        public void ClearReferenceValue(PropertyName id) => references.Remove(id);
-
-        public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
 
         public void Play()
         {
@@ -300,15 +283,6 @@ namespace UnityEngine.Playables
             }
             built = true;
         }
-
-        public void Pause()
-        {
-            if (!built || state == PlayState.Paused) return;
-            state = PlayState.Paused;
-            paused?.Invoke(this);
-        }
-
-        public void Resume() => Play();
 
         public void Stop()
         {

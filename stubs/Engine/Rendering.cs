@@ -21,14 +21,6 @@ namespace UnityEngine
                 return s;
             }
         }
-        public static int PropertyToID(string name)
-        {
-            lock (ids)
-            {
-                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
-                return id;
-            }
-        }
     }
 
     public class Material : Object
@@ -46,8 +38,6 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public Vector2 mainTextureOffset { get; set; }
 
@@ -57,32 +47,17 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => Get<Color>(name);
         public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is int i ? i : Get<float>(name);
         public void SetInt(string name, int value) => props[name] = value;
-        public int GetInt(string name) => props.TryGetValue(name, out var v) && v is float f ? (int)f : Get<int>(name);
         public void SetTexture(string name, Texture value) => props[name] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name);
         public void SetVector(string name, Vector4 value) => props[name] = value;
-        public Vector4 GetVector(string name) => Get<Vector4>(name);
         public void SetMatrix(string name, Matrix4x4 value) => props[name] = value;
-        public Matrix4x4 GetMatrix(string name) => Get<Matrix4x4>(name);
     }
 
     public class MaterialPropertyBlock
     {
         internal readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        T Get<T>(string n) => props.TryGetValue(n, out var v) && v is T t ? t : default;
 
-        public bool isEmpty => props.Count == 0;
-        public void Clear() => props.Clear();
         public void SetTexture(string name, Texture value) => props[name] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name);
-        public void SetColor(string name, Color value) => props[name] = value;
-        public Color GetColor(string name) => Get<Color>(name);
-        public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => Get<float>(name);
-        public void SetVector(string name, Vector4 value) => props[name] = value;
-        public Vector4 GetVector(string name) => Get<Vector4>(name);
     }
 
     public class Renderer : Component
@@ -90,9 +65,6 @@ namespace UnityEngine
         Material[] shared = new Material[0];
         bool instanced;
         readonly Dictionary<string, object> block = new Dictionary<string, object>();
-
-        public bool enabled { get; set; } = true;
-        public Bounds bounds { get; set; }
 
         public Material sharedMaterial
         {
@@ -132,28 +104,19 @@ namespace UnityEngine
             block.Clear();
             if (properties != null) foreach (var kv in properties.props) block[kv.Key] = kv.Value;
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.props.Clear();
-            foreach (var kv in block) dest.props[kv.Key] = kv.Value;
-        }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
 
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position)
         {
             if (index >= points.Length) positionCount = index + 1;
             points[index] = position;
         }
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public sealed class Mesh : Object
@@ -167,7 +130,6 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public int vertexCount => verts.Length;
         public bool HostDynamic { get; private set; }
 
         public void Clear()
@@ -185,19 +147,6 @@ namespace UnityEngine
             var b = new Bounds(verts[0], Vector3.zero);
             foreach (var v in verts) b.Encapsulate(v);
             bounds = b;
-        }
-
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            var t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                Vector3 f = Vector3.Cross(verts[t[i + 1]] - verts[t[i]], verts[t[i + 2]] - verts[t[i]]);
-                n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
         }
     }
 
@@ -237,20 +186,15 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; format = TextureFormat.RGBA32; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; format = textureFormat; }
-        public TextureFormat format { get; }
     }
 
     public class Cubemap : Texture
     {
-        public Cubemap(int width, TextureFormat textureFormat, bool mipChain) { this.width = width; height = width; format = textureFormat; }
-        public TextureFormat format { get; }
+        public Cubemap(int width, TextureFormat textureFormat, bool mipChain) { this.width = width; height = width; }
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width; this.height = height; this.depth = depth; this.format = format;
@@ -260,11 +204,8 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
 
         public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
         public static void ReleaseTemporary(RenderTexture temp) { }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public sealed class Sprite : Object
@@ -273,17 +214,10 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
-        }
     }
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
         public static void CopyTexture(Texture src, Texture dst) { }
@@ -302,7 +236,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
     }
 
     public class ReflectionProbe : Behaviour
@@ -362,11 +295,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
     }
 
     public class ParticleSystem : Component
@@ -379,7 +307,6 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
         public void Play() { isPlaying = true; HostPlays++; }
-        public void Stop() { isPlaying = false; }
         public void Emit(int count) { HostEmitted += count; }
 
         public struct MainModule
@@ -423,7 +350,6 @@ namespace UnityEngine.Rendering
                 if (!assigned) { asset = ScriptableObject.CreateInstance<LWRP.LightweightRenderPipelineAsset>(); assigned = true; }
                 return asset;
             }
-            set { asset = value; assigned = true; }
         }
     }
 }

@@ -30,8 +30,7 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackColorAttribute : Attribute
     {
-        public Color color { get; }
-        public TrackColorAttribute(float r, float g, float b) { color = new Color(r, g, b, 1f); }
+        public TrackColorAttribute(float r, float g, float b) { }
     }
 
     public class TimelineClip
@@ -58,9 +57,6 @@ namespace UnityEngine.Timeline
             return track;
         }
 
-        public IEnumerable<TrackAsset> GetOutputTracks() => tracks;
-        public int outputTrackCount => tracks.Count;
-
         public override double duration
         {
             get
@@ -79,8 +75,6 @@ namespace UnityEngine.Timeline
         readonly List<TimelineClip> clips = new List<TimelineClip>();
 
         public IEnumerable<TimelineClip> GetClips() => clips;
-        public bool hasClips => clips.Count > 0;
-        public bool muted { get; set; }
 
         public override double duration
         {
@@ -97,22 +91,6 @@ namespace UnityEngine.Timeline
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go) => Playable.Null;
 
         protected virtual void OnCreateClip(TimelineClip clip) { }
-
-        // As Unity's: a new clip of a new T asset, placed after the last clip, then OnCreateClip.
-        public TimelineClip CreateClip<T>() where T : PlayableAsset
-        {
-            var asset = CreateInstance<T>();
-            asset.name = typeof(T).Name;
-            double d = asset.duration;
-            var clip = new TimelineClip
-            {
-                asset = asset,
-                displayName = typeof(T).Name,
-                start = duration,
-                duration = double.IsInfinity(d) || d <= 0d ? TimelineClip.kDefaultClipDurationInSeconds : d,
-            };
-            return AddClip(clip);
-        }
 
         // Stub-only: adds a clip the builder made (start/duration set), then OnCreateClip as the editor would.
         public TimelineClip AddClip(TimelineClip clip)

@@ -16,8 +16,6 @@ namespace Steamworks
     {
         public uint m_AppId;
         public AppId_t(uint value) { m_AppId = value; }
-        public static explicit operator AppId_t(uint value) => new AppId_t(value);
-        public static explicit operator uint(AppId_t id) => id.m_AppId;
         public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
         public override bool Equals(object other) => other is AppId_t a && Equals(a);
         public override int GetHashCode() => m_AppId.GetHashCode();
@@ -110,13 +108,6 @@ namespace Steamworks
         {
             if (HostOnlyKnownAchievements && !HostAchievements.ContainsKey(pchName)) return false;
             HostAchievements[pchName] = true;
-            return true;
-        }
-
-        public static bool ClearAchievement(string pchName)
-        {
-            if (!HostAchievements.ContainsKey(pchName)) return false;
-            HostAchievements[pchName] = false;
             return true;
         }
 

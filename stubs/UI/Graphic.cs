@@ -44,7 +44,6 @@ namespace UnityEngine.UI
         private bool m_FadeIgnoreTimeScale;
 
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform => transform as RectTransform;
 

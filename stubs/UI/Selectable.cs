@@ -132,8 +132,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value) return;
@@ -155,7 +153,7 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         // Kept when the content does not overflow the viewport, so a set value reads back.
-        private float m_Horizontal, m_Vertical = 1f;
+        private float m_Vertical = 1f;
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
@@ -174,32 +172,6 @@ namespace UnityEngine.UI
                 m_Vertical = value;
                 float hidden = Overflow(false);
                 if (hidden > 0f) content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1f - value) * hidden);
-            }
-        }
-
-        // 0 = content left at the viewport left; 1 = content right at the viewport right (content.anchoredPosition.x = -overflow).
-        public float horizontalNormalizedPosition
-        {
-            get
-            {
-                float hidden = Overflow(true);
-                return hidden > 0f ? -content.anchoredPosition.x / hidden : m_Horizontal;
-            }
-            set
-            {
-                m_Horizontal = value;
-                float hidden = Overflow(true);
-                if (hidden > 0f) content.anchoredPosition = new Vector2(-value * hidden, content.anchoredPosition.y);
-            }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set
-            {
-                horizontalNormalizedPosition = value.x;
-                verticalNormalizedPosition = value.y;
             }
         }
 

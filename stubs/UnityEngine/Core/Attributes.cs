@@ -9,7 +9,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public abstract class PropertyAttribute : Attribute { public int order { get; set; } }
+    public abstract class PropertyAttribute : Attribute { }
 
     public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     public sealed class RangeAttribute : PropertyAttribute
@@ -24,7 +24,6 @@ namespace UnityEngine
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)] public sealed class DisallowMultipleComponent : Attribute { }
@@ -44,8 +43,7 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public string oldName { get; }
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+        public FormerlySerializedAsAttribute(string oldName) { }
     }
 }
 
@@ -55,23 +53,18 @@ namespace NaughtyAttributes
 
     [AttributeUsage(AttributeTargets.Field)] public class ReorderableListAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.Property)]
-    public class ShowIfAttribute : Attribute { public string Condition { get; } public ShowIfAttribute(string condition) { Condition = condition; } }
+    public class ShowIfAttribute : Attribute { public ShowIfAttribute(string condition) { } }
     [AttributeUsage(AttributeTargets.Method)]
     public class ButtonAttribute : Attribute
     {
-        public string Text { get; }
-        public EButtonEnableMode SelectedEnableMode { get; }
-        public ButtonAttribute(string text = null, EButtonEnableMode enabledMode = EButtonEnableMode.Always) { Text = text; SelectedEnableMode = enabledMode; }
+        public ButtonAttribute(string text = null, EButtonEnableMode enabledMode = EButtonEnableMode.Always) { }
     }
     [AttributeUsage(AttributeTargets.Field)]
-    public class DropdownAttribute : Attribute { public string ValuesName { get; } public DropdownAttribute(string valuesName) { ValuesName = valuesName; } }
+    public class DropdownAttribute : Attribute { public DropdownAttribute(string valuesName) { } }
     [AttributeUsage(AttributeTargets.Field)]
     public class SliderAttribute : Attribute
     {
-        public float MinValue { get; }
-        public float MaxValue { get; }
-        public SliderAttribute(float minValue, float maxValue) { MinValue = minValue; MaxValue = maxValue; }
-        public SliderAttribute(int minValue, int maxValue) { MinValue = minValue; MaxValue = maxValue; }
+        public SliderAttribute(int minValue, int maxValue) { }
     }
 
     public class DropdownList<T> : IEnumerable<KeyValuePair<string, object>>

@@ -11,25 +11,15 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return gameObjectRef; } }
         public Transform transform { get { return gameObjectRef?.transformRef; } }
-        public string tag { get { return gameObjectRef.tag; } set { gameObjectRef.tag = value; } }
         public bool CompareTag(string t) { return gameObjectRef.tag == t; }
 
         public T GetComponent<T>() { return gameObjectRef.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return gameObjectRef.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return gameObjectRef.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { gameObjectRef.GetComponents(results); }
-        public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObjectRef.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { return gameObjectRef.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { gameObjectRef.GetComponentsInChildren(includeInactive, result); }
-        public void GetComponentsInChildren<T>(List<T> result) { gameObjectRef.GetComponentsInChildren(result); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObjectRef.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>(bool includeInactive = false) { return gameObjectRef.GetComponentInParent<T>(includeInactive); }
-        public Component GetComponentInParent(Type type) { return gameObjectRef.GetComponentInParent(type); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectRef.GetComponentsInParent<T>(includeInactive); }
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { gameObjectRef.GetComponentsInParent(includeInactive, results); }
     }
 
     public class Behaviour : Component
@@ -46,7 +36,6 @@ namespace UnityEngine
                 if (gameObjectRef != null && !isDestroyed) Engine.RefreshBehaviour(this);
             }
         }
-        public bool isActiveAndEnabled { get { return enabledFlag && gameObjectRef != null && gameObjectRef.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -65,12 +54,7 @@ namespace UnityEngine
             return co;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in Engine.coroutines.ToArray()) if (co.owner == this && co.root == routine) co.Stop();
-        }
         public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -127,14 +111,12 @@ namespace UnityEngine
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return predicate(); } }
     }
 
@@ -143,7 +125,6 @@ namespace UnityEngine
         Action<AsyncOperation> completedHandlers;
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {

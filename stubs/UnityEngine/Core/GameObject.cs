@@ -19,10 +19,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Engine.TargetScene()) { }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, SceneData scene)
         {
             this.name = name;
@@ -41,7 +37,6 @@ namespace UnityEngine
         {
             get { return activeSelfFlag && (transformRef.parentRef == null || transformRef.parentRef.gameObjectRef.activeInHierarchy); }
         }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -119,10 +114,7 @@ namespace UnityEngine
             foreach (var c in components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
-        public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -130,25 +122,11 @@ namespace UnityEngine
             CollectChildren(this, list, includeInactive, true);
             return list.Count > 0 ? list[0] : default;
         }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
-        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
             CollectChildren(this, list, includeInactive, false);
             return list.ToArray();
-        }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            CollectChildren(this, result, includeInactive, false);
-        }
-        public void GetComponentsInChildren<T>(List<T> result) { GetComponentsInChildren(false, result); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return GetComponentsInChildren<Component>(includeInactive).Where(type.IsInstanceOfType).ToArray();
         }
 
         static bool CollectChildren<T>(GameObject go, List<T> list, bool includeInactive, bool firstOnly)
@@ -165,10 +143,6 @@ namespace UnityEngine
         {
             var all = GetComponentsInParent<T>(includeInactive);
             return all.Length > 0 ? all[0] : default;
-        }
-        public Component GetComponentInParent(Type type)
-        {
-            return GetComponentsInParent<Component>().FirstOrDefault(type.IsInstanceOfType);
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {

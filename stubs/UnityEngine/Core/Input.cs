@@ -10,9 +10,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -25,9 +22,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool mousePresent { get { return true; } }
-        public static bool touchSupported { get { return false; } }
-        public static Touch[] touches { get { return touchList; } set { touchList = value ?? new Touch[0]; } }
         public static int touchCount { get { return touchList.Length; } }
         public static Touch GetTouch(int index) { return touchList[index]; }
 
@@ -56,8 +50,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool anyKey { get { return frameHeld.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
     }
 
     public enum KeyCode

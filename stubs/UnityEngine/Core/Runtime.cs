@@ -14,11 +14,9 @@ namespace UnityEngine
         public static float unscaledTime { get { return (float)unscaledD; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeSinceLevelLoad { get { return (float)(timeD - levelLoadD); } }
-        public static float realtimeSinceStartup { get { return (float)realtimeD; } }
         public static int frameCount { get; private set; }
         public static float timeScale { get { return scale; } set { scale = Math.Max(0f, value); } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime { get { return deltaTime; } }
 
         internal static void BeginFrame(float dt)
         {
@@ -48,27 +46,17 @@ namespace UnityEngine
         static void Write(string prefix, object message) { Console.WriteLine(prefix + (message == null ? "Null" : message.ToString())); }
 
         public static void Log(object message) { if (!Quiet) Write("[log] ", message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warning] ", message); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write("[error] ", message); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("[error] ", exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
     }
 
     public class Application
     {
         static string dataPathValue;
 
-        public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isFocused { get { return true; } }
         public static bool IsPlaying(Object obj) { return true; }
         public static string productName { get; set; } = "Game";
         public static string version { get; set; } = "1.0";
@@ -105,7 +93,6 @@ namespace UnityEngine
 
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
         // The player keeps the window mode across runs itself, in its prefs.
         const string FullScreenKey = "Screenmanager Fullscreen mode";
         public static bool fullScreen
@@ -125,7 +112,6 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -133,6 +119,5 @@ namespace UnityEngine
     public class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 }

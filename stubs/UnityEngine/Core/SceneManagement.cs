@@ -23,15 +23,10 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData d) { h = d == null ? 0 : d.handle; }
         internal SceneData Data { get { return SceneManager.Lookup(h); } }
 
-        public int handle { get { return h; } }
         public string name { get { return Data?.name; } }
         public string path { get { return Data?.path; } }
         public bool isLoaded { get { var d = Data; return d != null && d.isLoaded; } }
-        public int buildIndex { get { var d = Data; return d == null ? -1 : d.buildIndex; } }
-        public int rootCount { get { var d = Data; return d == null ? 0 : d.roots.Count; } }
-        public bool IsValid() { return Data != null; }
         public GameObject[] GetRootGameObjects() { var d = Data; return d == null ? new GameObject[0] : d.roots.Where(g => !g.isDestroyed).ToArray(); }
-        public void GetRootGameObjects(List<GameObject> list) { list.Clear(); list.AddRange(GetRootGameObjects()); }
 
         public static bool operator ==(Scene a, Scene b) { return a.h == b.h; }
         public static bool operator !=(Scene a, Scene b) { return a.h != b.h; }
@@ -96,7 +91,6 @@ namespace UnityEngine.SceneManagement
         static Registered FindRegistered(string key) { return registry.FirstOrDefault(r => Matches(key, r.name, r.path)); }
 
         public static int sceneCount { get { return loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return registry.Count; } }
         public static Scene GetActiveScene() { return new Scene(active); }
         public static bool SetActiveScene(Scene scene)
         {
@@ -114,14 +108,6 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetSceneAt(int index) { return new Scene(loaded[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(loaded.FirstOrDefault(s => Matches(name, s.name, s.path))); }
-        public static Scene GetSceneByPath(string path) { return new Scene(loaded.FirstOrDefault(s => Matches(path, s.name, s.path))); }
-        public static Scene GetSceneByBuildIndex(int index) { return new Scene(loaded.FirstOrDefault(s => s.buildIndex == index)); }
-        public static Scene CreateScene(string name)
-        {
-            var d = NewScene(name, "", -1, null);
-            d.isLoaded = true;
-            return new Scene(d);
-        }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
@@ -135,16 +121,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Enqueue(FindRegistered(sceneName), sceneName, mode); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            Enqueue(registry.FirstOrDefault(r => r.index == sceneBuildIndex), "#" + sceneBuildIndex, mode);
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Enqueue(FindRegistered(sceneName), sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            return Enqueue(registry.FirstOrDefault(r => r.index == sceneBuildIndex), "#" + sceneBuildIndex, mode);
-        }
 
         static AsyncOperation Enqueue(Registered r, string key, LoadSceneMode mode)
         {
@@ -158,8 +135,6 @@ namespace UnityEngine.SceneManagement
             return op.op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = scene.Data;

@@ -43,12 +43,10 @@ namespace UnityEngine
             set { localRotation = parentRef == null ? value : Quaternion.Inverse(parentRef.rotation) * value; }
         }
         public Vector3 lossyScale { get { return parentRef == null ? localScl : Vector3.Scale(parentRef.lossyScale, localScl); } }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -61,18 +59,11 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             var dir = worldPosition - position;
@@ -84,11 +75,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void Rotate(Vector3 eulers) { localRotation = localRot * Quaternion.Euler(eulers); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Rotate(Vector3 axis, float angle) { localRotation = localRot * Quaternion.AngleAxis(angle, axis); }
-        public void Translate(Vector3 translation) { position = position + TransformDirection(translation); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
         public Transform parent { get { return parentRef; } set { SetParent(value, true); } }
         public void SetParent(Transform p) { SetParent(p, true); }
@@ -116,39 +102,10 @@ namespace UnityEngine
             Engine.Refresh(go);
         }
 
-        public Transform root { get { var t = this; while (t.parentRef != null) t = t.parentRef; return t; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-
-        List<Transform> Siblings()
-        {
-            if (parentRef != null) return parentRef.children;
-            var sd = gameObjectRef.ownScene;
-            if (sd == null) return null;
-            var l = new List<Transform>();
-            foreach (var g in sd.roots) l.Add(g.transformRef);
-            return l;
-        }
-        public int GetSiblingIndex() { var s = Siblings(); return s == null ? 0 : s.IndexOf(this); }
-        public void SetSiblingIndex(int index)
-        {
-            if (parentRef != null)
-            {
-                var list = parentRef.children;
-                list.Remove(this);
-                list.Insert(System.Math.Max(0, System.Math.Min(index, list.Count)), this);
-            }
-            else if (gameObjectRef.ownScene != null)
-            {
-                var roots = gameObjectRef.ownScene.roots;
-                roots.Remove(gameObjectRef);
-                roots.Insert(System.Math.Max(0, System.Math.Min(index, roots.Count)), gameObjectRef);
-            }
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public Transform Find(string n)
         {
@@ -200,14 +157,8 @@ namespace UnityEngine
             get { var a = AnchorReference(); var lp = localPosition; return new Vector2(lp.x - a.x, lp.y - a.y); }
             set { var a = AnchorReference(); localPosition = new Vector3(value.x + a.x, value.y + a.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var ap = anchoredPosition; return new Vector3(ap.x, ap.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         public Vector2 anchorMin { get { return aMin; } set { var ap = anchoredPosition; aMin = value; anchoredPosition = ap; } }
         public Vector2 anchorMax { get { return aMax; } set { var ap = anchoredPosition; aMax = value; anchoredPosition = ap; } }
-        public Vector2 pivot { get { return piv; } set { var ap = anchoredPosition; piv = value; anchoredPosition = ap; } }
 
         public Rect rect
         {
@@ -218,28 +169,6 @@ namespace UnityEngine
                 return new Rect(-piv.x * w, -piv.y * h, w, h);
             }
         }
-        public Vector2 offsetMin
-        {
-            get { var ap = anchoredPosition; return new Vector2(ap.x - sizeDelta.x * piv.x, ap.y - sizeDelta.y * piv.y); }
-            set
-            {
-                var d = new Vector2(value.x - offsetMin.x, value.y - offsetMin.y);
-                sizeDelta = new Vector2(sizeDelta.x - d.x, sizeDelta.y - d.y);
-                var ap = anchoredPosition;
-                anchoredPosition = new Vector2(ap.x + d.x * (1f - piv.x), ap.y + d.y * (1f - piv.y));
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get { var ap = anchoredPosition; return new Vector2(ap.x + sizeDelta.x * (1f - piv.x), ap.y + sizeDelta.y * (1f - piv.y)); }
-            set
-            {
-                var d = new Vector2(value.x - offsetMax.x, value.y - offsetMax.y);
-                sizeDelta = new Vector2(sizeDelta.x + d.x, sizeDelta.y + d.y);
-                var ap = anchoredPosition;
-                anchoredPosition = new Vector2(ap.x + d.x * piv.x, ap.y + d.y * piv.y);
-            }
-        }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
@@ -248,21 +177,6 @@ namespace UnityEngine
             if (axis == Axis.Horizontal) sd.x = size - ps.x * (aMax.x - aMin.x);
             else sd.y = size - ps.y * (aMax.y - aMin.y);
             sizeDelta = sd;
-        }
-
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0f);
-            corners[1] = new Vector3(r.xMin, r.yMax, 0f);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0f);
-            corners[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            GetLocalCorners(corners);
-            var m = localToWorldMatrix;
-            for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
         }
     }
 }

@@ -10,8 +10,8 @@ namespace UnityEngine
 
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 origin { get => m_Origin; }
+        public Vector3 direction { get => m_Direction; }
 
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
@@ -25,10 +25,8 @@ namespace UnityEngine
 
         public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
+        public Vector2 origin { get => m_Origin; }
+        public Vector2 direction { get => m_Direction; }
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
