@@ -137,11 +137,11 @@ namespace Example
         static void FarAway(Builder b)
         {
             var squireTag = Asset<GameplayTag>("Squire");
-            b.Selectable(b.Knight("Knight", 0, 0, 'N', music: true));
-            var squire = b.Selectable(b.Knight("Squire", 2, 0, 'N', material: 1));
+            b.Knight("Knight", 0, 0, 'N', music: true);
+            var squire = b.Knight("Squire", 2, 0, 'N', material: 1);
             Set(squire, "_GameplayTags", new[] { Scenes.Assets.Knight, squireTag });
             b.TeleportEffect(squire);
-            var hermit = b.Selectable(b.Knight("Hermit", 4, 3, 'S', material: 1));
+            var hermit = b.Knight("Hermit", 4, 3, 'S', material: 1);
             Set(hermit, "_PlayerControlEnabled", false);
             b.Teleporter(2, 2, squireTag, 4, 0, b.Pos(4, 1.5f), hermit);
             b.CelebratedGoal(0, 3);
@@ -175,8 +175,8 @@ namespace Example
         /// </summary>
         static void DeadEnd(Builder b)
         {
-            b.Selectable(b.Knight("Knight", 0, 0, 'N', music: true));
-            b.Door(0, 0, 'E');
+            b.Knight("Knight", 0, 0, 'N', music: true);
+            b.Door(1, 0, 'E');
             b.Wall(1, 1);
             b.Wall(2, 0);
             b.Goal(0, 2);

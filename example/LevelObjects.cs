@@ -19,6 +19,18 @@ namespace Example
                 return Set(ch, "_StopCapeIfOnTop", stopsCapes);
             }
 
+            /// <summary>A flat tile marked with a tag (e.g. a flower bed), and a knight that won't step on such tiles.</summary>
+            public LevelObject TaggedTile(string name, int col, int row, GameplayTag tag)
+            {
+                return Place(name, col, row).Add<LevelObject>("_GameplayTags", new List<GameplayTag> { tag }, "_LocalCoordinatesSize", Vector3Int.zero, "_GridBoxAlignment", Vector3Int.one);
+            }
+
+            public Character KeepsOff(Character ch, params GameplayTag[] tags)
+            {
+                ch.gameObject.Add<DontMoveOnTileWithGameplayTag>("_ForbiddenTags", tags.ToList());
+                return ch;
+            }
+
             /// <summary>A knight standing on a platform (one knight's height up).</summary>
             public Character KnightUp(string name, int col, int row, char facing, int material = 0)
             {
@@ -62,7 +74,11 @@ namespace Example
                         "_HasVerticalLayer", true, "PiecePrefabs", ClothPieces());
                     piece.Add<CoversPuddles>();
                 }
-                return ch.gameObject.Add<Caped>("CapePieceOffsets", Enumerable.Repeat(new Vector2Int(0, -1), tiles).ToList(), "CapePrefab", piece);
+                // The metal knight's cape comes with the knight; a level may set its length.
+                var caped = ch.GetComponent<Caped>();
+                if (caped == null) caped = ch.gameObject.Add<Caped>();
+                Set(caped, "CapePieceOffsets", Enumerable.Repeat(new Vector2Int(0, -1), tiles).ToList());
+                return Set(caped, "CapePrefab", piece);
             }
 
             CapePiecePrefabConfig Pieces;

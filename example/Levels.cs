@@ -83,11 +83,13 @@ namespace Example
             {
                 Name = "Level2-2", World = 2, Number = 2, Title = "Capes",
                 // Cloth capes (the squire's, the iron knight's that won't tear) and the lord's rigid
-                // train; the knight keeps off mud unless a cape covers it and pins capes it stands on.
+                // train; the knight keeps off mud unless a cape covers it, off the flower bed, and pins capes it stands on.
                 Map = new[] { "m.....", "m.....", "......", "......", "......" },
                 Objects = b =>
                 {
-                    b.Traits(b.Knight("Knight", 1, 3, 'W', music: true, refusesMud: true), stopsCapes: true);
+                    var flowers = Asset<GameplayTag>("Flowers");
+                    b.KeepsOff(b.Traits(b.Knight("Knight", 1, 3, 'W', music: true, refusesMud: true), stopsCapes: true), flowers);
+                    b.TaggedTile("FlowerBed", 2, 3, flowers);
                     b.Cape(b.Knight("Squire", 0, 2, 'N', material: 1), 2);
                     b.Cape(b.Knight("Iron", 3, 2, 'N', material: 2), 1);
                     b.Cape(b.Traits(b.Knight("Lord", 4, 1, 'W'), tearsCapes: true), 1, rigid: true);
@@ -205,7 +207,9 @@ namespace Example
                 go.Add<DontMoveIfSupportsObject>();
                 if (refusesMud) go.Add<DontStepOnMud>();
                 if (music) go.Add<PlayMusicWhenGoalReached>("_OnReachedGoalMusic", A.GoalMusic);
-                return ch;
+                // As the knight prefabs: the metal knight wears its untearable cape, every knight the selection marker.
+                if (material == 2) Cape(ch, 1);
+                return Selectable(ch);
             }
 
             public Goal Goal(int col, int row)
@@ -242,8 +246,8 @@ namespace Example
             }
 
             /// <summary>
-            /// A one-way door on the tile edge on the 'open' side of the given tile; moves through
-            /// it go only towards 'open'.
+            /// A one-way door on the edge a move towards 'open' enters the given tile by; moves
+            /// through it go only towards 'open'.
             /// </summary>
             public OneWayDoor Door(int col, int row, char open)
             {

@@ -187,6 +187,27 @@ public class LevelRuleTests
         Assert.Equal((0, 3, 0), At("Knight"));
     }
 
+    [Fact]
+    public void AKnightGivenATagKeepsOffTilesWithIt()
+    {
+        Open("Level2-2");
+        Assert.Equal(DisallowMoveReason.NotSteppingOnTaggedTile, Reason("Knight", Vector2Int.right)); // the flower bed
+        Play.Run("right");
+        Assert.Equal((1, 3, 0), At("Knight"));
+        Select("Lord");
+        Play.Run("left", "left", "up", "up"); // others walk onto it
+        Assert.Equal((2, 3, 0), At("Lord"));
+    }
+
+    [Fact]
+    public void AKnightWithoutPlayerControlRefusesAPlayerMove()
+    {
+        Open("Level2-3");
+        Assert.Equal(DisallowMoveReason.Allowed, Reason("Hermit", Vector2Int.down)); // the way is free
+        Assert.Equal(DisallowMoveReason.ControlDisabled, Level.TryQueuePlayerMove(Ch("Hermit"), Vector2Int.down, 0));
+        Assert.Equal((4, 3, 0), At("Hermit"));
+    }
+
     // ------------------------------------------------------------------ 7 capes
 
     [Fact]
