@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CalmeTec;
 using Example;
 using UnityEngine;
@@ -113,23 +114,30 @@ public class LogTests : IDisposable
 
     // ------------------------------------------------------------------ 3 automatic test player
 
+    /// <summary>
+    /// The level select plays the first open level of the last open world, so world 2 comes before
+    /// Level1-3; once all are won it clicks nothing. Each level wins by its replay: a developer skip
+    /// ("Cannot replay this log") would show as an error.
+    /// </summary>
     [Fact]
     public void TheAutoTestRunsFromTheTitleThroughEveryReachableLevelAtTheTestTimeScale()
     {
         Scenes.RunAutoTest = true;
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        var errors = new StringWriter();
+        Console.SetOut(errors);
         var play = new Play();
         play.Host.Frames(2);
         Assert.Equal(20f, Time.timeScale);
         play.Host.Wait(60);
         play.Host.Report();
-        var shown = play.Output.ToString();
+        var entered = Regex.Matches(play.Output.ToString(), @"\[scene\] \+ (Tutorial|Level\d-\d)").Select(m => m.Groups[1].Value);
+        Assert.Equal(new[] { "Tutorial", "Level1-1", "Level1-2", "Level2-1", "Level2-2", "Level2-3", "Level2-4", "Level2-5", "Level1-3" }, entered);
         var a = Scenes.Assets;
-        Assert.All(new[] { a.TutorialDone, a.L11, a.L12 }, won => Assert.True(UnlockManager.IsUnlocked(won)));
-        Assert.Contains("[scene] + Level2-1", shown);
-        var logs = Path.Combine(play.DataFolder, "PlayerActionLogs");
-        // Replays write no logs (a level without one, like the AI's, plays itself and does).
-        Assert.DoesNotContain(Directory.Exists(logs) ? Directory.GetFiles(logs) : new string[0], f => f.Contains("Tutorial") || f.Contains("Level1-"));
+        Assert.All(new[] { a.TutorialDone, a.L11, a.L12, a.L13, a.L21, a.L22, a.L23, a.L24, a.L25 }, won => Assert.True(UnlockManager.IsUnlocked(won)));
+        Assert.DoesNotContain("[error]", errors.ToString());
+        // Replays write no logs; only the AI's level, which has none and plays itself, does.
+        Assert.All(Directory.GetFiles(Path.Combine(play.DataFolder, "PlayerActionLogs")), f => Assert.Contains("actionlog Level2-4 solved", f));
     }
 
     // ------------------------------------------------------------------ 4 developer keys
