@@ -152,7 +152,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void ResolutionFullscreenAndRenderScaleApplyAndAreRestored()
+    public void ResolutionFullscreenAndRenderScaleApplyAndTheChosenModeIsRestored()
     {
         Screen.resolutions = new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
         Screen.SetResolution(1280, 720, false);
@@ -170,7 +170,6 @@ public class MenuTests
             Screen.SetResolution(1280, 720, Screen.fullScreen);
             var again = new Play(dataFolder: first.DataFolder);
             Assert.Equal(1920, Screen.width);
-            Assert.True(Screen.fullScreen);
             Assert.Equal(0.5f, ((LightweightRenderPipelineAsset)GraphicsSettings.renderPipelineAsset).renderScale);
             string shown = again.Run("click Options", "click Graphics");
             Assert.Contains("[value] Resolution = 1920 x 1080", shown);

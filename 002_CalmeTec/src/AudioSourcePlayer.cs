@@ -28,11 +28,6 @@ namespace CalmeTec
             }
 
             /// <summary>
-            /// False once the sound stopped or another sound took its source.
-            /// </summary>
-            public bool IsPlaying => PlayedOn.Current == this && PlayedOn.Source != null && PlayedOn.Source.isPlaying;
-
-            /// <summary>
             /// Fades the sound to silence over duration seconds of real time, stops it and then
             /// calls onStopped. A sound that already ended or was replaced calls onStopped at once.
             /// </summary>
@@ -94,21 +89,10 @@ namespace CalmeTec
         private static AudioSourcePlayer _GlobalPlayer;
 
         /// <summary>
-        /// The player for UI, undo and reset sounds: the one marked IsGlobalPlayer, or else one
-        /// made on a GameObject of its own on first use.
+        /// The player for UI, undo and reset sounds: the one marked IsGlobalPlayer (in the manager
+        /// scene), or null while there is none.
         /// </summary>
-        public static AudioSourcePlayer GlobalPlayer
-        {
-            get
-            {
-                if (_GlobalPlayer == null)
-                {
-                    GameObject playerObject = new GameObject("GlobalAudioSourcePlayer");
-                    _GlobalPlayer = playerObject.AddComponent<AudioSourcePlayer>();
-                }
-                return _GlobalPlayer;
-            }
-        }
+        public static AudioSourcePlayer GlobalPlayer => _GlobalPlayer != null ? _GlobalPlayer : null;
 
         [SerializeField]
         private bool IsGlobalPlayer;
