@@ -188,9 +188,8 @@ namespace CalmeTec
             var pivotLocal = GetPivotLocal(size, _GridBoxAlignment);
             var corner0 = Vector3Int.RoundToInt(pivot + LocalToGridVector(Vector3.zero - pivotLocal, right, up, forward));
             var corner1 = Vector3Int.RoundToInt(pivot + LocalToGridVector((Vector3)size - pivotLocal, right, up, forward));
-            var min = new Vector3Int(Mathf.Min(corner0.x, corner1.x), Mathf.Min(corner0.y, corner1.y), Mathf.Min(corner0.z, corner1.z));
-            var max = new Vector3Int(Mathf.Max(corner0.x, corner1.x), Mathf.Max(corner0.y, corner1.y), Mathf.Max(corner0.z, corner1.z));
-            return new BoundsInt(min, max - min);
+            var min = Vector3Int.Min(corner0, corner1);
+            return new BoundsInt(min, Vector3Int.Max(corner0, corner1) - min);
         }
 
         protected virtual void OnDrawGizmos()

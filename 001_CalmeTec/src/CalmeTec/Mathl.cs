@@ -215,10 +215,10 @@ public static class BoundsIntExtensions
     /// count it. From a zero-size box at a, the result spans a to the point.
     /// </summary>
     public static void Encapsulate( this ref BoundsInt bounds, Vector3Int point ) =>
-        bounds.SetMinMax( Min( bounds.min, point ), Max( bounds.max, point ) );
+        bounds.SetMinMax( Vector3Int.Min( bounds.min, point ), Vector3Int.Max( bounds.max, point ) );
 
     public static void Encapsulate( this ref BoundsInt bounds, BoundsInt other ) =>
-        bounds.SetMinMax( Min( bounds.min, other.min ), Max( bounds.max, other.max ) );
+        bounds.SetMinMax( Vector3Int.Min( bounds.min, other.min ), Vector3Int.Max( bounds.max, other.max ) );
 
     /// <summary>
     /// The overlap of the two boxes. Boxes that only touch give a zero size on that axis, and
@@ -226,15 +226,9 @@ public static class BoundsIntExtensions
     /// </summary>
     public static BoundsInt GetIntersection( this BoundsInt a, BoundsInt b )
     {
-        Vector3Int min = Max( a.min, b.min );
-        return new BoundsInt( min, Max( Min( a.max, b.max ) - min, Vector3Int.zero ) );
+        Vector3Int min = Vector3Int.Max( a.min, b.min );
+        return new BoundsInt( min, Vector3Int.Max( Vector3Int.Min( a.max, b.max ) - min, Vector3Int.zero ) );
     }
-
-    static Vector3Int Min( Vector3Int a, Vector3Int b ) =>
-        new Vector3Int( Mathf.Min( a.x, b.x ), Mathf.Min( a.y, b.y ), Mathf.Min( a.z, b.z ) );
-
-    static Vector3Int Max( Vector3Int a, Vector3Int b ) =>
-        new Vector3Int( Mathf.Max( a.x, b.x ), Mathf.Max( a.y, b.y ), Mathf.Max( a.z, b.z ) );
 }
 
 }
