@@ -50,27 +50,22 @@ namespace CalmeTec
         internal Sound PickVariant(List<int> lastPlayedVariants, out int index)
         {
             index = -1;
-            List<int> candidates = new List<int>();
+            List<int> all = new List<int>();
+            List<int> fresh = new List<int>();
             for (int i = 0; i < Count; i++)
             {
-                if (Variants[i] != null && (lastPlayedVariants == null || !lastPlayedVariants.Contains(i)))
+                if (Variants[i] != null)
                 {
-                    candidates.Add(i);
-                }
-            }
-
-            // When every variant was played lately, any of them may come again.
-            if (candidates.Count == 0)
-            {
-                for (int i = 0; i < Count; i++)
-                {
-                    if (Variants[i] != null)
+                    all.Add(i);
+                    if (lastPlayedVariants == null || !lastPlayedVariants.Contains(i))
                     {
-                        candidates.Add(i);
+                        fresh.Add(i);
                     }
                 }
             }
 
+            // When every variant was played lately, any of them may come again.
+            List<int> candidates = fresh.Count > 0 ? fresh : all;
             if (candidates.Count == 0)
             {
                 return null;
