@@ -182,13 +182,19 @@ namespace UnityEngine
                     bool engine = t.Assembly == engineAssembly;
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized) continue;
-                        if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))) continue;
+                        // The engine's own parts keep their private state in clones.
+                        if (f.IsNotSerialized || !engine && !IsSerializedField(f)) continue;
                         list.Add(f);
                     }
                 }
                 return fieldCache[type] = list.ToArray();
             }
+        }
+
+        // What Unity's serializer writes: public or [SerializeField] fields, neither readonly nor [NonSerialized].
+        internal static bool IsSerializedField(FieldInfo f)
+        {
+            return !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
         }
 
         static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)

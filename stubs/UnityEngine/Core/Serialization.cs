@@ -71,7 +71,7 @@ namespace UnityEngine
                 var list = new List<MemberInfo>();
                 foreach (var t in chain)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Supported(f.FieldType))
+                        if (Cloner.IsSerializedField(f) && Supported(f.FieldType))
                             list.Add(f);
                 return list;
             }
