@@ -186,9 +186,11 @@ namespace UnityEngine
         static void DisableAndDestroy(Behaviour b)
         {
             if (b.onEnabled) { b.onEnabled = false; Call(b, M(b.GetType()).OnDisable); }
-            if (b is MonoBehaviour mb) StopCoroutines(mb);
+            var mb = b as MonoBehaviour;
+            if (mb != null) StopCoroutines(mb);
             if (b.awoken && !b.isDestroyed) Call(b, M(b.GetType()).OnDestroy);
-            if (b is MonoBehaviour mb2) StopCoroutines(mb2);
+            // OnDestroy may have started coroutines of its own.
+            if (mb != null) StopCoroutines(mb);
         }
 
         internal static void DestroyGameObject(GameObject go)
@@ -218,14 +220,7 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (var c in go.components.ToArray())
-            {
-                if (c is Behaviour b && !b.isDestroyed)
-                {
-                    if (b is MonoBehaviour mb) StopCoroutines(mb);
-                    if (b.awoken) Call(b, M(b.GetType()).OnDestroy);
-                    if (b is MonoBehaviour mb2) StopCoroutines(mb2);
-                }
-            }
+                if (c is Behaviour b && !b.isDestroyed) DisableAndDestroy(b);
             foreach (var ch in go.transformRef.children.ToArray()) DestroyTree(ch.gameObjectRef);
             foreach (var c in go.components) c.isDestroyed = true;
             go.isDestroyed = true;
