@@ -41,7 +41,7 @@ namespace Example
         static void Register(string path, System.Action build)
         {
             _Registered.Add(path);
-            EngineHost.RegisterScene(NameOf(path), path, Scene(build));
+            EngineHost.RegisterScene(NameOf(path), path, build);
         }
 
         /// <summary>Registers every scene; call after EngineHost.Reset in tests.</summary>
