@@ -18,12 +18,7 @@ public class LevelActorTests
     string Open(string level)
     {
         Play = new Play();
-        int mark = Play.Output.GetStringBuilder().Length;
-        SceneStack.Instance.TransitionToScene(Levels.PathOf(level));
-        Play.Host.Settle();
-        Play.Host.Report();
-        Assert.Equal(level, Level.gameObject.scene.name);
-        return Play.Output.ToString().Substring(mark);
+        return Play.OpenLevel(level);
     }
 
     Character Ch(string name) => Level.AllCharacters.First(c => c.name == name);

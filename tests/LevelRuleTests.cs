@@ -18,9 +18,7 @@ public class LevelRuleTests
     void Open(string level)
     {
         Play = new Play();
-        SceneStack.Instance.TransitionToScene(Levels.PathOf(level));
-        Play.Host.Settle();
-        Assert.Equal(level, Level.gameObject.scene.name);
+        Play.OpenLevel(level);
     }
 
     Character Ch(string name) => Level.AllCharacters.First(c => c.name == name);

@@ -43,6 +43,17 @@ public sealed class Play
         return Output.ToString().Substring(mark);
     }
 
+    /// <summary>Opens a level from where the game is, as the level select's transition does; returns what that showed.</summary>
+    public string OpenLevel(string level)
+    {
+        int mark = Output.GetStringBuilder().Length;
+        SceneStack.Instance.TransitionToScene(Levels.PathOf(level));
+        Host.Settle();
+        Host.Report();
+        Xunit.Assert.Equal(level, Level.LastInitializedLevel.gameObject.scene.name);
+        return Output.ToString().Substring(mark);
+    }
+
     /// <summary>The game's own statics that outlive the engine's objects (a new program run starts without them).</summary>
     static void ResetGameStatics()
     {
