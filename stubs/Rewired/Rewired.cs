@@ -75,7 +75,6 @@ namespace Rewired
         public string layoutName { get; internal set; }
         public Guid hardwareGuid { get; internal set; }
         public bool enabled { get; set; } = true;
-        public IEnumerable<ActionElementMap> AllMaps => elements;
     }
 
     // The host builds these (object initializers) as map data; a loaded map holds copies bound to it.
@@ -224,7 +223,6 @@ namespace Rewired
         public float GetAxis(string actionName) => Read(m_Current, actionName);
         public bool GetButton(string actionName) => Read(m_Current, actionName) > 0f;
         public bool GetButtonDown(string actionName) => Read(m_Current, actionName) > 0f && !(Read(m_Previous, actionName) > 0f);
-        public bool GetButtonUp(string actionName) => !(Read(m_Current, actionName) > 0f) && Read(m_Previous, actionName) > 0f;
         public bool GetNegativeButton(string actionName) => Read(m_Current, actionName) < 0f;
         public bool GetNegativeButtonDown(string actionName) => Read(m_Current, actionName) < 0f && !(Read(m_Previous, actionName) < 0f);
 
