@@ -63,6 +63,7 @@ namespace Example
 
             MoveConfig = Asset<CharacterMoveConfig>("KnightMoveConfig", "_MoveDuration", 0.4f,
                 "_HopAnimationTrigger", "Hop", "_RefuseStepAnimationTrigger", "Refuse", "_RefuseDirtyStepAnimationTrigger", "RefuseDirty",
+                "_LoseBalanceForwardAnimationTrigger", "LoseBalanceForward", "_LoseBalanceSidewaysAnimationTrigger", "LoseBalanceSideways",
                 "_StepHorizontalOffset", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0)));
             KnightSounds = Asset<CharacterSounds>("KnightSounds", "_FailedMoveSound", Refuse, "_SelectedSound", Selected,
                 "_IdleAnimationSound", Snd("idle_hum"), "MudStepSound", MudStep, "StoneStepSound", Step, "ScaffoldStepSound", Snd("step_wood"),

@@ -75,6 +75,23 @@ public class LevelRuleTests
     }
 
     [Fact]
+    public void AStickHeldBetweenTheThresholdsStartsNoMoveButKeepsAHeldOne()
+    {
+        Open("Level2-2");
+        Select("Iron");
+        Axis("MoveHorizontal", 0.55f);
+        Play.Host.Wait(1.5f);
+        Assert.Equal((3, 2, 0), At("Iron"));
+        Axis("MoveHorizontal", 1);
+        Play.Host.Frame();
+        Axis("MoveHorizontal", 0.55f);
+        Play.Host.Wait(1.5f);
+        Axis("MoveHorizontal", 0);
+        Play.Host.Settle();
+        Assert.Equal((5, 2, 0), At("Iron"));
+    }
+
+    [Fact]
     public void PressesDuringAMoveAreQueuedUpToThree()
     {
         Open("Level2-2");
@@ -153,6 +170,17 @@ public class LevelRuleTests
         Select("Squire");
         Play.Run("up");
         Assert.Contains("[audio] Squire: refuse_step", AudioSource.HostLog);
+    }
+
+    [Fact]
+    public void AKnightLosesBalanceSidewaysWhenItsSupportTriesToMoveAcrossItsFacing()
+    {
+        Open("Level2-1");
+        Play.Run("right", "right", "right");
+        var animator = Ch("Knight").GetComponent<Animator>();
+        Select("Squire");
+        Play.Run("up");
+        Assert.Equal("LoseBalanceSideways", animator.HostTriggers.Last());
     }
 
     [Fact]

@@ -1,9 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using CalmeTec;
 using Example;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Events;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.LWRP;
 using UnityEngine.UI;
@@ -178,6 +182,26 @@ public class MenuTests
         finally
         {
             Screen.resolutions = null;
+        }
+    }
+
+    [Fact]
+    public void ALayoutChangeRefillsTheOptionsWithoutPilingUpEntriesOrListeners()
+    {
+        var play = new Play();
+        play.Run("click Options", "click Graphics");
+        // The graphics menu's controller, run again as the layout button runs its own.
+        var options = Object.FindObjectsOfType<OptionsController>().Single(o => Kit.Get(o, "RenderScaleDropdown") != null);
+        options.OnToggleKeyboardLayout();
+        options.OnToggleKeyboardLayout();
+        var renderScale = (TMP_Dropdown)Kit.Get(options, "RenderScaleDropdown");
+        var resolution = (TMP_Dropdown)Kit.Get(options, "ResolutionDropdown");
+        Assert.Equal(3, renderScale.options.Count);
+        Assert.Equal(Screen.resolutions.Select(r => (r.width, r.height)).Distinct().Count(), resolution.options.Count);
+        var listeners = typeof(UnityEventBase).GetField("listeners", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (UnityEventBase e in new UnityEventBase[] { renderScale.onValueChanged, resolution.onValueChanged, ((Toggle)Kit.Get(options, "FullscreenToggle")).onValueChanged })
+        {
+            Assert.Single((System.Collections.IList)listeners.GetValue(e));
         }
     }
 

@@ -526,7 +526,7 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
     {
         if(Mathf.Abs(Vector2.Dot(topDownDirection, transform.forward.ToTopDownSpace())) < 0.1f)
         {
-            CharacterAnimator.SetTriggerIfExists(MoveConfig.LoseBalanceForwardAnimationTrigger);
+            CharacterAnimator.SetTriggerIfExists(MoveConfig.LoseBalanceSidewaysAnimationTrigger);
         }
         else
         {

@@ -56,7 +56,7 @@ public class LevelPlayerController
         
         // Thresholds passed to the discretizer; both callbacks are bound here for the life of this
         // controller.
-        Discretizer = new InputAxisDiscretizer(Player, "MoveVertical", "MoveHorizontal", 0.5f, 0.6f);
+        Discretizer = new InputAxisDiscretizer(Player, "MoveVertical", "MoveHorizontal", 0.6f, 0.5f);
         Discretizer.OnDirectionInput += OnDirectionInput;
         Discretizer.OnDirectionInputEnd += OnDirectionInputEnd;
     }

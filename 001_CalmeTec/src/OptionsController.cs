@@ -66,10 +66,12 @@ public class OptionsController : MonoBehaviour
             // refresh rate. For example, 1920x1080 at 60 Hz and at 144 Hz become one option.
             this.Resolutions = Screen.resolutions.Select(resolution => new Resolution { width = resolution.width, height = resolution.height }).Distinct().ToArray();
 
+            // UpdateState runs again when the keyboard layout changes, so the entries and the
+            // listener are replaced, not appended.
+            ResolutionDropdown.onValueChanged.RemoveAllListeners();
+            ResolutionDropdown.options.Clear();
             for (int i = 0; i < Resolutions.Length; i++)
             {
-                // Options are appended, not replaced; UpdateState runs again when the keyboard
-                // layout changes, so this adds duplicate entries and listeners.
                 ResolutionDropdown.options.Add(new TMP_Dropdown.OptionData(ResToString(Resolutions[i])));
                 if (Screen.width == Resolutions[i].width && Screen.height == Resolutions[i].height)
                 {
@@ -90,6 +92,8 @@ public class OptionsController : MonoBehaviour
             // selects from this array.
             float[] RenderScales = new float[] { 0.5f, 1, 2 };
 
+            RenderScaleDropdown.onValueChanged.RemoveAllListeners();
+            RenderScaleDropdown.options.Clear();
             RenderScaleDropdown.options.Add(new TMP_Dropdown.OptionData("Half render resolution"));
             RenderScaleDropdown.options.Add(new TMP_Dropdown.OptionData("Normal render resolution"));
             RenderScaleDropdown.options.Add(new TMP_Dropdown.OptionData("2x supersampling"));
@@ -109,6 +113,7 @@ public class OptionsController : MonoBehaviour
         }
         if (MouseUIToggle != null)
         {
+            MouseUIToggle.onValueChanged.RemoveAllListeners();
             // Setting isOn here comes before AddListener, so it does not fire the listener.
             MouseUIToggle.isOn = GameManager.instance.MouseUIAlwaysOn;
             MouseUIToggle.onValueChanged.AddListener((bool a) =>
@@ -118,6 +123,7 @@ public class OptionsController : MonoBehaviour
         }
         if (MouseMovementToggle != null)
         {
+            MouseMovementToggle.onValueChanged.RemoveAllListeners();
             MouseMovementToggle.isOn = GameManager.instance.MouseMovementEnabled;
             MouseMovementToggle.onValueChanged.AddListener((bool a) =>
             {
@@ -126,6 +132,7 @@ public class OptionsController : MonoBehaviour
         }
         if (FullscreenToggle != null)
         {
+            FullscreenToggle.onValueChanged.RemoveAllListeners();
             FullscreenToggle.isOn = Screen.fullScreen;
             FullscreenToggle.onValueChanged.AddListener((bool a) =>
             {

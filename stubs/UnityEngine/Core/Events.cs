@@ -13,6 +13,7 @@ namespace UnityEngine.Events
     {
         [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
         internal void Add(Delegate d) { if (d != null) Listeners.Add(d); }
+        public void RemoveAllListeners() { Listeners.Clear(); }
         internal Delegate[] Snapshot() { return Listeners.ToArray(); }
         List<Delegate> Listeners { get { return listeners ?? (listeners = new List<Delegate>()); } }
     }
