@@ -64,6 +64,7 @@ namespace Example
             events.Add<RewiredStandaloneInputModule>();
             var inputModule = events.Add<ConfigurableInputModule>();
             events.Add<CursorManager>("InputModule", inputModule);
+            events.Add<PressUIButtonsWithKeys>("Keys", new List<KeyCode> { KeyCode.KeypadEnter });
         }
     }
 
@@ -135,22 +136,5 @@ namespace Example
             Pad("UISubmit", 6, "A"), Pad("UICancel", 7, "B"), Pad("Back", 7, "B"), Pad("Undo", 7, "B"), Pad("ResetLevel", 9, "Y"),
             Pad("NextCharacter", 11, "Right Shoulder"), Pad("PreviousCharacter", 10, "Left Shoulder"), Pad("Pause", 13, "Start"),
         };
-    }
-
-    /// <summary>The Controls screen: one control-help prompt per action.</summary>
-    public static class ControlHelp
-    {
-        public static void Build(Transform parent)
-        {
-            var rows = new[] { ("Move", "MoveVertical"), ("Undo", "Undo"), ("Reset", "ResetLevel"), ("Next knight", "NextCharacter"), ("Pause", "Pause") };
-            for (int i = 0; i < rows.Length; i++)
-            {
-                var row = Obj("Row" + rows[i].Item1.Replace(" ", ""), parent, ui: true).At(0, 200 - i * 50);
-                Text("Label", row.transform, rows[i].Item1);
-                var prompt = Obj(rows[i].Item2 + "Prompt", row.transform, ui: true).At(150, 0);
-                var text = Text("Key", prompt.transform, "");
-                prompt.Add<ControlHelpButton>("ActionName", rows[i].Item2, "Text", text, "PlayerIndex", 0);
-            }
-        }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using CalmeTec;
 using Rewired;
+using Rewired.Integration.UnityUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -30,6 +31,7 @@ namespace Example
         bool SelectionChanged;
         string LastLevelReport = "", LastMapReport = "";
         int QuietFrames;
+        ControllerType Device;
 
         public Host(TextWriter output)
         {
@@ -98,6 +100,9 @@ namespace Example
             var parts = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0 || parts[0].StartsWith("#")) return true;
             Out.WriteLine("> " + line.Trim());
+            // "pad <command>": the same input from the gamepad; it and the keyboard become Rewired's last active controller.
+            Device = parts[0].ToLowerInvariant() == "pad" ? ControllerType.Joystick : ControllerType.Keyboard;
+            if (Device == ControllerType.Joystick) parts = parts.Skip(1).DefaultIfEmpty("").ToArray();
             string arg = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null;
             switch (parts[0].ToLowerInvariant())
             {
@@ -113,7 +118,7 @@ namespace Example
                 case "wait": Wait(float.Parse(arg ?? "1", CultureInfo.InvariantCulture)); Report(); return !Quit;
                 case "show": Show(); return true;
                 case "quit": case "exit": return false;
-                default: Out.WriteLine("[?] commands: up down left right, press <action>, click <name>, set <name> <value>, mouse <object>, key <KeyCode> [modifiers], wait <s>, show, quit"); return true;
+                default: Out.WriteLine("[?] commands: up down left right, press <action>, pad <up|down|left|right|press ...>, click <name>, set <name> <value>, mouse <object>, key <KeyCode> [modifiers], wait <s>, show, quit"); return true;
             }
             Settle();
             Report();
@@ -122,6 +127,7 @@ namespace Example
 
         void Stick(string levelAxis, string uiAxis, float value)
         {
+            Player.HostLastActiveController = Device;
             Player.HostSetAxis(levelAxis, value);
             Player.HostSetAxis(uiAxis, value);
             Frames(2);
@@ -132,6 +138,7 @@ namespace Example
         void Press(string action)
         {
             if (ReInput.mapping.GetAction(action) == null) Out.WriteLine("[?] no action " + action);
+            Player.HostLastActiveController = Device;
             Player.HostSetButton(action, true);
             Frame();
             Player.HostSetButton(action, false);
@@ -223,6 +230,7 @@ namespace Example
             Events.Clear();
 
             var texts = Object.FindObjectsOfType<TMP_Text>().Cast<Component>().Concat(Object.FindObjectsOfType<Text>()).ToList();
+            texts.RemoveAll(c => c.GetComponentInParent<ControlHelpButtonSet>() != null);
             foreach (var c in texts)
             {
                 bool shown = IsShown(c) && !string.IsNullOrWhiteSpace(TextOf(c));
@@ -249,6 +257,8 @@ namespace Example
                 if (sel != null) Out.WriteLine("[selected] " + sel.name);
             }
 
+            InputAndFocusReport();
+
             var map = MapReport();
             if (map != LastMapReport && map != "") Out.Write(map);
             LastMapReport = map;
@@ -267,6 +277,41 @@ namespace Example
             Out.WriteLine($"[value] {c.name} = {v}");
         }
 
+        readonly Dictionary<object, string> Printed = new Dictionary<object, string> { ["cursor"] = "[cursor] shown", ["ui input"] = "[ui input] pointer on, buttons on" };
+
+        void PrintChanged(object key, string line)
+        {
+            if (Printed.TryGetValue(key, out var before) && before == line) return;
+            Printed[key] = line;
+            Out.WriteLine(line);
+        }
+
+        /// <summary>
+        /// The cursor, the input the UI module takes, control-help prompt sets (sprite names, quoted
+        /// key labels), scroll positions and selection colours, each printed when it changes.
+        /// </summary>
+        void InputAndFocusReport()
+        {
+            PrintChanged("cursor", "[cursor] " + (Cursor.visible ? "shown" : "hidden"));
+            if (EventSystem.current?.GetComponent<RewiredStandaloneInputModule>() is RewiredStandaloneInputModule m)
+            {
+                PrintChanged("ui input", $"[ui input] pointer {(m.allowMouseInput ? "on" : "off")}, buttons {(m.submitButton != "" ? "on" : "off")}");
+            }
+            foreach (var set in Object.FindObjectsOfType<ControlHelpButtonSet>().Where(IsShown)) PrintChanged(set, "[prompt] " + Prompt(set));
+            foreach (var gone in Printed.Keys.OfType<ControlHelpButtonSet>().Where(k => !IsShown(k)).ToList()) Printed.Remove(gone);
+            foreach (var s in Object.FindObjectsOfType<ScrollRect>().Where(IsShown)) PrintChanged(s, $"[scroll] {s.name}: {(1 - s.verticalNormalizedPosition) * 100:0} %");
+            foreach (var c in Object.FindObjectsOfType<UISelectableColors>().Where(IsShown))
+            {
+                var col = c.GetComponent<Graphic>().color;
+                PrintChanged(c, $"[colour] {c.name}: #{Mathf.RoundToInt(col.r * 255):X2}{Mathf.RoundToInt(col.g * 255):X2}{Mathf.RoundToInt(col.b * 255):X2}");
+            }
+        }
+
+        /// <summary>A prompt set's buttons as shown: each one's sprite name and quoted label.</summary>
+        static string Prompt(ControlHelpButtonSet set) => set.name + ": " + string.Join(", ", set.GetComponentsInChildren<ControlHelpButton>().Select(b => string.Join(" ",
+            new[] { b.GetComponent<Image>() is Image i && i.enabled && i.sprite != null ? i.sprite.name : null,
+                    b.GetComponentInChildren<TMP_Text>() is TMP_Text t && t.enabled ? "\"" + t.text + "\"" : null }.Where(x => x != null))));
+
         /// <summary>Prints the whole current screen.</summary>
         public void Show()
         {
@@ -274,8 +319,9 @@ namespace Example
             sb.AppendLine("[show] scenes: " + string.Join(", ", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)));
             foreach (var c in Object.FindObjectsOfType<TMP_Text>().Cast<Component>().Concat(Object.FindObjectsOfType<Text>()))
             {
-                if (IsShown(c) && !string.IsNullOrWhiteSpace(TextOf(c))) sb.AppendLine($"[show] {Label(c)}: {TextOf(c)}");
+                if (IsShown(c) && !string.IsNullOrWhiteSpace(TextOf(c)) && c.GetComponentInParent<ControlHelpButtonSet>() == null) sb.AppendLine($"[show] {Label(c)}: {TextOf(c)}");
             }
+            foreach (var set in Object.FindObjectsOfType<ControlHelpButtonSet>().Where(IsShown)) sb.AppendLine("[show] prompt " + Prompt(set));
             foreach (var s in Object.FindObjectsOfType<Slider>().Where(IsShown)) sb.AppendLine($"[show] {s.name} = {s.value:0.00}");
             foreach (var t in Object.FindObjectsOfType<Toggle>().Where(IsShown)) sb.AppendLine($"[show] {t.name} = {(t.isOn ? "on" : "off")}");
             foreach (var s in Object.FindObjectsOfType<ScrollRect>().Where(IsShown)) sb.AppendLine($"[show] {s.name} scrolled {(1 - s.verticalNormalizedPosition) * 100:0} %");

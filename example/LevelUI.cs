@@ -17,6 +17,8 @@ namespace Example
             root.Add<Canvas>();
             root.Add<UIContainer>();
             var ui = root.Add<LevelUIController>();
+            // While no menu is open the UI takes no navigation, submit or cancel: those keys steer the knights.
+            root.Add<DisableUIInputOnCondition>("Disable", ConfigurableInputModule.MaskBits.Buttons, "Condition", root.Add<LevelUIMenuClosedCondition>());
 
             Text("LevelName", root.transform, "", 340);
             Text("SceneName", root.transform, "", 320);

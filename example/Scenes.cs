@@ -210,6 +210,7 @@ namespace Example
             ControlHelp.Build(canvas.transform);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             var backButton = Button("Back", canvas.transform, -250, back.OnPopScene);
+            Set(backButton.GetComponent<UISelectable>(), "SoundOnPressed", Assets.UIPressSound);
             Window(canvas, backButton.gameObject, scene);
         }
 

@@ -159,6 +159,7 @@ namespace UnityEngine
         }
         public Vector2 anchorMin { get { return aMin; } set { var ap = anchoredPosition; aMin = value; anchoredPosition = ap; } }
         public Vector2 anchorMax { get { return aMax; } set { var ap = anchoredPosition; aMax = value; anchoredPosition = ap; } }
+        public Vector2 pivot { get { return piv; } set { var ap = anchoredPosition; piv = value; anchoredPosition = ap; } }
 
         public Rect rect
         {
