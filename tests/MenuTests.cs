@@ -122,7 +122,7 @@ public class MenuTests
         Assert.True(scroll.verticalNormalizedPosition < auto - 0.03f);
         string back = play.Run("click Back");
         Assert.Contains("[scene] - Credits", back);
-        Assert.Contains("[selected] Play", back);
+        Assert.Contains("[selected] Credits", back);
     }
 
     [Fact]

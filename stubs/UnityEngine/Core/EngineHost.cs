@@ -23,8 +23,8 @@ namespace UnityEngine
             Time.BeginFrame(Math.Max(0f, deltaTime));
             Input.BeginFrame();
             try { FrameStarting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
-            SceneManager.ProcessPending();
             Engine.RunFrame();
+            SceneManager.ProcessPending();
         }
 
         public static void Reset()
