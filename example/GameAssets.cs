@@ -24,6 +24,7 @@ namespace Example
         public readonly GameplayTag Knight, Lady, Pig, NoBridge;
         public readonly CharacterMoveConfig MoveConfig;
         public readonly CharacterSounds KnightSounds;
+        public readonly CharacterIdleAnimationParams KnightIdle;
         public readonly CharacterMaterials RedKnight, BlueKnight, MetalKnight;
         public readonly Dictionary<string, LevelMetadata> Metadata = new Dictionary<string, LevelMetadata>();
 
@@ -68,6 +69,8 @@ namespace Example
                 "_IdleAnimationSound", Snd("idle_hum"), "MudStepSound", MudStep, "StoneStepSound", Step, "ScaffoldStepSound", Snd("step_wood"),
                 "KnightsHeadStepSound", Snd("step_helmet"), "CapeOnMudStepSound", Snd("step_cape_mud"), "CapeOnStoneStepSound", Snd("step_cape"),
                 "CapeOnScaffoldStepSound", Snd("step_cape_wood"), "CapeOnKnightsHeadStepSound", Snd("step_cape_helmet"));
+            KnightIdle = Asset<CharacterIdleAnimationParams>("KnightIdleAnimationParams", "_MinIdleAnimationInterval", 6f, "_MaxIdleAnimationInterval", 10f,
+                "_MinIdleAnimationStartDelay", 3f, "_MaxIdleAnimationStartDelay", 6f);
             RedKnight = Asset<CharacterMaterials>("RedKnight", "_CapeMaterial", Mat("KnightCape"), "_CapeColor", Color.red, "_HelmetMaterial", Mat("KnightMetal"), "_CharacterSortKey", 0);
             BlueKnight = Asset<CharacterMaterials>("BlueKnight", "_CapeMaterial", Mat("KnightCape"), "_CapeColor", Color.blue, "_HelmetMaterial", Mat("KnightMetal"), "_CharacterSortKey", 1);
             MetalKnight = Asset<CharacterMaterials>("MetalKnight", "_CapeMaterial", Mat("KnightCape"), "_CapeColor", Color.gray, "_HelmetMaterial", Mat("KnightMetal"),

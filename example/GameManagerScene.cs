@@ -45,7 +45,7 @@ namespace Example
 
             var music = Obj("MusicPlayer");
             var tracks = new List<Sound>();
-            foreach (var id in new[] { "titlescreen", "levelselect", "inlevel_1", "inlevel_2" })
+            foreach (var id in new[] { "titlescreen", "intro", "levelselect", "inlevel_1", "inlevel_2" })
             {
                 var s = new Sound { Name = id };
                 SerializerDefaults(s, 0);

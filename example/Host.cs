@@ -30,6 +30,7 @@ namespace Example
         bool SelectionChanged;
         string LastLevelReport = "", LastMapReport = "";
         int QuietFrames;
+        readonly MusicReport Music = new MusicReport();
 
         public Host(TextWriter output)
         {
@@ -54,6 +55,7 @@ namespace Example
         public void Frame()
         {
             EngineHost.Step(FrameTime);
+            Music.Frame(Out);
             QuietFrames++;
         }
 

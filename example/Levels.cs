@@ -200,7 +200,7 @@ namespace Example
                 var animator = go.Add<Animator>();
                 var ch = go.Add<Character>("_MoveConfig", A.MoveConfig, "_PlayerControlEnabled", true, "_CharacterId", name,
                     "_CharacterMaterials", material == 0 ? A.RedKnight : material == 1 ? A.BlueKnight : A.MetalKnight,
-                    "AudioPlayer", audio, "Sounds", A.KnightSounds, "CharacterAnimator", animator,
+                    "AudioPlayer", audio, "Sounds", A.KnightSounds, "IdleAnimationParams", A.KnightIdle, "CharacterAnimator", animator,
                     "_GameplayTags", new[] { A.Knight }, "_HasVerticalLayer", true, "_SupportsTileAbove", true, "_IsObstacle", true,
                     "_LocalCoordinatesSize", new Vector3Int(0, 2, 0), "_GridBoxAlignment", Vector3Int.one);
                 go.Add<DontMoveToUnsupportedTile>();

@@ -153,6 +153,8 @@ namespace Example
             Text("Heading", canvas.transform, "Options", 300);
             var sfx = Slider("SFXVolume", canvas.transform, 200, options.SetSFXVolume);
             var music = Slider("MusicVolume", canvas.transform, 150, options.SetMusicVolume);
+            sfx.gameObject.Add<PlaySoundOnSliderRelease>("Sound", Assets.UIPressSound);
+            music.gameObject.Add<PlaySoundOnSliderRelease>("Sound", Assets.UIPressSound);
             Button("Gameplay", canvas.transform, 100, options.OnOpenGameplayMenu);
             Button("Graphics", canvas.transform, 50, options.OnOpenGraphicsMenu);
             var layout = Button("KeyboardLayout", canvas.transform, 0, options.OnToggleKeyboardLayout, "");
@@ -241,6 +243,7 @@ namespace Example
             var canvas = Canvas("IntroCanvas");
             Text("Story", canvas.transform, "Four knights, one muddy kingdom, and capes that must stay clean.", 200);
             var go = canvas.Add<GoToSceneController>();
+            canvas.Add<PlayMusicOnEnable>("MusicName", "intro");
             var cont = Button("Continue", canvas.transform, 0, go.GoToTutorial);
             Window(canvas, cont.gameObject, scene);
             canvas.Add<AutoTestActorPressButton>("Button", cont);

@@ -131,7 +131,7 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixerSnapshot(AudioMixer mixer, string name) { this.name = name; }
+        public AudioMixerSnapshot(AudioMixer mixer, string name) { audioMixer = mixer; this.name = name; }
         public AudioMixer audioMixer { get; }
 
         public void TransitionTo(float timeToReach)
