@@ -32,6 +32,7 @@ namespace Example
         string LastLevelReport = "", LastMapReport = "";
         int QuietFrames;
         ControllerType Device;
+        readonly MusicReport Music = new MusicReport();
 
         public Host(TextWriter output)
         {
@@ -56,6 +57,7 @@ namespace Example
         public void Frame()
         {
             EngineHost.Step(FrameTime);
+            Music.Frame(Out);
             QuietFrames++;
         }
 
