@@ -30,6 +30,7 @@ namespace Example
         bool SelectionChanged;
         string LastLevelReport = "", LastMapReport = "";
         int QuietFrames;
+        readonly LookReport Look = new LookReport();
 
         public Host(TextWriter output)
         {
@@ -255,6 +256,7 @@ namespace Example
             var level = LevelReport();
             if (level != LastLevelReport && level != "") Out.Write(level);
             LastLevelReport = level;
+            Look.Report(Out);
             Out.Flush();
         }
 

@@ -140,6 +140,7 @@ namespace Example
             b.Ground(def.Map);
             def.Objects(b);
             DeveloperParts(root.transform);
+            b.Look();
         }
 
         public sealed partial class Builder
@@ -187,7 +188,7 @@ namespace Example
                     }
                     rows.Add(row);
                 }
-                var go = Place("Ground", -0.5f, -0.5f);
+                var go = Place("GroundTiles", -0.5f, -0.5f);
                 go.Add<Ground>();
                 go.Add<AutoTileGrid3Plane>("_Config", GroundConfig, "_LocalCoordinatesSize", new Vector3Int(Cols * 2, 0, Rows * 2),
                     "_GridBoxAlignment", Vector3Int.one, "TileCornerIdRows", rows);

@@ -65,5 +65,8 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) { var p = Find(id, AnimatorControllerParameterType.Int); if (p != null) p.I = value; }
+
+        // Host/test view: a float or int parameter's value (0 when not declared).
+        public float HostValue(string name) => byHash.TryGetValue(StringToHash(name), out var p) ? (p.Info.type == AnimatorControllerParameterType.Int ? p.I : p.F) : 0f;
     }
 }

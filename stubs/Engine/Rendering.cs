@@ -51,6 +51,9 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => props[name] = value;
         public void SetVector(string name, Vector4 value) => props[name] = value;
         public void SetMatrix(string name, Matrix4x4 value) => props[name] = value;
+
+        // Host/test view: the value last set under the name (null when none was).
+        public object HostValue(string name) => props.TryGetValue(name, out var v) ? v : null;
     }
 
     public class MaterialPropertyBlock
@@ -63,40 +66,44 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] shared = new Material[0];
-        bool instanced;
+        // The copies this renderer made for itself (see material), as Unity keeps track of them.
+        readonly HashSet<Material> own = new HashSet<Material>();
         readonly Dictionary<string, object> block = new Dictionary<string, object>();
 
         public Material sharedMaterial
         {
             get => shared.Length > 0 ? shared[0] : null;
-            set { if (shared.Length == 0) shared = new Material[1]; shared[0] = value; instanced = false; }
+            set { if (shared.Length == 0) shared = new Material[1]; shared[0] = value; }
         }
 
         public Material[] sharedMaterials
         {
             get => (Material[])shared.Clone();
-            set { shared = value != null ? (Material[])value.Clone() : new Material[0]; instanced = false; }
+            set { shared = value != null ? (Material[])value.Clone() : new Material[0]; }
         }
 
-        // As Unity: the first get makes instance copies ("<name> (Instance)") used by this renderer only.
+        // As Unity: a get copies each material that is not yet this renderer's own ("<name> (Instance)")
+        // and uses the copies from then on; a material assigned here is copied on the next get.
         public Material material
         {
             get { Instance(); return sharedMaterial; }
-            set { sharedMaterial = value; instanced = true; }
+            set { sharedMaterial = value; }
         }
 
         public Material[] materials
         {
             get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; instanced = true; }
+            set { sharedMaterials = value; }
         }
 
         void Instance()
         {
-            if (instanced) return;
-            instanced = true;
             for (int i = 0; i < shared.Length; i++)
-                if (shared[i] != null) shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
+            {
+                if (shared[i] == null || own.Contains(shared[i])) continue;
+                shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
+                own.Add(shared[i]);
+            }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -104,6 +111,9 @@ namespace UnityEngine
             block.Clear();
             if (properties != null) foreach (var kv in properties.props) block[kv.Key] = kv.Value;
         }
+
+        // Host/test view: the value the property block last set under the name (null when none).
+        public object HostBlockValue(string name) => block.TryGetValue(name, out var v) ? v : null;
     }
 
     public class MeshRenderer : Renderer { }

@@ -42,7 +42,7 @@ namespace UnityEngine
 
     internal sealed class Messages
     {
-        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy;
+        public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy;
     }
 
     internal static class Engine
@@ -66,6 +66,7 @@ namespace UnityEngine
             foreach (var so in scriptables) so.isDestroyed = true;
             objects.Clear(); behaviours.Clear(); scriptables.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             suspend = 0;
+            fixedTime = 0;
         }
 
         internal static SceneData TargetScene() { return SceneManager.building ?? SceneManager.ActiveOrDefault(); }
@@ -78,7 +79,7 @@ namespace UnityEngine
                 m = new Messages
                 {
                     Awake = Find(type, "Awake"), OnEnable = Find(type, "OnEnable"), Start = Find(type, "Start"),
-                    Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"),
+                    FixedUpdate = Find(type, "FixedUpdate"), Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"),
                     OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
                 };
                 return messageCache[type] = m;
@@ -298,11 +299,17 @@ namespace UnityEngine
         // ---- frame ----
         static bool Running(Behaviour b) { return !b.isDestroyed && b.onEnabled && b.gameObjectRef != null && !b.gameObjectRef.destroying; }
 
+        // Game time not yet covered by fixed steps: FixedUpdate runs once per fixedDeltaTime of it.
+        static double fixedTime;
+
         internal static void RunFrame()
         {
             var snapshot = behaviours.ToArray();
             foreach (var b in snapshot)
                 if (!b.started && Running(b)) { b.started = true; Call(b, M(b.GetType()).Start); }
+            for (fixedTime += Time.deltaTime; Time.fixedDeltaTime > 0 && fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime)
+                foreach (var b in snapshot)
+                    if (b.started && Running(b)) Call(b, M(b.GetType()).FixedUpdate);
             foreach (var b in snapshot)
                 if (b.started && Running(b)) Call(b, M(b.GetType()).Update);
             RunCoroutines(false);
