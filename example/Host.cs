@@ -33,6 +33,7 @@ namespace Example
         int QuietFrames;
         ControllerType Device;
         readonly MusicReport Music = new MusicReport();
+        readonly LookReport Look = new LookReport();
 
         public Host(TextWriter output)
         {
@@ -267,6 +268,7 @@ namespace Example
             var level = LevelReport();
             if (level != LastLevelReport && level != "") Out.Write(level);
             LastLevelReport = level;
+            Look.Report(Out);
             Out.Flush();
         }
 
