@@ -106,6 +106,7 @@ namespace Example
                 case "left": Stick("MoveHorizontal", "UIHorizontal", -1); break;
                 case "right": Stick("MoveHorizontal", "UIHorizontal", 1); break;
                 case "press": Press(parts.Length > 1 ? parts[1] : "UISubmit"); break;
+                case "axis": Axis(parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 1, parts.Length > 3 ? float.Parse(parts[3], CultureInfo.InvariantCulture) : 0.1f); break;
                 case "click": Click(arg); break;
                 case "set": SetValue(parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : ""); break;
                 case "mouse": MouseClick(arg); break;
@@ -113,7 +114,7 @@ namespace Example
                 case "wait": Wait(float.Parse(arg ?? "1", CultureInfo.InvariantCulture)); Report(); return !Quit;
                 case "show": Show(); return true;
                 case "quit": case "exit": return false;
-                default: Out.WriteLine("[?] commands: up down left right, press <action>, click <name>, set <name> <value>, mouse <object>, key <KeyCode> [modifiers], wait <s>, show, quit"); return true;
+                default: Out.WriteLine("[?] commands: up down left right, press <action>, axis <action> <value> [seconds], click <name>, set <name> <value>, mouse <object>, key <KeyCode> [modifiers], wait <s>, show, quit"); return true;
             }
             Settle();
             Report();
@@ -135,6 +136,15 @@ namespace Example
             Player.HostSetButton(action, true);
             Frame();
             Player.HostSetButton(action, false);
+        }
+
+        /// <summary>An axis action (e.g. the camera stick) held at a value for a while, then let go.</summary>
+        void Axis(string action, float value, float seconds)
+        {
+            if (ReInput.mapping.GetAction(action) == null) Out.WriteLine("[?] no action " + action);
+            Player.HostSetAxis(action, value);
+            Wait(seconds);
+            Player.HostSetAxis(action, 0);
         }
 
         static GameObject FindShown(string name)
@@ -255,7 +265,18 @@ namespace Example
             var level = LevelReport();
             if (level != LastLevelReport && level != "") Out.Write(level);
             LastLevelReport = level;
+            ReportCameraAndTimeline();
             Out.Flush();
+        }
+
+        HashSet<string> LastCameraAndTimeline = new HashSet<string>();
+
+        /// <summary>The camera's and timelines' lines that changed since the last report.</summary>
+        void ReportCameraAndTimeline()
+        {
+            var lines = CameraAndTimelineView.Lines();
+            foreach (var l in lines.Where(l => !LastCameraAndTimeline.Contains(l))) Out.WriteLine(l);
+            LastCameraAndTimeline = new HashSet<string>(lines);
         }
 
         readonly Dictionary<Component, string> Values = new Dictionary<Component, string>();

@@ -83,6 +83,7 @@ namespace Example
                     director = Obj("Celebration", Root).Add<PlayableDirector>();
                     director.playableAsset = timeline;
                     director.SetGenericBinding(track, fireworks);
+                    CelebrationTracks(timeline, director);
                 }
                 Set(goal, "CelebrationDirector", director);
                 return goal;
@@ -156,6 +157,7 @@ namespace Example
             b.Seasonal("Parasol", 1, 3, winter, day);
             b.Seasonal("Blossoms", 1, 0, spring);
             Obj("Seasons", b.RootTransform).Add<SeasonalObjectEnabler>("EnabledSeason", winter, "EnabledTimeOfDay", night);
+            FarAwayViewParts(b);
         }
 
         /// <summary>"Clockwork": nobody takes orders; four knights walk by their own rules, one of them to the goal.</summary>

@@ -140,6 +140,7 @@ namespace Example
             b.Ground(def.Map);
             def.Objects(b);
             DeveloperParts(root.transform);
+            CameraParts(root.transform);
         }
 
         public sealed partial class Builder

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Playables (PlayableDirector, playables, graphs, exposed references): a small graph the director evaluates each frame.
+// Stand-in for Unity's UnityEngine.Playables (PlayableDirector, playables, graphs, exposed references, notifications): a small graph the director evaluates each frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Timeline;
@@ -91,6 +91,16 @@ namespace UnityEngine.Playables
     public struct PlayableHandle
     {
         internal PlayableNode node;
+    }
+
+    public interface INotification
+    {
+        PropertyName id { get; }
+    }
+
+    public interface INotificationReceiver
+    {
+        void OnNotify(Playable origin, INotification notification, object context);
     }
 
     public interface IPlayable
@@ -352,15 +362,34 @@ namespace UnityEngine.Playables
         void Update()
         {
             if (!built || state != PlayState.Playing) return;
+            double from = time;
             time += Time.deltaTime;
             double end = duration;
             bool atEnd = time >= end;
             if (atEnd && extrapolationMode == DirectorWrapMode.Loop && end > 0d) { time %= end; atEnd = false; }
             if (atEnd) time = end;
             Evaluate();
+            Notify(from, time);
             if (!atEnd || time < end || !built) return;
             if (extrapolationMode == DirectorWrapMode.None) Stop();
             else EndGraph();
+        }
+
+        // Markers the play head passed this frame (from, now] are sent to the receivers on the track's bound object.
+        void Notify(double from, double now)
+        {
+            if (!built) return;
+            foreach (var r in runs)
+            {
+                var bound = GetGenericBinding(r.track);
+                var go = bound is Component c ? c.gameObject : bound as GameObject;
+                if (go == null) continue;
+                foreach (var marker in r.track.GetMarkers())
+                {
+                    if (!(marker is INotification n) || marker.time <= from || marker.time > now) continue;
+                    foreach (var receiver in go.GetComponents<INotificationReceiver>()) receiver.OnNotify(r.mixer, n, null);
+                }
+            }
         }
 
         void OnEnable()

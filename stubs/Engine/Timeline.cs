@@ -1,6 +1,7 @@
-// Stand-in for Unity's UnityEngine.Timeline (TimelineAsset, tracks, clips, ActivationTrack, attributes): data the PlayableDirector stand-in plays.
+// Stand-in for Unity's UnityEngine.Timeline (TimelineAsset, tracks, clips, markers and signals, ActivationTrack, attributes): data the PlayableDirector stand-in plays.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
@@ -73,8 +74,18 @@ namespace UnityEngine.Timeline
     public abstract class TrackAsset : PlayableAsset
     {
         readonly List<TimelineClip> clips = new List<TimelineClip>();
+        readonly List<IMarker> markers = new List<IMarker>();
 
         public IEnumerable<TimelineClip> GetClips() => clips;
+        public IEnumerable<IMarker> GetMarkers() => markers;
+
+        public T CreateMarker<T>(double time) where T : ScriptableObject, IMarker
+        {
+            var marker = CreateInstance<T>();
+            marker.time = time;
+            markers.Add(marker);
+            return marker;
+        }
 
         public override double duration
         {
@@ -147,6 +158,40 @@ namespace UnityEngine.Timeline
                 else if (post == PostPlaybackState.Inactive) bound.SetActive(false);
                 else if (post == PostPlaybackState.Revert) bound.SetActive(wasActive);
             }
+        }
+    }
+
+    public interface IMarker
+    {
+        double time { get; set; }
+    }
+
+    public abstract class Marker : ScriptableObject, IMarker
+    {
+        public double time { get; set; }
+    }
+
+    public class SignalAsset : ScriptableObject { }
+
+    public class SignalEmitter : Marker, INotification
+    {
+        public SignalAsset asset { get; set; }
+        public PropertyName id => default;
+    }
+
+    // The bound receiver of a SignalTrack: each emitter passed runs the reaction kept for its signal.
+    [TrackBindingType(typeof(SignalReceiver))]
+    public class SignalTrack : TrackAsset { }
+
+    public class SignalReceiver : MonoBehaviour, INotificationReceiver
+    {
+        readonly Dictionary<SignalAsset, UnityEvent> reactions = new Dictionary<SignalAsset, UnityEvent>();
+
+        public void AddReaction(SignalAsset asset, UnityEvent reaction) => reactions[asset] = reaction;
+
+        public void OnNotify(Playable origin, INotification notification, object context)
+        {
+            if (notification is SignalEmitter e && e.asset != null && reactions.TryGetValue(e.asset, out var reaction)) reaction.Invoke();
         }
     }
 }
