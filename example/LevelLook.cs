@@ -257,11 +257,12 @@ namespace Example
             {
                 var body = ch.transform.Find("Body/Knight_Body")?.GetComponent<Renderer>();
                 var feather = ch.transform.Find("FeatherRoot");
-                if (body != null)
+                var plume = feather?.GetComponentInChildren<Renderer>(true);
+                if (body != null && plume != null)
                 {
                     var mats = body.sharedMaterials;
                     Line(ch.name + " colours", $"cape {C(mats[0].GetColor("_BaseColor"))}, helmet {C(mats[1].GetColor("_BaseColor"))}, "
-                        + $"feather {C(feather.GetComponentInChildren<Renderer>().sharedMaterial.GetColor("_BaseColor"))}");
+                        + $"feather {C(plume.sharedMaterial.GetColor("_BaseColor"))}");
                 }
                 var head = ch.GetComponent<HeadTurner>();
                 var headTransform = ch.transform.Find("Body/Head");

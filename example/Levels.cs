@@ -141,6 +141,7 @@ namespace Example
             def.Objects(b);
             DeveloperParts(root.transform);
             b.Look();
+            CameraParts(root.transform);
         }
 
         public sealed partial class Builder
