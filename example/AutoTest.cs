@@ -36,14 +36,15 @@ namespace Example
     {
         /// <summary>
         /// What a level scene keeps for its developers: the decorative settings (the glance key,
-        /// with the level UI and selection markers left on), the camera's orbit with a second
-        /// radius to cycle to, and a head on each knight to glance with.
+        /// with the level UI and selection markers left on), the camera's orbit (closing in as it rises) with a
+        /// second radius to cycle to, and a head on each knight to glance with.
         /// </summary>
         static void DeveloperParts(UnityEngine.Transform root)
         {
             Kit.Obj("DecorativeLevelSettings", root).Add<DecorativeLevelSettings>("EnableDeveloperControls", Scenes.DeveloperControls, "InLevelUIEnabled", true, "SelectedIndicatorEnabled", true);
             var rig = root.Find("CameraRig");
-            rig.Find("Main Camera").gameObject.Add<CameraController>("_focus", rig.gameObject, "ToggleableRadius", new System.Collections.Generic.List<float> { 10 });
+            rig.Find("Main Camera").gameObject.Add<CameraController>("_focus", rig.gameObject, "ToggleableRadius", new System.Collections.Generic.List<float> { 10 },
+                "radiusMultiplierFromHeight", new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(-1, 1.4f), new UnityEngine.Keyframe(0, 1), new UnityEngine.Keyframe(1, 0.6f)));
             var config = Kit.Asset<HeadTurnerConfig>("KnightHead", "_GlanceIn", UnityEngine.AnimationCurve.Linear(0, 0, 1, 1),
                 "_GlanceOut", UnityEngine.AnimationCurve.Linear(0, 0, 1, 1));
             foreach (var ch in root.GetComponentsInChildren<Character>(true))

@@ -15,11 +15,19 @@ public class CameraAndTimelineTests
     Transform Find(string path) => Level.transform.Find(path);
 
     [Fact]
-    public void TheCameraStickTurnsTheOrbitWhichThenEasesBackToTheNearestCardinalSector()
+    public void TheCameraStickTurnsAndRaisesTheOrbitWhichThenEasesBackToTheNearestCardinalSector()
     {
         Assert.Contains("[camera] Main Camera at (4, 6, -2): orbit 270°, radius 5, height 0", Play.OpenLevel("Level2-3"));
         Assert.Matches(@"orbit 30[1-9]°", Play.Run("axis CameraHorizontal 1 0.6"));
         Assert.Contains("orbit 300°, radius 5, height 0", Play.Run("wait 3"));
+
+        // Raised, the orbit closes in (the radius curve), and settles back down.
+        var cam = Camera.main.transform;
+        float Across() => new Vector2(cam.position.x - cam.parent.position.x, cam.position.z - cam.parent.position.z).magnitude;
+        Assert.Equal(5f, Across(), 2);
+        Assert.Contains("height 0.3", Play.Run("axis CameraVertical 1 0.5"));
+        Assert.InRange(Across(), 4f, 4.9f);
+        Assert.Contains("radius 5, height 0,", Play.Run("wait 3"));
     }
 
     [Fact]

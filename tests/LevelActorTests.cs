@@ -119,7 +119,7 @@ public class LevelActorTests
         Assert.Contains("[text] Feedback3: ***", won);
         Assert.Contains("[level] WIN", won);
         Assert.True(UnlockManager.IsUnlocked(Scenes.Assets.L23));
-        Assert.True(System.IO.Directory.EnumerateFiles(Play.DataFolder, "*", System.IO.SearchOption.AllDirectories).Any(f => System.IO.File.ReadAllText(f).Length > 0));
+        Assert.Contains(System.IO.Directory.EnumerateFiles(Play.DataFolder, "*", System.IO.SearchOption.AllDirectories), f => System.IO.File.ReadAllText(f).Length > 0);
         Assert.Contains("Level2-3: complete", Play.Run("click Feedback3"));
     }
 
