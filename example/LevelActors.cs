@@ -160,7 +160,10 @@ namespace Example
             FarAwayViewParts(b);
         }
 
-        /// <summary>"Clockwork": nobody takes orders; four knights walk by their own rules, one of them to the goal.</summary>
+        /// <summary>
+        /// "Clockwork": nobody takes orders; four knights walk by their own rules, one of them to the
+        /// goal. Its end screen is its own.
+        /// </summary>
         static void Clockwork(Builder b)
         {
             b.AI(b.Knight("Walker", 0, 0, 'N', music: true), Builder.MoveList(false, (Move.Up, 1), (Move.Wait, 2), (Move.GlanceAtCamera, 1),
@@ -169,6 +172,16 @@ namespace Example
             b.AI(b.Knight("Pacer", 6, 0, 'N', material: 1), Asset<PaceBackAndForthBehaviour>("PaceBackAndForth"), goalTag: false);
             b.AI(b.Knight("Turner", 8, 0, 'N', material: 1), Asset<TurnWhenHitObstacle>("TurnWhenHitObstacle", "SwitchPreferredDirectionOnUTurn", true), goalTag: false);
             b.Goal(2, 3);
+
+            // The level's own end screen: no button, so it plays the level-end sound and leaves by itself.
+            var end = Obj("ClockworkEnd", b.RootTransform, ui: true, active: false);
+            end.Add<Canvas>();
+            Text("ClockworkEndText", end.transform, "The clockwork winds down.");
+            Window(end, null);
+            var rect = end.GetComponent<RectTransform>();
+            rect.anchorMin = new Vector2(0, -1);
+            rect.anchorMax = new Vector2(1, 0);
+            Set(b.RootTransform.GetComponent<Level>(), "_OverrideLevelEndUI", Eased(end, dirY: -1));
         }
 
         /// <summary>

@@ -138,6 +138,16 @@ public class LevelActorTests
     }
 
     [Fact]
+    public void AnEndScreenWithoutAButtonPlaysTheLevelEndSoundAndLeavesByItself()
+    {
+        var shown = Open("Level2-4") + Play.Run("wait 5");
+        Assert.Contains("[text] ClockworkEndText: The clockwork winds down.", shown);
+        Assert.Contains("[audio] GameManager: level_end", AudioSource.HostLog);
+        shown = Play.Run("wait 3");
+        Assert.Contains("[scene] - Level2-4", shown);
+    }
+
+    [Fact]
     public void AMoveListKeepsItsPlaceBetweenTurns()
     {
         Open("Level2-4");
