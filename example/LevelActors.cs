@@ -166,8 +166,14 @@ namespace Example
         /// </summary>
         static void Clockwork(Builder b)
         {
-            b.AI(b.Knight("Walker", 0, 0, 'N', music: true), Builder.MoveList(false, (Move.Up, 1), (Move.Wait, 2), (Move.GlanceAtCamera, 1),
+            var walker = b.AI(b.Knight("Walker", 0, 0, 'N', music: true), Builder.MoveList(false, (Move.Up, 1), (Move.Wait, 2), (Move.GlanceAtCamera, 1),
                 (Move.SetTrigger, 1), (Move.Forward, 1), (Move.TurnRight, 1), (Move.Forward, 1), (Move.TurnLeft, 1)));
+            // The walker's trigger move rings the bell: a sign fades in.
+            var signs = Obj("Signs", b.RootTransform, ui: true);
+            signs.Add<Canvas>();
+            var bell = Text("BellSign", signs.transform, "Ding! The bell rings.");
+            bell.gameObject.SetActive(false);
+            signs.Add<SetActiveOnCharacterTrigger>("Target", bell.gameObject, "TriggeringCharacter", walker, "FadeInGraphic", true);
             b.AI(b.Knight("Marcher", 4, 0, 'N', material: 1), Asset<MoveTowardsFacingBehaviour>("MoveForward"), goalTag: false);
             b.AI(b.Knight("Pacer", 6, 0, 'N', material: 1), Asset<PaceBackAndForthBehaviour>("PaceBackAndForth"), goalTag: false);
             b.AI(b.Knight("Turner", 8, 0, 'N', material: 1), Asset<TurnWhenHitObstacle>("TurnWhenHitObstacle", "SwitchPreferredDirectionOnUTurn", true), goalTag: false);

@@ -134,7 +134,8 @@ public class LevelActorTests
         Assert.Equal((4, 3), At("Marcher")); // forward until blocked, then stays
         Assert.Matches(@"Pacer at \(6,\d\) facing S \[AI\]", shown);  // back the other way at the end
         Assert.Matches(@"Turner at \(8,\d\) facing S \[AI\]", shown); // a U-turn when ahead and right are blocked
-        Assert.True(Ch("Walker").TriggerSet);
+        Assert.Contains("[text] BellSign: Ding! The bell rings.", shown); // the trigger move, handled once
+        Assert.False(Ch("Walker").TriggerSet);
     }
 
     [Fact]
