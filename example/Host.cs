@@ -370,7 +370,28 @@ namespace Example
                 bool locked = visual != null && visual.Find("Locked") is Transform l && l.gameObject.activeInHierarchy;
                 bool done = visual != null && visual.Find("Complete") is Transform d && d.gameObject.activeInHierarchy;
                 var count = node.transform.Find("GateCount")?.GetComponent<TMP_Text>()?.text;
-                sb.AppendLine($"[map] {node.name}: {(done ? "complete" : locked ? "locked" : "open")}{(count != null ? " (" + count + ")" : "")}");
+                sb.AppendLine($"[map] {node.name}: {(done ? "complete" : locked ? "locked" : "open")}{(count != null ? " (" + count + ")" : "")}{MapDecorAndPaths(node)}");
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// A node's kind when it isn't normal with the decorations it switched on, and each dotted
+        /// path drawn to it: the node at its far end and its number of dots.
+        /// </summary>
+        static string MapDecorAndPaths(LevelSelectNode node)
+        {
+            var sb = new StringBuilder();
+            if (node.GetComponent<LevelSelectButtonVisual>() is LevelSelectButtonVisual v && v.Type != LevelSelectButtonVisual.LevelType.Normal)
+            {
+                var decor = new[] { "ActivateForMetalCapeLevel", "ActivateForExtraLevel", "ActivateForGameEnd" }.SelectMany(f => (List<GameObject>)Kit.Get(v, f));
+                sb.Append($", {v.Type} ({string.Join(", ", decor.Where(d => d.activeInHierarchy).Select(d => d.name).DefaultIfEmpty("no decoration"))})");
+            }
+            foreach (var path in node.GetComponentsInChildren<DottedPath>())
+            {
+                var dots = path.transform.Cast<Transform>().Where(d => d.gameObject.activeInHierarchy).ToList();
+                var from = dots.Count == 0 ? null : node.UnlockedBy.OrderBy(u => Vector3.Distance(u.transform.position, dots[0].position)).FirstOrDefault();
+                sb.Append($", path from {from?.name ?? "?"} ({dots.Count} dots)");
             }
             return sb.ToString();
         }

@@ -18,6 +18,7 @@ namespace Example
             var a = Assets;
             var scene = SceneRoot("LevelSelectScene", SceneInStack.SceneTypeType.Menu, setActive: true);
             var root = Obj("LevelSelect", ui: true);
+            MapConnection = ConnectionPrefab();
             root.Add<Canvas>();
             var cover = Fader("BackgroundCover", root.transform);
 
@@ -34,6 +35,7 @@ namespace Example
 
             var l21 = LevelNode(w2, "Level2-1", 2, 1, "Drawbridges", a.L21, 0, gate);
             var l22 = LevelNode(w2, "Level2-2", 2, 2, "Capes", a.L22, 1, l21);
+            Set(l22.GetComponent<LevelSelectButtonVisual>(), "_Type", LevelSelectButtonVisual.LevelType.SpecialMetalCape);
             var l23 = LevelNode(w2, "Level2-3", 2, 3, "Far away", a.L23, 2, l21);
             LevelNode(w2, "Level2-4", 2, 4, "Clockwork", a.L24, 5, l21);
             LevelNode(w2, "Level2-5", 2, 5, "Dead end", a.L25, 6, l21);
@@ -83,7 +85,8 @@ namespace Example
                 "BackgroundColoredImages", new[] { thumb }, "ActiveWhenUnlocked", open, "ActiveWhenLocked", locked,
                 "GoalsCompleteGraphic", complete,
                 "VisualParent", visual, "Thumbnail", thumb, "UnlockSound", Assets.NodeUnlockSound,
-                "AudioPlayer", go.Add<AudioSourcePlayer>(), "LockedThumbnailColor", Color.gray);
+                "AudioPlayer", go.Add<AudioSourcePlayer>(), "LockedThumbnailColor", Color.gray, "ConnectionPrefab", MapConnection);
+            ButtonVisual(node, LevelSelectButtonVisual.LevelType.Normal);
             return node;
         }
 
