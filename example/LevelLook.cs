@@ -16,7 +16,7 @@ namespace Example
             /// <summary>
             /// The level's look, as the scene and its prefabs hold it: the ground tile sets, water,
             /// environment and render settings, decorations, the silhouette camera, and each
-            /// knight's body, feather, idle animations and cape cloth.
+            /// knight's body, feather and cape cloth.
             /// </summary>
             public void Look()
             {
@@ -147,8 +147,8 @@ namespace Example
 
             /// <summary>
             /// A knight as its prefab dresses it: body and feather renderers with the placeholder
-            /// materials its CharacterMaterials swap, a feather root following the head, the idle
-            /// animation parameters, and waving cape cloth.
+            /// materials its CharacterMaterials swap, a feather root following the head, and waving
+            /// cape cloth.
             /// </summary>
             void Dress(Character ch)
             {
@@ -170,9 +170,6 @@ namespace Example
                     Set(head, "PhysicsRootRelativeTo", ch.transform);
                     ch.gameObject.Add<FeatherController>("CharacterRoot", ch.transform, "HeadTurner", head, "PhysicsRoot", feather.transform);
                 }
-
-                ch.CharacterAnimator.AddParameter("Idle", AnimatorControllerParameterType.Int);
-                ch.CharacterAnimator.AddParameter("RandomIdleTrigger", AnimatorControllerParameterType.Trigger);
 
                 if (ch.GetComponent<Caped>() is Caped caped && Get(caped, "CapePrefab") is GameObject cape
                     && cape.GetComponent<ClothCapeTile>() != null && cape.GetComponent<VeilAnimationController>() == null)

@@ -200,10 +200,12 @@ namespace Example
                 var go = Place(name, col, row, 0, facing);
                 var audio = go.Add<AudioSourcePlayer>();
                 var animator = go.Add<Animator>();
-                foreach (var trigger in new[] { "Hop", "Refuse", "RefuseDirty", "LoseBalanceForward", "LoseBalanceSideways" })
+                // The knight's animator controller: the move config's triggers and the idle variants.
+                foreach (var trigger in new[] { "Hop", "Refuse", "RefuseDirty", "LoseBalanceForward", "LoseBalanceSideways", "RandomIdleTrigger" })
                 {
                     animator.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
                 }
+                animator.AddParameter("Idle", AnimatorControllerParameterType.Int);
                 var ch = go.Add<Character>("_MoveConfig", A.MoveConfig, "_PlayerControlEnabled", true, "_CharacterId", name,
                     "_CharacterMaterials", material == 0 ? A.RedKnight : material == 1 ? A.BlueKnight : A.MetalKnight,
                     "AudioPlayer", audio, "Sounds", A.KnightSounds, "IdleAnimationParams", A.KnightIdle, "CharacterAnimator", animator,
