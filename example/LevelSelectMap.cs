@@ -7,9 +7,6 @@ namespace Example
 {
     public static partial class Scenes
     {
-        /// <summary>The level select's connection prefab while its scene is built.</summary>
-        static DottedPath MapConnection;
-
         /// <summary>
         /// The map's connection prefab: a dotted path of blank dots, one every 10 units, each at
         /// half size. Nodes spawn a copy from each node that unlocks them.

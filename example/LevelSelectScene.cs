@@ -18,7 +18,6 @@ namespace Example
             var a = Assets;
             var scene = SceneRoot("LevelSelectScene", SceneInStack.SceneTypeType.Menu, setActive: true);
             var root = Obj("LevelSelect", ui: true);
-            MapConnection = ConnectionPrefab();
             root.Add<Canvas>();
             var cover = Fader("BackgroundCover", root.transform);
 
@@ -35,13 +34,20 @@ namespace Example
 
             var l21 = LevelNode(w2, "Level2-1", 2, 1, "Drawbridges", a.L21, 0, gate);
             var l22 = LevelNode(w2, "Level2-2", 2, 2, "Capes", a.L22, 1, l21);
-            Set(l22.GetComponent<LevelSelectButtonVisual>(), "_Type", LevelSelectButtonVisual.LevelType.SpecialMetalCape);
             var l23 = LevelNode(w2, "Level2-3", 2, 3, "Far away", a.L23, 2, l21);
             LevelNode(w2, "Level2-4", 2, 4, "Clockwork", a.L24, 5, l21);
             LevelNode(w2, "Level2-5", 2, 5, "Dead end", a.L25, 6, l21);
             var and = Node<LevelSelectAndNode>(w2, "World2Done", 3, 0, a.World2Done, l21, l22, l23);
             var end = Node<LevelSelectAndNode>(w2, "GameEnd", 4, 0, a.GameComplete);
             Set(end, "_AdditionalUnlockConditions", new UnlockConditionBase[] { a.AllWorldsDone });
+
+            // Every node holds the map's path prefab and a button visual; Level2-2 is the metal-cape kind.
+            var connection = ConnectionPrefab();
+            foreach (var node in root.GetComponentsInChildren<LevelSelectNode>(true))
+            {
+                Set(node, "ConnectionPrefab", connection);
+                ButtonVisual(node, node == l22 ? LevelSelectButtonVisual.LevelType.SpecialMetalCape : LevelSelectButtonVisual.LevelType.Normal);
+            }
 
             var bar = Obj("WorldButtons", root.transform, ui: true).At(0, -300);
             var b1 = WorldButton(bar.transform, "World1Button", -100);
@@ -85,8 +91,7 @@ namespace Example
                 "BackgroundColoredImages", new[] { thumb }, "ActiveWhenUnlocked", open, "ActiveWhenLocked", locked,
                 "GoalsCompleteGraphic", complete,
                 "VisualParent", visual, "Thumbnail", thumb, "UnlockSound", Assets.NodeUnlockSound,
-                "AudioPlayer", go.Add<AudioSourcePlayer>(), "LockedThumbnailColor", Color.gray, "ConnectionPrefab", MapConnection);
-            ButtonVisual(node, LevelSelectButtonVisual.LevelType.Normal);
+                "AudioPlayer", go.Add<AudioSourcePlayer>(), "LockedThumbnailColor", Color.gray);
             return node;
         }
 
