@@ -123,6 +123,16 @@ public class LevelActorTests
         Assert.Contains("Level2-3: complete", Play.Run("click Feedback3"));
     }
 
+    [Fact]
+    public void AGoalSteppedOffIsNoLongerReachedWhenTheEndSignalSendsTheKnightsAway()
+    {
+        Open("Level2-3");
+        Play.Run("press NextCharacter", "up", "up", "press NextCharacter", "down", "down", "up"); // the Hermit on the island goal and off
+        var shown = Play.Run("press NextCharacter", "up", "up", "up", "press NextCharacter", "up", "wait 0.8");
+        Assert.Contains("[level] Squire gone", shown);
+        Assert.DoesNotContain("Hermit gone", shown); // he is turned into a pig later instead
+    }
+
     // ------------------------------------------------------------------ 11 AI
 
     [Fact]
@@ -159,13 +169,15 @@ public class LevelActorTests
     }
 
     [Fact]
-    public void AMirrorKnightFollowsThePlayersLastMoveTheOtherWay()
+    public void AMirrorKnightFollowsThePlayersMoveTheOtherWayInTheSameTurn()
     {
         Open("Level2-5");
         Play.Run("up");
-        Assert.Equal((2, 2), At("Echo")); // nothing before the player's first move
-        Play.Run("down");
         Assert.Equal((2, 1), At("Echo"));
+        Play.Run("down");
+        Assert.Equal((2, 2), At("Echo"));
+        Play.Run("right");
+        Assert.Equal((1, 2), At("Echo"));
     }
 
     [Fact]

@@ -217,19 +217,24 @@ public class ProgressTests
         try
         {
             var play = new Play();
-            play.Run(ToLevelSelect);
+            play.Run(ToLevelSelect.Append("wait 61").ToArray());
             play.Run(WinLevel11.Concat(new[] { "click Feedback3" }).ToArray());
             var hit = Assert.Single(GoogleUniversalAnalytics.Instance.HostHits);
             Assert.Equal("Level1-1", hit.ScreenName);
             Assert.Equal(3, hit.CustomMetrics[1]);
+            Assert.InRange(hit.CustomMetrics[4], 1, 10); // seconds in the level, not since the game started
             Assert.Contains("cid=" + PlayerPrefs.GetString("GoogleUniversalAnalytics_clientID"), hit.Line);
 
-            play.Run("click PlayLevel1-3", "up", "down", "up", "down", "up", "down", "up", "down", "up", "down", "wait 61", "press Pause", "wait 1");
+            string[] tenMoves = { "click PlayLevel1-3", "up", "down", "up", "down", "up", "down", "up", "down", "up", "down" };
+            play.Run(tenMoves.Concat(new[] { "press Pause", "click ExitToLevelSelect" }).ToArray());
+            Assert.Single(GoogleUniversalAnalytics.Instance.HostHits); // under a minute in this level
+            play.Run(tenMoves.Concat(new[] { "wait 61", "press Pause", "wait 1" }).ToArray());
             play.Run("click ExitToLevelSelect");
             Assert.Equal(2, GoogleUniversalAnalytics.Instance.HostHits.Count);
             var unfinished = GoogleUniversalAnalytics.Instance.HostHits[1];
             Assert.Equal("Level1-3", unfinished.ScreenName);
             Assert.Equal(1, unfinished.CustomMetrics[6]);
+            Assert.InRange(unfinished.CustomMetrics[7], 61, 90);
         }
         finally
         {

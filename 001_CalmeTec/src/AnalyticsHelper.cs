@@ -90,7 +90,7 @@ public static class AnalyticsHelper
         GUA.addCustomMetric(1, score);
         GUA.addCustomMetric(2, level.MoveCounter);
         GUA.addCustomMetric(3, level.DistinctUndoCounter);
-        GUA.addCustomMetric(4, (long)Time.timeSinceLevelLoad);
+        GUA.addCustomMetric(4, (long)(Time.time - level.StartTime));
         GUA.addCustomMetric(5, 1L);
         GUA.sendHit();
     }
@@ -114,7 +114,7 @@ public static class AnalyticsHelper
         // Metrics 6 to 8 belong to unfinished levels; metric 8 adds moves and distinct undos into
         // one figure.
         GUA.addCustomMetric(6, 1L);
-        GUA.addCustomMetric(7, (long)Time.timeSinceLevelLoad);
+        GUA.addCustomMetric(7, (long)(Time.time - level.StartTime));
         GUA.addCustomMetric(8, level.MoveCounter + level.DistinctUndoCounter);
         GUA.sendHit();
     }

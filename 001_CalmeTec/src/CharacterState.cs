@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A new state always starts with GoalReached false; only Goal.MarkReachedInState sets it.
+/// Each turn starts with GoalReached false (Level.ComputeMoveAction clears it); only
+/// Goal.MarkReachedInState sets it, and the copies made in the rest of that turn carry it.
 /// </summary>
 public class CharacterState : LevelObjectState
 {

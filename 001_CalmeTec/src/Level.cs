@@ -226,6 +226,12 @@ public class Level : AutoTestActor
 
     public CharacterMoveAction LastSuccessfulPlayerMoveAction { get; private set; }
 
+    /// <summary>
+    /// Time.time when the level started: the scene stack loads scenes additively, so
+    /// Time.timeSinceLevelLoad doesn't restart with a level.
+    /// </summary>
+    public float StartTime { get; private set; }
+
     public List<UnlockCondition> UnlockOnAnyGoalReached => _UnlockOnAnyGoalReached;
 
     public Grid3 Grid
@@ -313,6 +319,7 @@ public class Level : AutoTestActor
     /// </summary>
     public void Start()
     {
+        StartTime = Time.time;
         LevelObjects = new List<LevelObject>(GetComponentsInChildren<LevelObject>(false));
         CameraMover = GetComponentInChildren<GameCameraMover>();
         if (CameraMover == null)
@@ -1685,6 +1692,12 @@ public class Level : AutoTestActor
         playerMoveAction = null;
         startState.Apply();
         endState = new LevelState(startState);
+        // A turn starts with no goal reached; the goals mark this turn's in its after-move stage.
+        endState.GoalReached = null;
+        foreach (var ch in AllCharacters)
+        {
+            (endState.GetStateForObject(ch) as CharacterState).GoalReached = false;
+        }
         // move all characters, in order given by AllCharacters
         var actions = new List<SequenceableAction>();
         if (playerAction)
@@ -1703,6 +1716,8 @@ public class Level : AutoTestActor
             }
 
             playerMoveAction = playerCharacter.ComputeMove(startState, endState, playerTopDownDirection, destinationCoordinates, slope, moveMidPointCoordinates, progressAtStart);
+            // set before the AI characters below, which follow this turn's player move
+            LastSuccessfulPlayerMoveAction = playerMoveAction;
             actions.Add(playerMoveAction);
             endState.Apply();
         }

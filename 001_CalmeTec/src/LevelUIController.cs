@@ -473,7 +473,7 @@ public class LevelUIController : MonoBehaviour
         
         // Reports an unfinished level only after at least 60s and at least 10 moves plus distinct
         // undos, e.g. 6 moves and 4 undos qualifies.
-        if (Time.timeSinceLevelLoad < 60 || level.MoveCounter + level.DistinctUndoCounter < 10) return;
+        if (Time.time - level.StartTime < 60 || level.MoveCounter + level.DistinctUndoCounter < 10) return;
 
         // Seriously struggled for 60s or more, surely interesting data
         AnalyticsHelper.SubmitUnfinishedLevel(level);
