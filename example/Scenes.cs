@@ -16,6 +16,7 @@ namespace Example
         public const string TitleBackground = "Assets/Scenes/TitleBackground.unity";
         public const string GameManagerScene = "Assets/Scenes/GameManager.unity";
         public const string SaveSlots = "Assets/Scenes/SaveSlots.unity";
+        public const string OptionsSaveSlots = "Assets/Scenes/OptionsSaveSlots.unity";
         public const string Options = "Assets/Scenes/Options.unity";
         public const string GameplayOptions = "Assets/Scenes/GameplayOptions.unity";
         public const string GraphicsOptions = "Assets/Scenes/GraphicsOptions.unity";
@@ -53,7 +54,8 @@ namespace Example
             Register(TitleScreen, BuildTitleScreen);
             Register(TitleBackground, () => BuildBackground("TitleBackground"));
             Register(GameManagerScene, BuildGameManager);
-            Register(SaveSlots, BuildSaveSlots);
+            Register(SaveSlots, () => BuildSaveSlots(play: true));
+            Register(OptionsSaveSlots, () => BuildSaveSlots(play: false));
             Register(Options, BuildOptions);
             Register(GameplayOptions, BuildGameplayOptions);
             Register(GraphicsOptions, BuildGraphicsOptions);
@@ -104,7 +106,8 @@ namespace Example
 
         // ------------------------------------------------------------------ save slots
 
-        static void BuildSaveSlots()
+        /// <summary>The title's slot screen plays the chosen slot; the one Options pushes only chooses it.</summary>
+        static void BuildSaveSlots(bool play)
         {
             var scene = SceneRoot("SaveSlots", SceneInStack.SceneTypeType.Menu, setActive: true);
             var canvas = Canvas("SaveSlotsCanvas");
@@ -116,7 +119,7 @@ namespace Example
             for (int i = 0; i < 3; i++)
             {
                 int slot = i;
-                var b = Button("Slot" + (i + 1), canvas.transform, 150 - i * 60, () => controller.LoadSaveSlotAndPlay(slot), "Save " + (i + 1));
+                var b = Button("Slot" + (i + 1), canvas.transform, 150 - i * 60, () => { if (play) controller.LoadSaveSlotAndPlay(slot); else controller.LoadSaveSlot(slot); }, "Save " + (i + 1));
                 slotTexts.Add(Text("Slot" + (i + 1) + "Completed", canvas.transform, "", 130 - i * 60));
                 first = first ?? b;
             }
@@ -149,7 +152,7 @@ namespace Example
         {
             var scene = SceneRoot("Options", SceneInStack.SceneTypeType.Menu);
             var canvas = Canvas("OptionsCanvas");
-            var options = canvas.Add<OptionsController>("GameplayMenuScene", GameplayOptions, "GraphicsMenuScene", GraphicsOptions, "SaveSlotsMenuScene", SaveSlots);
+            var options = canvas.Add<OptionsController>("GameplayMenuScene", GameplayOptions, "GraphicsMenuScene", GraphicsOptions, "SaveSlotsMenuScene", OptionsSaveSlots);
             Text("Heading", canvas.transform, "Options", 300);
             var sfx = Slider("SFXVolume", canvas.transform, 200, options.SetSFXVolume);
             var music = Slider("MusicVolume", canvas.transform, 150, options.SetMusicVolume);

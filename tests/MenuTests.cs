@@ -95,6 +95,15 @@ public class MenuTests
     // ------------------------------------------------------------------ into the game
 
     [Fact]
+    public void ASlotChosenFromOptionsIsUsedWithoutLeavingTheOptions()
+    {
+        var play = new Play();
+        string chosen = play.Run("click Options", "click SaveSlots", "click Slot2");
+        Assert.Contains("[text] CurrentSlot: Currently in use: Save 2", chosen);
+        Assert.DoesNotContain("Intro", chosen);
+    }
+
+    [Fact]
     public void ANewSlotGoesToTheIntroAndTutorialAndAPlayedOneToTheLevelSelect()
     {
         var play = new Play();
