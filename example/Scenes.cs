@@ -126,7 +126,7 @@ namespace Example
             Button("Delete", canvas.transform, -60, controller.ShowDeleteDialog, "Delete current save");
             var back = Obj("BackButtonBehaviour", canvas.transform).Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             Button("BackFromSlots", canvas.transform, -120, back.OnPopScene, "Back");
-            Window(canvas, first.gameObject, scene);
+            Window(canvas, first.gameObject, scene, modal: !play);
             canvas.Add<AutoTestActorPressButton>("Button", first);
 
             // The confirmation dialog: a modal window, hidden until asked for.
@@ -170,7 +170,7 @@ namespace Example
             Set(options, "MusicVolumeSlider", music);
             Set(options, "KeyboardLayoutLabel", layout.GetComponentInChildren<TMPro.TMP_Text>(true));
             Set(options, "DisableInLevel", new[] { saves.gameObject });
-            Window(canvas, sfx.gameObject, scene);
+            Window(canvas, sfx.gameObject, scene, modal: true);
         }
 
         static void BuildGameplayOptions()
@@ -185,7 +185,7 @@ namespace Example
             Button("BackFromGameplay", canvas.transform, -100, back.OnPopScene, "Back");
             Set(options, "MouseUIToggle", mouseUI);
             Set(options, "MouseMovementToggle", mouseMove);
-            Window(canvas, mouseUI.gameObject, scene);
+            Window(canvas, mouseUI.gameObject, scene, modal: true);
         }
 
         static void BuildGraphicsOptions()
@@ -202,7 +202,7 @@ namespace Example
             Set(options, "ResolutionDropdown", resolution);
             Set(options, "RenderScaleDropdown", renderScale);
             Set(options, "FullscreenToggle", fullscreen);
-            Window(canvas, resolution.gameObject, scene);
+            Window(canvas, resolution.gameObject, scene, modal: true);
         }
 
         // ------------------------------------------------------------------ controls, credits, intro
@@ -215,7 +215,7 @@ namespace Example
             ControlHelp.Build(canvas.transform);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             var backButton = Button("Back", canvas.transform, -250, back.OnPopScene);
-            Window(canvas, backButton.gameObject, scene);
+            Window(canvas, backButton.gameObject, scene, modal: true);
         }
 
         static void BuildCredits()

@@ -231,7 +231,7 @@ public class LevelActorTests
         Play.Run("up");
         Assert.Equal((0, 0), At("Knight"));
         Assert.Contains("[scene] + Options", Play.Run("click PauseOptions"));
-        Play.Run("click Back");
+        Assert.Contains("[selected] PauseControls", Play.Run("press Back", "down"));
         Assert.Contains("[scene] + Controls", Play.Run("click PauseControls"));
         Play.Run("click Back", "press Pause");
         Assert.False(GameManager.instance.InLevelUI.PauseMenuActive);
