@@ -41,6 +41,7 @@ public class AudioTests
         shown = play.Run("click PlayLevel1-2", "right", "right", "up", "up", "up", "left", "left", "press UISubmit");
         Assert.Contains("[audio] World1Button: world_complete", AudioSource.HostLog);
         Assert.Contains("[music] music_levelselect ducked to 0 %", shown);
+        Assert.DoesNotContain("music_inlevel_1 ducked", play.Run("click PlayLevel1-1")); // the duck ends with its button's scene
     }
 
     [Fact]

@@ -158,7 +158,7 @@ namespace CalmeTec
         /// <summary>
         /// Lowers the music to duckedVolume over fadeOutTime, holds it for duration and brings it
         /// back over fadeInTime. A requester's new duck replaces its previous one; with several
-        /// requesters the lowest volume wins.
+        /// requesters the lowest volume wins. A duck ends when its requester is destroyed.
         /// </summary>
         public void DuckForDuration(Object requester, float fadeOutTime, float duration, float fadeInTime, float duckedVolume)
         {
@@ -200,7 +200,7 @@ namespace CalmeTec
                 foreach (KeyValuePair<Object, Duck> duck in Ducks)
                 {
                     duck.Value.Elapsed += deltaTime;
-                    if (duck.Value.IsOver)
+                    if (duck.Value.IsOver || duck.Key == null)
                     {
                         finished.Add(duck.Key);
                     }
