@@ -29,8 +29,9 @@ namespace Example
             var gate = Node<LevelSelectGate>(w1, "Gate1", 3, 0, a.Gate1Open);
             Set(gate, "_AdditionalUnlockConditions", new UnlockConditionBase[] { a.Gate1Goals });
             Set(gate, "ConditionsCompletedText", Text("GateCount", gate.transform, "", -30));
-            gate.gameObject.Add<Button>();
-            gate.gameObject.Add<UISelectable>();
+            var gateButton = Obj("Gate1Button", gate.transform.Find("Visual"), ui: true);
+            gateButton.Add<Button>();
+            gateButton.Add<UISelectable>();
 
             var l21 = LevelNode(w2, "Level2-1", 2, 1, "Drawbridges", a.L21, 0, gate);
             var l22 = LevelNode(w2, "Level2-2", 2, 2, "Capes", a.L22, 1, l21);

@@ -28,6 +28,14 @@ public class LevelSelectMapTests
     }
 
     [Fact]
+    public void AHiddenGateCannotBeSelected()
+    {
+        var play = new Play();
+        Assert.Contains("[map] Gate1: hidden", play.Run("click Play", "click Slot1", "click Continue", "up", "up", "press UISubmit"));
+        Assert.DoesNotContain("[selected] Gate1", play.Run("down", "right", "right"));
+    }
+
+    [Fact]
     public void TheMetalCapeLevelShowsItsDecorationOnceUnlockedAndGetsNoPathFromANormalLevel()
     {
         var play = new Play();
