@@ -16,6 +16,7 @@ namespace Example
         public const string TitleBackground = "Assets/Scenes/TitleBackground.unity";
         public const string GameManagerScene = "Assets/Scenes/GameManager.unity";
         public const string SaveSlots = "Assets/Scenes/SaveSlots.unity";
+        public const string OptionsSaveSlots = "Assets/Scenes/OptionsSaveSlots.unity";
         public const string Options = "Assets/Scenes/Options.unity";
         public const string GameplayOptions = "Assets/Scenes/GameplayOptions.unity";
         public const string GraphicsOptions = "Assets/Scenes/GraphicsOptions.unity";
@@ -53,7 +54,8 @@ namespace Example
             Register(TitleScreen, BuildTitleScreen);
             Register(TitleBackground, () => BuildBackground("TitleBackground"));
             Register(GameManagerScene, BuildGameManager);
-            Register(SaveSlots, BuildSaveSlots);
+            Register(SaveSlots, () => BuildSaveSlots(play: true));
+            Register(OptionsSaveSlots, () => BuildSaveSlots(play: false));
             Register(Options, BuildOptions);
             Register(GameplayOptions, BuildGameplayOptions);
             Register(GraphicsOptions, BuildGraphicsOptions);
@@ -104,7 +106,8 @@ namespace Example
 
         // ------------------------------------------------------------------ save slots
 
-        static void BuildSaveSlots()
+        /// <summary>The title's slot screen plays the chosen slot; the one Options pushes only chooses it.</summary>
+        static void BuildSaveSlots(bool play)
         {
             var scene = SceneRoot("SaveSlots", SceneInStack.SceneTypeType.Menu, setActive: true);
             var canvas = Canvas("SaveSlotsCanvas");
@@ -116,14 +119,14 @@ namespace Example
             for (int i = 0; i < 3; i++)
             {
                 int slot = i;
-                var b = Button("Slot" + (i + 1), canvas.transform, 150 - i * 60, () => controller.LoadSaveSlotAndPlay(slot), "Save " + (i + 1));
+                var b = Button("Slot" + (i + 1), canvas.transform, 150 - i * 60, () => { if (play) controller.LoadSaveSlotAndPlay(slot); else controller.LoadSaveSlot(slot); }, "Save " + (i + 1));
                 slotTexts.Add(Text("Slot" + (i + 1) + "Completed", canvas.transform, "", 130 - i * 60));
                 first = first ?? b;
             }
             Button("Delete", canvas.transform, -60, controller.ShowDeleteDialog, "Delete current save");
             var back = Obj("BackButtonBehaviour", canvas.transform).Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             Button("BackFromSlots", canvas.transform, -120, back.OnPopScene, "Back");
-            Window(canvas, first.gameObject, scene);
+            Window(canvas, first.gameObject, scene, modal: !play);
             canvas.Add<AutoTestActorPressButton>("Button", first);
 
             // The confirmation dialog: a modal window, hidden until asked for.
@@ -149,7 +152,7 @@ namespace Example
         {
             var scene = SceneRoot("Options", SceneInStack.SceneTypeType.Menu);
             var canvas = Canvas("OptionsCanvas");
-            var options = canvas.Add<OptionsController>("GameplayMenuScene", GameplayOptions, "GraphicsMenuScene", GraphicsOptions, "SaveSlotsMenuScene", SaveSlots);
+            var options = canvas.Add<OptionsController>("GameplayMenuScene", GameplayOptions, "GraphicsMenuScene", GraphicsOptions, "SaveSlotsMenuScene", OptionsSaveSlots);
             Text("Heading", canvas.transform, "Options", 300);
             var sfx = Slider("SFXVolume", canvas.transform, 200, options.SetSFXVolume);
             var music = Slider("MusicVolume", canvas.transform, 150, options.SetMusicVolume);
@@ -167,7 +170,7 @@ namespace Example
             Set(options, "MusicVolumeSlider", music);
             Set(options, "KeyboardLayoutLabel", layout.GetComponentInChildren<TMPro.TMP_Text>(true));
             Set(options, "DisableInLevel", new[] { saves.gameObject });
-            Window(canvas, sfx.gameObject, scene);
+            Window(canvas, sfx.gameObject, scene, modal: true);
         }
 
         static void BuildGameplayOptions()
@@ -182,7 +185,7 @@ namespace Example
             Button("BackFromGameplay", canvas.transform, -100, back.OnPopScene, "Back");
             Set(options, "MouseUIToggle", mouseUI);
             Set(options, "MouseMovementToggle", mouseMove);
-            Window(canvas, mouseUI.gameObject, scene);
+            Window(canvas, mouseUI.gameObject, scene, modal: true);
         }
 
         static void BuildGraphicsOptions()
@@ -199,7 +202,7 @@ namespace Example
             Set(options, "ResolutionDropdown", resolution);
             Set(options, "RenderScaleDropdown", renderScale);
             Set(options, "FullscreenToggle", fullscreen);
-            Window(canvas, resolution.gameObject, scene);
+            Window(canvas, resolution.gameObject, scene, modal: true);
         }
 
         // ------------------------------------------------------------------ controls, credits, intro
@@ -212,7 +215,7 @@ namespace Example
             ControlHelp.Build(canvas.transform);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
             var backButton = Button("Back", canvas.transform, -250, back.OnPopScene);
-            Window(canvas, backButton.gameObject, scene);
+            Window(canvas, backButton.gameObject, scene, modal: true);
         }
 
         static void BuildCredits()
