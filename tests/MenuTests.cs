@@ -120,6 +120,7 @@ public class MenuTests
         Assert.True(auto < 1f);
         play.Run("down");
         Assert.True(scroll.verticalNormalizedPosition < auto - 0.03f);
+        Assert.Contains("[scroll] Scroller: 100 %", play.Run("axis UIVertical -1 4"));
         string back = play.Run("click Back");
         Assert.Contains("[scene] - Credits", back);
         Assert.Contains("[selected] Credits", back);

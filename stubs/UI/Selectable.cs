@@ -152,12 +152,28 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+
         // Kept when the content does not overflow the viewport, so a set value reads back.
         private float m_Vertical = 1f;
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
         public Vector2 velocity { get; set; }
+        public MovementType movementType { get; set; } = MovementType.Elastic;
+        public float elasticity { get; set; } = 0.1f;
+
+        // As Unity's, vertically: a position past either end springs back inside (Elastic) or is put back at once
+        // (Clamped); its last ten-thousandth is snapped. The spring's speed is its own (normalized range per second).
+        private float m_Spring;
+
+        protected virtual void LateUpdate()
+        {
+            float v = verticalNormalizedPosition, inside = Mathf.Clamp01(v);
+            if (movementType == MovementType.Unrestricted || inside == v) { m_Spring = 0f; return; }
+            verticalNormalizedPosition = movementType == MovementType.Clamped || Mathf.Abs(inside - v) < 1e-4f ? inside
+                : Mathf.SmoothDamp(v, inside, ref m_Spring, elasticity, Mathf.Infinity, Time.unscaledDeltaTime);
+        }
 
         // 1 = content top at the viewport top; 0 = content bottom at the viewport bottom (content.anchoredPosition.y = overflow).
         public float verticalNormalizedPosition
