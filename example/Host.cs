@@ -194,10 +194,14 @@ namespace Example
             var cam = Camera.main;
             if (go == null || cam == null) { Out.WriteLine("[?] can't see " + name); return; }
             Input.mousePosition = cam.WorldToScreenPoint(go.transform.position);
+            // Over a UI object the EventSystem's raycast would find it, and the release clicks it.
+            bool ui = go.transform is RectTransform;
+            if (ui) EventSystem.current?.HostSetPointerOver(go);
             Frames(2);
             Input.SetMouseButtonHeld(0, true);
             Frames(2);
             Input.SetMouseButtonHeld(0, false);
+            if (ui) Click(name);
         }
 
         void Key(string[] keys)

@@ -41,6 +41,17 @@ public class ControlAndFocusTests
     }
 
     [Fact]
+    public void AMousePressOnTheLevelsUIClicksItAndIsOverTheEventSystemsUIForTheLevelsClickReceiver()
+    {
+        var play = new Play();
+        play.OpenLevel("Level1-1");
+        play.Run("up", "mouse Knight");
+        Assert.False(new CalmeTec.Pointer().IsOverEventSystemGameObject());
+        Assert.Contains("Moves used: 0", play.Run("mouse UndoButton"));
+        Assert.True(new CalmeTec.Pointer().IsOverEventSystemGameObject());
+    }
+
+    [Fact]
     public void TheListScrollsToTheSelectedRowWhichLightsUpAndAKeyPressesBackRestoringTheTitlesSelection()
     {
         var play = new Play();

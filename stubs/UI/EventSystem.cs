@@ -107,6 +107,19 @@ namespace UnityEngine.EventSystems
 
         public bool alreadySelecting { get; private set; }
 
+        private GameObject m_PointerOver;
+        private Vector3 m_PointerOverAt;
+
+        // The host's door: the mouse, where it is now, is over this UI object (the host stands in for the raycast).
+        public void HostSetPointerOver(GameObject over) { m_PointerOver = over; m_PointerOverAt = Input.mousePosition; }
+
+        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
+
+        // No raycaster here, so plainly: the mouse (ids below 0) is over a UI object while it stays where the host
+        // last put it over one that is still shown; a touch never is (the host has none).
+        public bool IsPointerOverGameObject(int pointerId) =>
+            pointerId < 0 && m_PointerOver != null && m_PointerOver.activeInHierarchy && Input.mousePosition == m_PointerOverAt;
+
         protected virtual void OnEnable()
         {
             if (!s_Systems.Contains(this)) s_Systems.Add(this);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace CalmeTec
 {
@@ -79,12 +80,21 @@ namespace CalmeTec
         }
 
         /// <summary>
-        /// Whether the pointer is over an object of the EventSystem's UI. The engine's EventSystem
-        /// here has no UI raycaster to ask, so no pointer is ever over one.
+        /// Whether the pointer is over an object of the EventSystem's UI, as the EventSystem tells
+        /// (a touch by its finger id).
         /// </summary>
         public bool IsOverEventSystemGameObject()
         {
-            return false;
+            EventSystem eventSystem = EventSystem.current;
+            if (eventSystem == null)
+            {
+                return false;
+            }
+            if (!isTouch)
+            {
+                return eventSystem.IsPointerOverGameObject();
+            }
+            return eventSystem.IsPointerOverGameObject(IsPrimary ? Input.GetTouch(0).fingerId : FingerId);
         }
 
         public Ray GetRay(Camera camera)
