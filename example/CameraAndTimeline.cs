@@ -50,22 +50,26 @@ namespace Example
             /// <summary>
             /// The rest of the celebration timeline: a time-skip track jumping over the lead-in to
             /// the "Banner" marker, a conditional-activation track showing the banner from there to
-            /// the end (its condition left empty), and a signal track whose end signals send the
-            /// knights on the goals away and turn the tagged ones into pigs. The fireworks canvas
-            /// is drawn by the main camera.
+            /// the end, both while no in-level menu is open (the level UI's menu-closed condition,
+            /// from the managers' scene, set on the director by its exposed name), and a signal
+            /// track whose end signals send the knights on the goals away and turn the tagged ones
+            /// into pigs. The fireworks canvas is drawn by the main camera.
             /// </summary>
             void CelebrationTracks(TimelineAsset timeline, PlayableDirector director)
             {
                 Root.Find("Fireworks").gameObject.Add<UseMainCameraForCanvas>("PlaneDistance", 2f);
+                var menuClosed = new ExposedReference<BooleanCondition> { exposedName = "MenuClosed" };
+                director.SetReferenceValue(menuClosed.exposedName, GameManager.instance.InLevelUI.GetComponent<LevelUIMenuClosedCondition>());
 
                 var skips = timeline.CreateTrack<TimeSkipTrack>("Skips");
-                skips.AddClip(new TimelineClip { asset = Asset<TimeSkipAsset>("SkipLeadIn", "_Action", TimeSkipAsset.TimeSkipActionType.SkipToMarker, "_MarkerName", "Banner"), start = 0.3, duration = 0.1 });
+                skips.AddClip(new TimelineClip { asset = Asset<TimeSkipAsset>("SkipLeadIn", "_Action", TimeSkipAsset.TimeSkipActionType.SkipToMarker, "_MarkerName", "Banner", "Condition", menuClosed), start = 0.3, duration = 0.1 });
                 skips.AddClip(new TimelineClip { asset = Asset<TimeSkipAsset>("BannerMarker", "_Action", TimeSkipAsset.TimeSkipActionType.Marker, "_MarkerName", "Banner"), start = 0.8, duration = 0.1 });
 
                 var banner = Obj("Banner", Root, ui: true, active: false);
                 banner.Add<Canvas>();
                 Text("Motto", banner.transform, "Far apart, won together!", -60);
                 var shown = timeline.CreateTrack<ConditionalActivationTrack>("Banner");
+                Set(shown, "_Condition", menuClosed);
                 shown.AddClip(new TimelineClip { asset = ScriptableObject.CreateInstance<ConditionalActivationAsset>(), start = 0.8, duration = 0.7 });
                 director.SetGenericBinding(shown, banner);
 

@@ -59,4 +59,18 @@ public class CameraAndTimelineTests
         Assert.False(Find("Banner").gameObject.activeSelf); // back as it was once played
         Assert.Contains("[level] Knight gone\n[level] Squire gone\n[level] Hermit gone\n[level] pig at (4, 0, 3)", shown.Replace("\r", ""));
     }
+
+    [Fact]
+    public void WhileAnInLevelMenuCountsAsOpenTheCelebrationNeitherSkipsItsLeadInNorShowsTheBanner()
+    {
+        Play.OpenLevel("Level2-3");
+        Example.Kit.Set(GameManager.instance.InLevelUI.GetComponent<LevelUIMenuClosedCondition>(), "OverrideForTesting", true); // its test value: false
+        var director = Find("Celebration").GetComponent<PlayableDirector>();
+        float played = 0, stopped = 0;
+        director.played += d => played = Time.time;
+        director.stopped += d => stopped = Time.time;
+        var shown = Play.Run("up", "up", "up", "press NextCharacter", "up", "up", "up", "wait 3");
+        Assert.InRange(stopped - played, 1.45f, 1.6f);
+        Assert.DoesNotContain("Motto", shown);
+    }
 }

@@ -8,6 +8,8 @@ namespace UnityEngine
     public struct PropertyName : IEquatable<PropertyName>
     {
         readonly string id;
+        public PropertyName(string name) { id = name; }
+        public static implicit operator PropertyName(string name) => new PropertyName(name);
         public bool Equals(PropertyName other) => (id ?? "") == (other.id ?? "");
         public override bool Equals(object other) => other is PropertyName p && Equals(p);
         public override int GetHashCode() => (id ?? "").GetHashCode();
@@ -17,6 +19,7 @@ namespace UnityEngine
     public interface IExposedPropertyTable
     {
         Object GetReferenceValue(PropertyName id, out bool idValid);
+        void SetReferenceValue(PropertyName id, Object value);
     }
 
     [Serializable]
@@ -239,6 +242,8 @@ namespace UnityEngine.Playables
             idValid = references.TryGetValue(id, out var v);
             return v;
         }
+
+        public void SetReferenceValue(PropertyName id, Object value) => references[id] = value;
 
         public void Play()
         {
