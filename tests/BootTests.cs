@@ -31,4 +31,22 @@ public class BootTests
         Assert.Contains("[scene] + TitleScreen", back);
         Assert.DoesNotContain("[scene] + GameManager", back);
     }
+
+    [Fact]
+    public void ThePiecesExplodeOnDestroyDetachesSurviveItAndCanBeDestroyedLater()
+    {
+        var play = new Play();
+        var crate = new GameObject("Crate");
+        crate.AddComponent<ExplodeOnDestroy>();
+        var piece = new GameObject("Piece");
+        piece.transform.SetParent(crate.transform);
+        piece.AddComponent<Rigidbody>();
+        Object.Destroy(crate);
+        play.Host.Frame();
+        Assert.True(crate == null);
+        Assert.True(piece != null && piece.transform.parent == null);
+        Object.Destroy(piece);
+        play.Host.Frame();
+        Assert.True(piece == null);
+    }
 }

@@ -205,10 +205,11 @@ namespace UnityEngine
             else go.ownScene?.roots.Remove(go);
         }
 
-        static void MarkDestroying(GameObject go)
+        // Cleared (on = false) for a subtree taken out of a tree being destroyed, e.g. in its OnDestroy: it survives.
+        internal static void MarkDestroying(GameObject go, bool on = true)
         {
-            go.destroying = true;
-            foreach (var ch in go.transformRef.children.ToArray()) MarkDestroying(ch.gameObjectRef);
+            go.destroying = on;
+            foreach (var ch in go.transformRef.children.ToArray()) MarkDestroying(ch.gameObjectRef, on);
         }
 
         static void DisableTree(GameObject go)

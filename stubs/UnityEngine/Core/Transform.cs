@@ -99,6 +99,7 @@ namespace UnityEngine
                 localScale = new Vector3(ps.x != 0 ? ws.x / ps.x : ws.x, ps.y != 0 ? ws.y / ps.y : ws.y, ps.z != 0 ? ws.z / ps.z : ws.z);
             }
             MarkChanged();
+            if (go.destroying && (p == null || !p.gameObjectRef.destroying)) Engine.MarkDestroying(go, false);
             Engine.Refresh(go);
         }
 
