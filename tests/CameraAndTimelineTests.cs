@@ -1,7 +1,6 @@
 using System.Linq;
 using CalmeTec;
 using UnityEngine;
-using UnityEngine.Playables;
 using Xunit;
 
 /// <summary>
@@ -49,12 +48,9 @@ public class CameraAndTimelineTests
     public void TheCelebrationSkipsToItsBannerMarkerShowsTheBannerAndItsEndSignalsSendTheKnightsAwayAndEnchantTheHermit()
     {
         Play.OpenLevel("Level2-3");
-        var director = Find("Celebration").GetComponent<PlayableDirector>();
-        float played = 0, stopped = 0;
-        director.played += d => played = Time.time;
-        director.stopped += d => stopped = Time.time;
-        var shown = Play.Run("up", "up", "up", "press NextCharacter", "up", "up", "up", "wait 3");
-        Assert.InRange(stopped - played, 0.95f, 1.1f); // 1.5 s long, 0.3 to 0.8 jumped over
+        var shown = Play.Run("up", "up", "up", "press NextCharacter", "up", "up", "up");
+        Assert.Contains("[timeline] Celebration playing at 1.0 of 1.5 s", shown); // 0.5 s in: 0.3 to 0.8 jumped over
+        shown += Play.Run("wait 3");
         Assert.Contains("[text] Motto: Far apart, won together!", shown);
         Assert.False(Find("Banner").gameObject.activeSelf); // back as it was once played
         Assert.Contains("[level] Knight gone\n[level] Squire gone\n[level] Hermit gone\n[level] pig at (4, 0, 3)", shown.Replace("\r", ""));
@@ -65,12 +61,9 @@ public class CameraAndTimelineTests
     {
         Play.OpenLevel("Level2-3");
         Example.Kit.Set(GameManager.instance.InLevelUI.GetComponent<LevelUIMenuClosedCondition>(), "OverrideForTesting", true); // its test value: false
-        var director = Find("Celebration").GetComponent<PlayableDirector>();
-        float played = 0, stopped = 0;
-        director.played += d => played = Time.time;
-        director.stopped += d => stopped = Time.time;
-        var shown = Play.Run("up", "up", "up", "press NextCharacter", "up", "up", "up", "wait 3");
-        Assert.InRange(stopped - played, 1.45f, 1.6f);
+        var shown = Play.Run("up", "up", "up", "press NextCharacter", "up", "up", "up");
+        Assert.Contains("[timeline] Celebration playing at 0.5 of 1.5 s", shown); // 0.5 s in, nothing jumped over
+        shown += Play.Run("wait 3");
         Assert.DoesNotContain("Motto", shown);
     }
 }

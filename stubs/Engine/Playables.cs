@@ -43,17 +43,11 @@ namespace UnityEngine
 namespace UnityEngine.Playables
 {
     public enum PlayState { Paused = 0, Playing = 1 }
-    public enum DirectorWrapMode { Hold = 0, Loop = 1, None = 2 }
 
     public interface IPlayableBehaviour
     {
         void OnGraphStart(Playable playable);
         void OnGraphStop(Playable playable);
-        void OnPlayableCreate(Playable playable);
-        void OnPlayableDestroy(Playable playable);
-        void OnBehaviourPlay(Playable playable, FrameData info);
-        void OnBehaviourPause(Playable playable, FrameData info);
-        void PrepareFrame(Playable playable, FrameData info);
         void ProcessFrame(Playable playable, FrameData info, object playerData);
     }
 
@@ -61,20 +55,11 @@ namespace UnityEngine.Playables
     {
         public virtual void OnGraphStart(Playable playable) { }
         public virtual void OnGraphStop(Playable playable) { }
-        public virtual void OnPlayableCreate(Playable playable) { }
-        public virtual void OnPlayableDestroy(Playable playable) { }
-        public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
-        public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
-        public virtual void PrepareFrame(Playable playable, FrameData info) { }
         public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
         public virtual object Clone() => MemberwiseClone();
     }
 
-    public struct FrameData
-    {
-        public float deltaTime { get; internal set; }
-        public float weight { get; internal set; }
-    }
+    public struct FrameData { }
 
     internal sealed class GraphData
     {
@@ -126,7 +111,6 @@ namespace UnityEngine.Playables
             var node = new PlayableNode { graph = data, behaviour = behaviour };
             for (int i = 0; i < inputCount; i++) { node.inputs.Add(null); node.weights.Add(0f); }
             data.nodes.Add(node);
-            behaviour?.OnPlayableCreate(new Playable(node));
             return node;
         }
     }
@@ -213,7 +197,7 @@ namespace UnityEngine.Playables
     // time by Time.deltaTime, weights each input 1 or 0 by whether its clip spans the time, and runs the behaviours.
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
-        sealed class TrackRun { public TrackAsset track; public Playable mixer; public TimelineClip[] clips; public bool[] active; }
+        sealed class TrackRun { public TrackAsset track; public Playable mixer; public TimelineClip[] clips; }
 
         readonly Dictionary<Object, Object> bindings = new Dictionary<Object, Object>();
         readonly Dictionary<PropertyName, Object> references = new Dictionary<PropertyName, Object>();
@@ -226,13 +210,8 @@ namespace UnityEngine.Playables
         public double time { get; set; }
         public double duration => playableAsset != null ? playableAsset.duration : 0d;
         public PlayState state { get; private set; } = PlayState.Paused;
-        public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.Hold;
         // Unity's inspector default is on; here the builder turns it on where the scene had it.
         public bool playOnAwake { get; set; }
-
-        public event Action<PlayableDirector> played;
-        public event Action<PlayableDirector> paused;
-        public event Action<PlayableDirector> stopped;
 
         public Object GetGenericBinding(Object key) => key != null && bindings.TryGetValue(key, out var v) ? v : null;
         public void SetGenericBinding(Object key, Object value) { if (key != null) bindings[key] = value; }
@@ -248,23 +227,13 @@ namespace UnityEngine.Playables
         public void Play()
         {
             if (playableAsset == null) return;
-            if (built)
-            {
-                if (state == PlayState.Playing) return;
-                state = PlayState.Playing;
-                played?.Invoke(this);
-                return;
-            }
+            if (built) return;
             Build();
             state = PlayState.Playing;
-            var start = new FrameData { deltaTime = 0f, weight = 1f };
             foreach (var n in graph.data.nodes)
             {
                 n.behaviour?.OnGraphStart(new Playable(n));
             }
-            if (root.node != null) root.node.behaviour?.OnBehaviourPlay(root, start);
-            foreach (var r in runs) r.mixer.node.behaviour?.OnBehaviourPlay(r.mixer, start);
-            played?.Invoke(this);
         }
 
         void Build()
@@ -289,7 +258,7 @@ namespace UnityEngine.Playables
                         input.SetDuration(clips[i].duration);
                         mixer.ConnectInput(i, input, 0, 0f);
                     }
-                    runs.Add(new TrackRun { track = track, mixer = mixer, clips = clips, active = new bool[clips.Length] });
+                    runs.Add(new TrackRun { track = track, mixer = mixer, clips = clips });
                 }
             }
             else
@@ -308,43 +277,28 @@ namespace UnityEngine.Playables
         void EndGraph()
         {
             if (!built) return;
-            var info = new FrameData { deltaTime = 0f, weight = 0f };
-            foreach (var r in runs)
-            {
-                for (int i = 0; i < r.clips.Length; i++)
-                    if (r.active[i]) r.mixer.GetInput(i).node.behaviour?.OnBehaviourPause(r.mixer.GetInput(i), info);
-                r.mixer.node.behaviour?.OnBehaviourPause(r.mixer, info);
-            }
-            if (root.node != null) root.node.behaviour?.OnBehaviourPause(root, info);
             foreach (var n in graph.data.nodes) n.behaviour?.OnGraphStop(new Playable(n));
-            foreach (var n in graph.data.nodes) n.behaviour?.OnPlayableDestroy(new Playable(n));
             graph.Destroy();
             built = false;
             runs = null;
             state = PlayState.Paused;
-            stopped?.Invoke(this);
         }
 
         // Runs the graph at the current time without advancing it.
         public void Evaluate()
         {
             if (!built) return;
-            float dt = state == PlayState.Playing ? Time.deltaTime : 0f;
             double now = time, end = duration;
             if (root.node != null)
             {
                 root.SetTime(now);
-                var info = new FrameData { deltaTime = dt, weight = 1f };
-                root.node.behaviour?.PrepareFrame(root, info);
-                root.node.behaviour?.ProcessFrame(root, info, null);
+                root.node.behaviour?.ProcessFrame(root, default, null);
             }
             foreach (var r in runs)
             {
                 if (!built) return;
                 object binding = GetGenericBinding(r.track);
                 r.mixer.SetTime(now);
-                var mixInfo = new FrameData { deltaTime = dt, weight = 1f };
-                r.mixer.node.behaviour?.PrepareFrame(r.mixer, mixInfo);
                 for (int i = 0; i < r.clips.Length; i++)
                 {
                     var c = r.clips[i];
@@ -352,15 +306,10 @@ namespace UnityEngine.Playables
                     Playable input = r.mixer.GetInput(i);
                     r.mixer.SetInputWeight(i, on ? 1f : 0f);
                     input.SetTime(now - c.start);
-                    var info = new FrameData { deltaTime = dt, weight = on ? 1f : 0f };
-                    if (on && !r.active[i]) input.node.behaviour?.OnBehaviourPlay(input, info);
-                    if (!on && r.active[i]) input.node.behaviour?.OnBehaviourPause(input, info);
-                    r.active[i] = on;
                     if (!on) continue;
-                    input.node.behaviour?.PrepareFrame(input, info);
-                    input.node.behaviour?.ProcessFrame(input, info, binding);
+                    input.node.behaviour?.ProcessFrame(input, default, binding);
                 }
-                r.mixer.node.behaviour?.ProcessFrame(r.mixer, mixInfo, binding);
+                r.mixer.node.behaviour?.ProcessFrame(r.mixer, default, binding);
             }
         }
 
@@ -371,13 +320,11 @@ namespace UnityEngine.Playables
             time += Time.deltaTime;
             double end = duration;
             bool atEnd = time >= end;
-            if (atEnd && extrapolationMode == DirectorWrapMode.Loop && end > 0d) { time %= end; atEnd = false; }
             if (atEnd) time = end;
             Evaluate();
             Notify(from, time);
             if (!atEnd || time < end || !built) return;
-            if (extrapolationMode == DirectorWrapMode.None) Stop();
-            else EndGraph();
+            EndGraph();
         }
 
         // Markers the play head passed this frame (from, now] are sent to the receivers on the track's bound object.
