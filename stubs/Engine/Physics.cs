@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         public Collider collider { get; set; }
         public float distance { get; set; }
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
     }
 
     public class Collider : Component
@@ -36,74 +34,54 @@ namespace UnityEngine
         internal override Bounds LocalBox => new Bounds(center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBox => new Bounds(center, Vector3.one * (2f * radius));
-        internal override Vector3 ClosestLocal(Vector3 p)
-        {
-            Vector3 d = p - center;
-            return d.magnitude <= radius ? p : center + d.normalized * radius;
-        }
-    }
-
+    // Upright (Unity's Y direction) around the object's origin.
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
-        Vector3 Axis => direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
 
         internal override Bounds LocalBox
         {
             get
             {
                 Vector3 size = Vector3.one * (2f * radius);
-                size[direction] = Math.Max(height, 2f * radius);
-                return new Bounds(center, size);
+                size.y = Math.Max(height, 2f * radius);
+                return new Bounds(Vector3.zero, size);
             }
         }
 
         internal override Vector3 ClosestLocal(Vector3 p)
         {
             float half = Math.Max(0f, height * 0.5f - radius);
-            Vector3 onAxis = center + Axis * Mathf.Clamp(Vector3.Dot(p - center, Axis), -half, half);
+            Vector3 onAxis = Vector3.up * Mathf.Clamp(p.y, -half, half);
             Vector3 d = p - onAxis;
             return d.magnitude <= radius ? p : onAxis + d.normalized * radius;
         }
     }
-
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
-        public float mass { get; set; } = 1f;
-        public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public Vector3 worldCenterOfMass => transform.TransformPoint(Vector3.zero);
 
-        public void AddForce(Vector3 force, ForceMode mode)
+        // A force (Unity's default mode) on a mass of 1 over Unity's default fixed step.
+        public void AddForce(Vector3 force)
         {
             if (isKinematic) return;
-            float m = mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? 1f : Math.Max(mass, 1e-6f);
-            float dt = mode == ForceMode.Force || mode == ForceMode.Acceleration ? 0.02f : 1f; // Unity's default fixed step
-            velocity += force * (dt / m);
+            velocity += force * 0.02f;
         }
 
         // The push fades linearly to nothing at explosionRadius, as Unity's.
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f)
         {
             Vector3 from = explosionPosition - Vector3.up * upwardsModifier;
             Vector3 d = worldCenterOfMass - from;
             float dist = d.magnitude;
             if (explosionRadius > 0f && dist > explosionRadius) return;
             float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-            AddForce((dist > 1e-6f ? d / dist : Vector3.up) * (explosionForce * falloff), mode);
+            AddForce((dist > 1e-6f ? d / dist : Vector3.up) * (explosionForce * falloff));
         }
     }
 
@@ -147,8 +125,6 @@ namespace UnityEngine
             Vector3 o = toLocal.MultiplyPoint3x4(ray.origin), d = toLocal.MultiplyVector(ray.direction);
             Vector3 lo = box.center - box.size * 0.5f, hi = box.center + box.size * 0.5f;
             double tMin = double.NegativeInfinity, tMax = double.PositiveInfinity;
-            int axis = -1;
-            float sign = 0f;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-12)
@@ -157,20 +133,12 @@ namespace UnityEngine
                     continue;
                 }
                 double t1 = (lo[i] - o[i]) / (double)d[i], t2 = (hi[i] - o[i]) / (double)d[i];
-                float s = -1f;
-                if (t1 > t2) { double t = t1; t1 = t2; t2 = t; s = 1f; }
-                if (t1 > tMin) { tMin = t1; axis = i; sign = s; }
+                if (t1 > t2) { double t = t1; t1 = t2; t2 = t; }
+                if (t1 > tMin) tMin = t1;
                 tMax = Math.Min(tMax, t2);
             }
-            if (tMin < 0 || tMin > tMax || axis < 0) return false;
-            Vector4 row = toLocal.GetRow(axis);
-            hit = new RaycastHit
-            {
-                collider = box,
-                distance = (float)tMin,
-                point = ray.GetPoint((float)tMin),
-                normal = (new Vector3(row.x, row.y, row.z) * sign).normalized,
-            };
+            if (tMin < 0 || tMin > tMax) return false;
+            hit = new RaycastHit { collider = box, distance = (float)tMin };
             return true;
         }
 
