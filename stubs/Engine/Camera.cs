@@ -1,15 +1,10 @@
-// Stand-in for Unity's UnityEngine.Camera: a perspective (or orthographic) projection over Screen, computed from its transform; draws nothing.
+// Stand-in for Unity's UnityEngine.Camera: a perspective projection over Screen, computed from its transform; draws nothing.
 using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
-        Matrix4x4? customProjection, customWorldToCamera;
-        float? customAspect;
-
         // The first enabled Camera of an active GameObject, preferring one tagged "MainCamera" as Unity does.
         public static Camera main
         {
@@ -29,35 +24,18 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }
         // Host/test view: how many times Render() was called.
         public int HostRenderCount { get; private set; }
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect
-        {
-            get => customAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
-        }
+        public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (customProjection.HasValue) return customProjection.Value;
-                if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-                float h = orthographicSize, w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-            }
-        }
+        public Matrix4x4 projectionMatrix => Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
 
         // Camera space as Unity's: right-handed, looking down -z (the transform's forward is +z); scale is ignored.
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get => customWorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        }
+        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
 
         public void Render() => HostRenderCount++;
 

@@ -138,17 +138,6 @@ namespace UnityEngine
             };
         }
 
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar) => new Matrix4x4
-        {
-            m00 = 2f / (right - left),
-            m11 = 2f / (top - bottom),
-            m22 = -2f / (zFar - zNear),
-            m03 = -(right + left) / (right - left),
-            m13 = -(top + bottom) / (top - bottom),
-            m23 = -(zFar + zNear) / (zFar - zNear),
-            m33 = 1f,
-        };
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             var m = new Matrix4x4();
