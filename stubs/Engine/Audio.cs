@@ -7,13 +7,12 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
         }
     }
 
@@ -22,9 +21,6 @@ namespace UnityEngine
         // Host/test view: every "[audio] <object>: <clip>" line written since the last EngineHost.Reset.
         public static readonly List<string> HostLog = new List<string>();
         static AudioSource() { EngineHost.Resetting += () => HostLog.Clear(); }
-
-        // Host/test view: every clip this source started (Play and PlayOneShot), in order.
-        public readonly List<AudioClip> HostPlayed = new List<AudioClip>();
 
         readonly List<float> oneShotsLeft = new List<float>();
         bool playing, paused;
@@ -62,7 +58,6 @@ namespace UnityEngine
 
         void Announce(AudioClip c)
         {
-            HostPlayed.Add(c);
             string line = "[audio] " + gameObject.name + ": " + c.name;
             HostLog.Add(line);
             Console.WriteLine(line);
@@ -87,12 +82,7 @@ namespace UnityEngine
         void OnDisable() => Stop();
     }
 
-    public class AudioListener : Behaviour
-    {
-        static AudioListener() { EngineHost.Resetting += () => { volume = 1f; pause = false; }; }
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
+    public class AudioListener : Behaviour { }
 }
 
 namespace UnityEngine.Audio
@@ -101,7 +91,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
-        readonly List<AudioMixerSnapshot> snapshots = new List<AudioMixerSnapshot>();
 
         public AudioMixer() { }
         public AudioMixer(string name) { this.name = name; }
@@ -114,12 +103,7 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
 
         // Stub-only: what the mixer asset would declare.
-        public AudioMixerSnapshot AddSnapshot(string name)
-        {
-            var s = new AudioMixerSnapshot(this, name);
-            snapshots.Add(s);
-            return s;
-        }
+        public AudioMixerSnapshot AddSnapshot(string name) => new AudioMixerSnapshot(this, name);
 
         public AudioMixerGroup AddGroup(string name) => new AudioMixerGroup(this, name);
     }

@@ -10,7 +10,6 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         // Any name is found; the same name gives the same Shader.
         public static Shader Find(string name)
@@ -140,7 +139,6 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public bool HostDynamic { get; private set; }
 
         public void Clear()
         {
@@ -149,7 +147,7 @@ namespace UnityEngine
             bounds = default;
         }
 
-        public void MarkDynamic() => HostDynamic = true;
+        public void MarkDynamic() { }
 
         public void RecalculateBounds()
         {
@@ -221,9 +219,6 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
     }
 
     public static class Graphics
@@ -310,14 +305,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         Color startColor = Color.white;
-        public bool isPlaying { get; private set; }
-        // Host/test view: particles asked for by Emit and the number of Play calls.
-        public int HostEmitted { get; private set; }
-        public int HostPlays { get; private set; }
 
         public MainModule main => new MainModule(this);
-        public void Play() { isPlaying = true; HostPlays++; }
-        public void Emit(int count) { HostEmitted += count; }
+        public void Play() { }
+        public void Emit(int count) { }
 
         public struct MainModule
         {
