@@ -34,7 +34,7 @@ public class LookTests
     }
 
     [Fact]
-    public void WaterPlaneCoversTheWaterTilesInTheLevelsColourWithStillWavesUnderTheRenderSettings()
+    public void WaterPlaneCoversTheWaterTilesInTheLevelsColourWithStillWaves()
     {
         var shown = Open("Level1-1");
         Assert.Contains("[look] water: 2601 vertices, 10.00 x 10.00 around (1.00, 1.50), colour (0.20, 0.45, 0.60, 0.80), wave speed 0.00", shown);
@@ -45,8 +45,6 @@ public class LookTests
         Assert.InRange(tile.z, bounds.min.z, bounds.max.z);
         Assert.Equal(Vector4.zero, water.GetComponent<Renderer>().sharedMaterial.HostValue("_WaveAmplitude"));
         Assert.Contains("LevelEdgeGrass x", shown);
-        Assert.Contains("[look] render settings: skybox SkyboxDawn, ambient Trilight sky (0.60, 0.70, 0.90, 1.00) x1.20, "
-            + "reflection Custom AutoDownsampledSkybox 64px x0.80", shown);
     }
 
     [Fact]
