@@ -31,14 +31,6 @@ namespace Example
                 return ch;
             }
 
-            /// <summary>A knight standing on a platform (one knight's height up).</summary>
-            public Character KnightUp(string name, int col, int row, char facing, int material = 0)
-            {
-                var ch = Knight(name, col, row, facing, material: material);
-                ch.transform.position = Pos(col, row, 2);
-                return ch;
-            }
-
             /// <summary>
             /// A drawbridge over the tile (a flat plank at ground height). Raised, it lets moves onto it
             /// only towards 'open' and never for the refused tags.

@@ -34,21 +34,16 @@ namespace Example
         /// <summary>The build's analytics switch (GameManager's serialized flag): off unless the start is run with --analytics.</summary>
         public static bool AnalyticsEnabled;
 
-        static readonly List<string> _Registered = new List<string>();
-        public static IReadOnlyList<string> Registered => _Registered;
-
         public static string NameOf(string path) => System.IO.Path.GetFileNameWithoutExtension(path);
 
         static void Register(string path, System.Action build)
         {
-            _Registered.Add(path);
             EngineHost.RegisterScene(NameOf(path), path, build);
         }
 
         /// <summary>Registers every scene; call after EngineHost.Reset in tests.</summary>
         public static void RegisterAll()
         {
-            _Registered.Clear();
             PlatformLog.Hook();
             Assets = new GameAssets();
             Register(TitleScreen, BuildTitleScreen);
@@ -173,36 +168,25 @@ namespace Example
             Window(canvas, sfx.gameObject, scene, modal: true);
         }
 
-        static void BuildGameplayOptions()
-        {
-            var scene = SceneRoot("GameplayOptions", SceneInStack.SceneTypeType.Menu);
-            var canvas = Canvas("GameplayOptionsCanvas");
-            var options = canvas.Add<OptionsController>();
-            Text("Heading", canvas.transform, "Gameplay", 300);
-            var mouseUI = Toggle("MouseUI", canvas.transform, 100);
-            var mouseMove = Toggle("MouseMovement", canvas.transform, 50);
-            var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
-            Button("BackFromGameplay", canvas.transform, -100, back.OnPopScene, "Back");
-            Set(options, "MouseUIToggle", mouseUI);
-            Set(options, "MouseMovementToggle", mouseMove);
-            Window(canvas, mouseUI.gameObject, scene, modal: true);
-        }
+        static void BuildGameplayOptions() => BuildOptionsPage("Gameplay", t => new (string, Component)[] {
+            ("MouseUIToggle", Toggle("MouseUI", t, 100)), ("MouseMovementToggle", Toggle("MouseMovement", t, 50)) });
 
-        static void BuildGraphicsOptions()
+        static void BuildGraphicsOptions() => BuildOptionsPage("Graphics", t => new (string, Component)[] {
+            ("ResolutionDropdown", Dropdown("Resolution", t, 150)), ("RenderScaleDropdown", Dropdown("RenderScale", t, 100)),
+            ("FullscreenToggle", Toggle("Fullscreen", t, 50)) });
+
+        /// <summary>A page Options opens: its controls (each set in the OptionsController field named with it, the first selected) and Back.</summary>
+        static void BuildOptionsPage(string name, System.Func<Transform, (string field, Component control)[]> controls)
         {
-            var scene = SceneRoot("GraphicsOptions", SceneInStack.SceneTypeType.Menu);
-            var canvas = Canvas("GraphicsOptionsCanvas");
+            var scene = SceneRoot(name + "Options", SceneInStack.SceneTypeType.Menu);
+            var canvas = Canvas(name + "OptionsCanvas");
             var options = canvas.Add<OptionsController>();
-            Text("Heading", canvas.transform, "Graphics", 300);
-            var resolution = Dropdown("Resolution", canvas.transform, 150);
-            var renderScale = Dropdown("RenderScale", canvas.transform, 100);
-            var fullscreen = Toggle("Fullscreen", canvas.transform, 50);
+            Text("Heading", canvas.transform, name, 300);
+            var fields = controls(canvas.transform);
             var back = canvas.Add<PopSceneButton>("TransitionOnCancel", true, "TransitionToIfNothingBelow", TitleScreen);
-            Button("BackFromGraphics", canvas.transform, -100, back.OnPopScene, "Back");
-            Set(options, "ResolutionDropdown", resolution);
-            Set(options, "RenderScaleDropdown", renderScale);
-            Set(options, "FullscreenToggle", fullscreen);
-            Window(canvas, resolution.gameObject, scene, modal: true);
+            Button("BackFrom" + name, canvas.transform, -100, back.OnPopScene, "Back");
+            foreach (var (field, control) in fields) Set(options, field, control);
+            Window(canvas, fields[0].control.gameObject, scene, modal: true);
         }
 
         // ------------------------------------------------------------------ controls, credits, intro
