@@ -381,7 +381,7 @@ namespace Example
 
         /// <summary>
         /// A node's kind when it isn't normal with the decorations it switched on, and each dotted
-        /// path drawn to it: the node at its far end and its number of dots.
+        /// path drawn to it with its number of dots.
         /// </summary>
         static string MapDecorAndPaths(LevelSelectNode node)
         {
@@ -393,9 +393,7 @@ namespace Example
             }
             foreach (var path in node.GetComponentsInChildren<DottedPath>())
             {
-                var dots = path.transform.Cast<Transform>().Where(d => d.gameObject.activeInHierarchy).ToList();
-                var from = dots.Count == 0 ? null : node.UnlockedBy.OrderBy(u => Vector3.Distance(u.transform.position, dots[0].position)).FirstOrDefault();
-                sb.Append($", path from {from?.name ?? "?"} ({dots.Count} dots)");
+                sb.Append($", path ({path.transform.Cast<Transform>().Count(d => d.gameObject.activeInHierarchy)} dots)");
             }
             return sb.ToString();
         }

@@ -16,8 +16,8 @@ public class LevelSelectMapTests
     {
         var play = new Play();
         string map = play.Run("click Play", "click Slot1", "click Continue", "up", "up", "press UISubmit");
-        Assert.Contains("[map] Level1-2: locked, path from Level1-1 (6 dots)", map);
-        Assert.Contains("[map] Level1-3: locked, path from Level1-1 (21 dots)", map);
+        Assert.Contains("[map] Level1-2: locked, path (6 dots)", map);
+        Assert.Contains("[map] Level1-3: locked, path (21 dots)", map);
 
         var from = (RectTransform)Node("Level1-1").transform;
         var to = (RectTransform)Node("Level1-2").transform;
@@ -50,7 +50,7 @@ public class LevelSelectMapTests
         play.Host.Settle();
         string map = play.Run("click World2Button");
         Assert.Contains("[map] Level2-2: open, SpecialMetalCape (MetalCapeBadge)\n", map);
-        Assert.Contains("[map] Level2-3: open, path from Level2-1 (", map);
+        Assert.Contains("[map] Level2-3: open, path (", map);
         Assert.Empty(Dots(Node("Level2-2")));
     }
 }
