@@ -1,6 +1,4 @@
-using System.Collections;
 using System.IO;
-using System.Linq;
 using CalmeTec;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -8,13 +6,15 @@ using UnityEngine.Audio;
 namespace Example
 {
     /// <summary>
-    /// What the music player and the mixer do that no [audio] line shows, written in the frame it
-    /// changes: the track fading out and falling silent, ducking under a jingle and its end, and
-    /// the mixer snapshot the game moves to.
+    /// What the music player's audio source and the mixer do that no [audio] line shows: each
+    /// change of the track's volume (a fade or a duck) once it has settled, the track falling
+    /// silent, and the mixer snapshot the game moves to.
     /// </summary>
     public sealed class MusicReport
     {
-        string LastMode = "off";
+        string LastTrack;
+        bool WasPlaying;
+        float LastVolume, LastTime, From = -1, Since, Until;
         AudioMixerSnapshot LastSnapshot;
 
         public void Frame(TextWriter output)
@@ -24,17 +24,18 @@ namespace Example
             if (source != null)
             {
                 string track = source.clip != null ? source.clip.name : "";
-                var ducks = ((IDictionary)Kit.Get(player, "Ducks")).Values.Cast<object>().Select(d => (float)Kit.Get(d, "DuckedVolume")).ToList();
-                string mode = !source.isPlaying ? "off" : (bool)Kit.Get(player, "FadingOut") ? "fading" : ducks.Count > 0 ? $"ducked to {ducks.Min() * 100:0} %" : "full";
-                if (mode != LastMode)
+                float now = Time.unscaledTime;
+                if (track != LastTrack || source.isPlaying && !WasPlaying) (LastTrack, LastVolume, From) = (track, source.volume, -1); // a track starts at its own volume
+                bool moving = WasPlaying && source.volume != LastVolume;
+                if (moving && From < 0) (From, Since) = (LastVolume, LastTime);
+                if (moving) Until = now;
+                if (From >= 0 && (!moving || !source.isPlaying))
                 {
-                    float seconds = (float)Kit.Get(player, "FadeVolume") / (float)Kit.Get(player, "FadeOutSpeed");
-                    if (mode == "off") output.WriteLine("[music] off");
-                    else if (mode == "fading") output.WriteLine($"[music] {track} fades out over {seconds:0.0} s");
-                    else if (mode != "full") output.WriteLine($"[music] {track} {mode}");
-                    else if (LastMode.StartsWith("ducked")) output.WriteLine($"[music] {track} back to full volume");
-                    LastMode = mode;
+                    output.WriteLine($"[music] {track} volume {From * 100:0} % to {source.volume * 100:0} % in {Until - Since:0.0} s");
+                    From = -1;
                 }
+                if (WasPlaying && !source.isPlaying) output.WriteLine("[music] off");
+                (LastVolume, LastTime, WasPlaying) = (source.volume, now, source.isPlaying);
             }
 
             var mixer = GameManager.instance != null ? Kit.Get(GameManager.instance, "Mixer") as AudioMixer : null;

@@ -21,8 +21,8 @@ public class AudioTests
     public void EachScreenPlaysItsTrackAndATransitionFadesTheOldOneOut()
     {
         var play = new Play();
-        Assert.Contains("[music] music_titlescreen fades out over 0.8 s", play.Run("click Play", "click Slot1"));
-        Assert.Contains("[music] music_intro fades out over 0.8 s", play.Run(ToLevelSelect.Skip(2).ToArray()));
+        Assert.Contains("[music] music_titlescreen volume 50 % to 0 % in 0.8 s", play.Run("click Play", "click Slot1"));
+        Assert.Contains("[music] music_intro volume 50 % to 0 % in 0.8 s", play.Run(ToLevelSelect.Skip(2).ToArray()));
         play.OpenLevel("Level2-1");
         Assert.Equal(new[] { "titlescreen", "intro", "inlevel_1", "goal_fanfare", "levelselect", "inlevel_2" },
             Heard("MusicPlayer").Select(l => l.Replace("[audio] MusicPlayer: ", "").Replace("music_", "")));
@@ -36,12 +36,13 @@ public class AudioTests
         play.Run("click PlayLevel1-1", "up", "up", "up", "right", "right", "press UISubmit");
         string shown = play.Run("click PlayLevel1-3", "up", "up", "right", "right", "press UISubmit");
         Assert.Contains("[audio] World2Button: world_unlocked", AudioSource.HostLog);
-        Assert.Contains("[music] music_levelselect ducked to 10 %", shown);
-        Assert.Contains("[music] music_levelselect back to full volume", play.Run("wait 4"));
+        Assert.Contains("[music] music_levelselect volume 50 % to 5 % in 0.1 s", shown);
+        Assert.Contains("[music] music_levelselect volume 5 % to 50 % in 0.5 s", play.Run("wait 4"));
         shown = play.Run("click PlayLevel1-2", "right", "right", "up", "up", "up", "left", "left", "press UISubmit");
         Assert.Contains("[audio] World1Button: world_complete", AudioSource.HostLog);
-        Assert.Contains("[music] music_levelselect ducked to 0 %", shown);
-        Assert.DoesNotContain("music_inlevel_1 ducked", play.Run("click PlayLevel1-1")); // the duck ends with its button's scene
+        Assert.Contains("[music] music_levelselect volume 50 % to 0 % in 0.1 s", shown);
+        play.Run("click PlayLevel1-1");
+        Assert.Equal(0.5f, CalmeTec.MusicPlayer.FirstInstance.GetComponent<AudioSource>().volume); // the duck ends with its button's scene
     }
 
     [Fact]
