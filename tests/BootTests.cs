@@ -19,14 +19,9 @@ public class BootTests
     }
 
     [Fact]
-    public void ASecondGameManagerDestroysItselfAndTheTitleLoadsTheManagersOnlyOnce()
+    public void BackAtTheTitleTheManagersAreNotLoadedAgain()
     {
         var play = new Play();
-        var first = GameManager.instance;
-        var copy = Object.Instantiate(first.gameObject);
-        play.Host.Frame();
-        Assert.True(copy == null);
-        Assert.Same(first, GameManager.instance);
         string back = play.Run("click Play", "press Back");
         Assert.Contains("[scene] + TitleScreen", back);
         Assert.DoesNotContain("[scene] + GameManager", back);

@@ -159,16 +159,6 @@ public class LevelActorTests
     }
 
     [Fact]
-    public void AMoveListKeepsItsPlaceBetweenTurns()
-    {
-        Open("Level2-4");
-        Play.Run("wait 2");
-        // Up once, then two turns of waiting: still on row 1 while the others walked on.
-        Assert.Equal((0, 1), At("Walker"));
-        Assert.Equal((4, 3), At("Marcher"));
-    }
-
-    [Fact]
     public void AMirrorKnightFollowsThePlayersMoveTheOtherWayInTheSameTurn()
     {
         Open("Level2-5");

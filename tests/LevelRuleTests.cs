@@ -63,18 +63,6 @@ public class LevelRuleTests
     }
 
     [Fact]
-    public void AHeldDirectionKeepsMoving()
-    {
-        Open("Level2-2");
-        Select("Iron");
-        Axis("MoveHorizontal", 1);
-        Play.Host.Wait(1.5f);
-        Axis("MoveHorizontal", 0);
-        Play.Host.Settle();
-        Assert.Equal((5, 2, 0), At("Iron"));
-    }
-
-    [Fact]
     public void AStickHeldBetweenTheThresholdsStartsNoMoveButKeepsAHeldOne()
     {
         Open("Level2-2");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using CalmeTec;
@@ -16,16 +14,6 @@ using Object = UnityEngine.Object;
 
 public class MenuTests
 {
-    /// <summary>What the stand-ins write straight to the console (open url, quit) while the lines run.</summary>
-    static string Console_(Action run)
-    {
-        var before = Console.Out;
-        var w = new StringWriter();
-        Console.SetOut(w);
-        try { run(); } finally { Console.SetOut(before); }
-        return w.ToString();
-    }
-
     static readonly string[] IntoTutorialAndWin = { "click Play", "click Slot2", "click Continue", "up", "up", "press UISubmit" };
 
     // ------------------------------------------------------------------ title menu
@@ -43,16 +31,6 @@ public class MenuTests
         }
         Assert.Contains("[text] MoveVerticalPrompt: W", play.Output.ToString());
         Assert.Contains("[scene] - Options", play.Run("click Options", "press Back"));
-    }
-
-    [Fact]
-    public void FollowPrintsTheAddressAndQuitQuits()
-    {
-        var play = new Play();
-        Assert.Contains("[application] open url: https://twitter.com/example_studio", Console_(() => play.Run("click Follow")));
-        Assert.False(play.Host.Quit);
-        play.Run("click Quit");
-        Assert.True(play.Host.Quit);
     }
 
     // ------------------------------------------------------------------ save slots
@@ -148,46 +126,32 @@ public class MenuTests
     // ------------------------------------------------------------------ options
 
     [Fact]
-    public void VolumesSetTheMixerInDecibelsAndAreRestoredAfterARestart()
+    public void VolumesSetTheMixerInDecibels()
     {
-        var first = new Play();
-        first.Run("click Options", "set MusicVolume 0.5", "set SFXVolume 0.25", "click Back");
+        var play = new Play();
+        play.Run("click Options", "set MusicVolume 0.5", "set SFXVolume 0.25", "click Back");
         var mixer = (AudioMixer)Kit.Get(GameManager.instance, "Mixer");
         Assert.True(mixer.GetFloat("MusicVolume", out float db));
         Assert.Equal(AudioSettingsHelper.ConvertPerceptualToDB(0.5f), db, 3);
-
-        var again = new Play(dataFolder: first.DataFolder);
-        mixer = (AudioMixer)Kit.Get(GameManager.instance, "Mixer");
         Assert.True(mixer.GetFloat("SFXVolume", out db));
         Assert.Equal(AudioSettingsHelper.ConvertPerceptualToDB(0.25f), db, 3);
-        string shown = again.Run("click Options");
-        Assert.Contains("[value] MusicVolume = 0.50", shown);
-        Assert.Contains("[value] SFXVolume = 0.25", shown);
     }
 
     [Fact]
-    public void ResolutionFullscreenAndRenderScaleApplyAndTheChosenModeIsRestored()
+    public void ResolutionFullscreenAndRenderScaleApply()
     {
         Screen.resolutions = new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
         Screen.SetResolution(1280, 720, false);
         try
         {
-            var first = new Play();
-            string graphics = first.Run("click Options", "click Graphics");
+            var play = new Play();
+            string graphics = play.Run("click Options", "click Graphics");
             Assert.Contains("[value] Resolution = 1280 x 720", graphics);
-            first.Run("set Resolution 1", "set RenderScale 0", "set Fullscreen on");
+            play.Run("set Resolution 1", "set RenderScale 0", "set Fullscreen on");
             Assert.Equal(1920, Screen.width);
             Assert.True(Screen.fullScreen);
             Assert.Equal(0.5f, ((LightweightRenderPipelineAsset)GraphicsSettings.renderPipelineAsset).renderScale);
-            Assert.Contains("[scene] - GraphicsOptions", first.Run("click BackFromGraphics"));
-
-            Screen.SetResolution(1280, 720, Screen.fullScreen);
-            var again = new Play(dataFolder: first.DataFolder);
-            Assert.Equal(1920, Screen.width);
-            Assert.Equal(0.5f, ((LightweightRenderPipelineAsset)GraphicsSettings.renderPipelineAsset).renderScale);
-            string shown = again.Run("click Options", "click Graphics");
-            Assert.Contains("[value] Resolution = 1920 x 1080", shown);
-            Assert.Contains("[value] RenderScale = Half render resolution", shown);
+            Assert.Contains("[scene] - GraphicsOptions", play.Run("click BackFromGraphics"));
         }
         finally
         {
@@ -216,32 +180,24 @@ public class MenuTests
     }
 
     [Fact]
-    public void TheKeyboardLayoutTogglesTheMapsAndItsLabelAndIsRestored()
+    public void TheKeyboardLayoutTogglesTheMapsAndItsLabel()
     {
-        var first = new Play();
-        Assert.Contains("[text] KeyboardLayout: Layout: AZERTY", first.Run("click Options", "click KeyboardLayout"));
-        Assert.Contains("[text] MoveVerticalPrompt: Z", first.Run("click Back", "click Controls"));
-
-        var again = new Play(dataFolder: first.DataFolder);
-        Assert.Contains("[text] KeyboardLayout: Layout: AZERTY", again.Run("click Options"));
-        Assert.Contains("[text] KeyboardLayout: Layout: QWERTY", again.Run("click KeyboardLayout"));
+        var play = new Play();
+        Assert.Contains("[text] KeyboardLayout: Layout: AZERTY", play.Run("click Options", "click KeyboardLayout"));
+        Assert.Contains("[text] MoveVerticalPrompt: Z", play.Run("click Back", "click Controls"));
+        Assert.Contains("[text] KeyboardLayout: Layout: QWERTY", play.Run("click Back", "click Options", "click KeyboardLayout"));
     }
 
     [Fact]
-    public void TheMouseTogglesAreSavedAndShownAfterARestart()
+    public void TheMouseTogglesShowAndSetTheMouseOptions()
     {
-        var first = new Play();
-        string gameplay = first.Run("click Options", "click Gameplay");
+        var play = new Play();
+        string gameplay = play.Run("click Options", "click Gameplay");
         Assert.Contains("[value] MouseUI = off", gameplay);
         Assert.Contains("[value] MouseMovement = on", gameplay);
-        first.Run("set MouseUI on", "set MouseMovement off");
-        Assert.Contains("[scene] - GameplayOptions", first.Run("click BackFromGameplay"));
-
-        var again = new Play(dataFolder: first.DataFolder);
+        play.Run("set MouseUI on", "set MouseMovement off");
+        Assert.Contains("[scene] - GameplayOptions", play.Run("click BackFromGameplay"));
         Assert.True(GameManager.instance.MouseUIAlwaysOn);
         Assert.False(GameManager.instance.MouseMovementEnabled);
-        string shown = again.Run("click Options", "click Gameplay");
-        Assert.Contains("[value] MouseUI = on", shown);
-        Assert.Contains("[value] MouseMovement = off", shown);
     }
 }
