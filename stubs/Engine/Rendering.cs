@@ -15,11 +15,8 @@ namespace UnityEngine
         // Any name is found; the same name gives the same Shader.
         public static Shader Find(string name)
         {
-            lock (found)
-            {
-                if (!found.TryGetValue(name ?? "", out var s)) found[name ?? ""] = s = new Shader { name = name };
-                return s;
-            }
+            if (!found.TryGetValue(name ?? "", out var s)) found[name ?? ""] = s = new Shader { name = name };
+            return s;
         }
     }
 
@@ -350,17 +347,9 @@ namespace UnityEngine.Rendering
     public static class GraphicsSettings
     {
         static RenderPipelineAsset asset;
-        static bool assigned;
-        static GraphicsSettings() { EngineHost.Resetting += () => { asset = null; assigned = false; }; }
-        // As the project's settings: a LightweightRenderPipelineAsset unless the host assigns another.
-        public static RenderPipelineAsset renderPipelineAsset
-        {
-            get
-            {
-                if (!assigned) { asset = ScriptableObject.CreateInstance<LWRP.LightweightRenderPipelineAsset>(); assigned = true; }
-                return asset;
-            }
-        }
+        static GraphicsSettings() { EngineHost.Resetting += () => asset = null; }
+        // As the project's settings: a LightweightRenderPipelineAsset.
+        public static RenderPipelineAsset renderPipelineAsset => asset ??= ScriptableObject.CreateInstance<LWRP.LightweightRenderPipelineAsset>();
     }
 }
 

@@ -72,15 +72,13 @@ namespace Steamworks
     public static class SteamUserStats
     {
         public static readonly Dictionary<string, bool> HostAchievements = new Dictionary<string, bool>();
-        // When true, GetAchievement fails for ids not in HostAchievements (as for ids not registered with Steam).
-        public static bool HostOnlyKnownAchievements { get; set; }
         public static int HostStoreCount { get; private set; }
 
         static bool pending;
 
         static SteamUserStats()
         {
-            EngineHost.Resetting += () => { HostAchievements.Clear(); HostOnlyKnownAchievements = false; HostStoreCount = 0; pending = false; };
+            EngineHost.Resetting += () => { HostAchievements.Clear(); HostStoreCount = 0; pending = false; };
             EngineHost.FrameStarting += Answer;
         }
 
@@ -99,14 +97,12 @@ namespace Steamworks
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
-            if (HostAchievements.TryGetValue(pchName, out pbAchieved)) return true;
-            pbAchieved = false;
-            return !HostOnlyKnownAchievements;
+            HostAchievements.TryGetValue(pchName, out pbAchieved);
+            return true;
         }
 
         public static bool SetAchievement(string pchName)
         {
-            if (HostOnlyKnownAchievements && !HostAchievements.ContainsKey(pchName)) return false;
             HostAchievements[pchName] = true;
             return true;
         }

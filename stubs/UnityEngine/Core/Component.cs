@@ -104,40 +104,12 @@ namespace UnityEngine
     {
         double until;
         public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeD + time; }
-        public override bool keepWaiting { get { return Time.realtimeD < until; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public override bool keepWaiting { get { return predicate(); } }
+        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.unscaledD + time; }
+        public override bool keepWaiting { get { return Time.unscaledD < until; } }
     }
 
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> completedHandlers;
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
-        }
-        internal void Complete()
-        {
-            isDone = true;
-            progress = 1f;
-            var h = completedHandlers;
-            completedHandlers = null;
-            try { h?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
-        }
     }
 }

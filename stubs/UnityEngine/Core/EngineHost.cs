@@ -73,17 +73,14 @@ namespace UnityEngine
 
         internal static Messages M(Type type)
         {
-            lock (messageCache)
+            if (messageCache.TryGetValue(type, out var m)) return m;
+            m = new Messages
             {
-                if (messageCache.TryGetValue(type, out var m)) return m;
-                m = new Messages
-                {
-                    Awake = Find(type, "Awake"), OnEnable = Find(type, "OnEnable"), Start = Find(type, "Start"),
-                    FixedUpdate = Find(type, "FixedUpdate"), Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"),
-                    OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
-                };
-                return messageCache[type] = m;
-            }
+                Awake = Find(type, "Awake"), OnEnable = Find(type, "OnEnable"), Start = Find(type, "Start"),
+                FixedUpdate = Find(type, "FixedUpdate"), Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"),
+                OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
+            };
+            return messageCache[type] = m;
         }
 
         static MethodInfo Find(Type t, string name)

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Time
     {
-        internal static double timeD, unscaledD, realtimeD, levelLoadD;
+        internal static double timeD, unscaledD, levelLoadD;
         static float scale = 1f;
 
         public static float time { get { return (float)timeD; } }
@@ -23,14 +23,13 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = dt;
             unscaledD += dt;
-            realtimeD += dt;
             deltaTime = dt * scale;
             timeD += deltaTime;
         }
         internal static void LevelLoaded() { levelLoadD = timeD; }
         internal static void Reset()
         {
-            timeD = unscaledD = realtimeD = levelLoadD = 0;
+            timeD = unscaledD = levelLoadD = 0;
             deltaTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             scale = 1f;
@@ -113,8 +112,6 @@ namespace UnityEngine
             fullScreen = fullscreen;
         }
     }
-
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
     public class Cursor
     {

@@ -10,7 +10,7 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        public int handle, buildIndex = -1;
+        public int handle;
         public string name, path;
         public bool isLoaded, building, unloading;
         public Action build;
@@ -36,7 +36,7 @@ namespace UnityEngine.SceneManagement
 
     public class SceneManager
     {
-        sealed class Registered { public string name, path; public Action build; public int index; }
+        sealed class Registered { public string name, path; public Action build; }
         sealed class PendingOp { public AsyncOperation op; public SceneData scene; public LoadSceneMode mode; public bool unload; }
 
         static readonly List<Registered> registry = new List<Registered>();
@@ -49,26 +49,25 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         internal static void Register(string name, string path, Action build)
         {
             registry.RemoveAll(r => r.name == name && r.path == path);
-            registry.Add(new Registered { name = name, path = path ?? name, build = build, index = registry.Count });
+            registry.Add(new Registered { name = name, path = path ?? name, build = build });
         }
 
         internal static void Reset()
         {
             registry.Clear(); loaded.Clear(); byHandle.Clear(); pending.Clear();
             active = null; building = null; nextHandle = 1;
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null; sceneUnloaded = null;
         }
 
         internal static SceneData Lookup(int h) { return h != 0 && byHandle.TryGetValue(h, out var d) ? d : null; }
 
-        static SceneData NewScene(string name, string path, int buildIndex, Action build)
+        static SceneData NewScene(string name, string path, Action build)
         {
-            var d = new SceneData { handle = nextHandle++, name = name, path = path, buildIndex = buildIndex, build = build };
+            var d = new SceneData { handle = nextHandle++, name = name, path = path, build = build };
             loaded.Add(d);
             byHandle[d.handle] = d;
             return d;
@@ -78,7 +77,7 @@ namespace UnityEngine.SceneManagement
         {
             if (active != null) return active;
             var d = loaded.FirstOrDefault(s => s.isLoaded);
-            if (d == null) { d = NewScene("Untitled", "", -1, null); d.isLoaded = true; }
+            if (d == null) { d = NewScene("Untitled", "", null); d.isLoaded = true; }
             active = d;
             return d;
         }
@@ -96,15 +95,8 @@ namespace UnityEngine.SceneManagement
         {
             var d = scene.Data;
             if (d == null || !d.isLoaded) return false;
-            SetActive(d);
-            return true;
-        }
-        static void SetActive(SceneData d)
-        {
-            if (active == d) return;
-            var old = new Scene(active);
             active = d;
-            try { activeSceneChanged?.Invoke(old, new Scene(d)); } catch (Exception e) { Debug.LogException(e); }
+            return true;
         }
         public static Scene GetSceneAt(int index) { return new Scene(loaded[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(loaded.FirstOrDefault(s => Matches(name, s.name, s.path))); }
@@ -130,7 +122,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene '" + key + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return null;
             }
-            var op = new PendingOp { op = new AsyncOperation(), scene = NewScene(r.name, r.path, r.index, r.build), mode = mode };
+            var op = new PendingOp { op = new AsyncOperation(), scene = NewScene(r.name, r.path, r.build), mode = mode };
             pending.Add(op);
             return op.op;
         }
@@ -151,9 +143,8 @@ namespace UnityEngine.SceneManagement
             for (int i = 0; i < count && pending.Count > 0; i++)
             {
                 var p = pending[0];
-                if (!p.unload && !p.op.allowSceneActivation) { p.op.progress = 0.9f; break; }
                 pending.RemoveAt(0);
-                if (p.unload) { UnloadNow(p.scene); p.op.Complete(); }
+                if (p.unload) { UnloadNow(p.scene); p.op.isDone = true; }
                 else Load(p);
             }
         }
@@ -173,11 +164,11 @@ namespace UnityEngine.SceneManagement
             catch (Exception e) { Debug.LogException(e); }
             finally { building = prev; d.building = false; }
             d.isLoaded = true;
-            if (p.mode == LoadSceneMode.Single || active == null || !active.isLoaded) SetActive(d);
+            if (p.mode == LoadSceneMode.Single || active == null || !active.isLoaded) active = d;
             foreach (var go in Engine.objects.ToArray())
                 if (!go.isDestroyed && go.SceneDataOf() == d) Engine.RefreshSelf(go);
             try { sceneLoaded?.Invoke(new Scene(d), p.mode); } catch (Exception e) { Debug.LogException(e); }
-            p.op.Complete();
+            p.op.isDone = true;
         }
 
         static void UnloadNow(SceneData d)
@@ -185,7 +176,7 @@ namespace UnityEngine.SceneManagement
             foreach (var go in d.roots.ToArray()) Engine.DestroyGameObject(go);
             d.isLoaded = false;
             loaded.Remove(d);
-            if (active == d) { active = null; var next = loaded.FirstOrDefault(s => s.isLoaded); if (next != null) SetActive(next); }
+            if (active == d) active = loaded.FirstOrDefault(s => s.isLoaded);
             try { sceneUnloaded?.Invoke(new Scene(d)); } catch (Exception e) { Debug.LogException(e); }
             byHandle.Remove(d.handle);
         }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.BoundsInt (engine not available here).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -37,18 +36,6 @@ namespace UnityEngine
         {
             m_Size = maxPosition - minPosition;
             m_Position = minPosition;
-        }
-
-        public IEnumerable<Vector3Int> allPositionsWithin
-        {
-            get
-            {
-                Vector3Int lo = min, hi = max;
-                for (int k = lo.z; k < hi.z; k++)
-                    for (int j = lo.y; j < hi.y; j++)
-                        for (int i = lo.x; i < hi.x; i++)
-                            yield return new Vector3Int(i, j, k);
-            }
         }
 
         public static bool operator ==(BoundsInt lhs, BoundsInt rhs) => lhs.m_Position == rhs.m_Position && lhs.m_Size == rhs.m_Size;
