@@ -1,8 +1,8 @@
 // Stand-in for the Rewired plugin's UI input module, Rewired.Integration.UnityUI.RewiredStandaloneInputModule (plugin not available here).
 // Each Update, while enabled and its EventSystem is EventSystem.current, it reads Rewired player 0:
 // a move (either axis beyond 0.5, on press and then repeated while held) goes as OnMove to the selection's
-// IMoveHandlers and navigates by Selectable.FindSelectableOn* unless used; submit/cancel button-downs go as
-// OnSubmit/OnCancel. Empty action names (as ConfigurableInputModule sets them) read as no input.
+// IMoveHandlers and navigates by Selectable.FindSelectableOn* unless used; a submit button-down goes as
+// OnSubmit (the cancel button is only kept). Empty action names (as ConfigurableInputModule sets them) read as no input.
 // Pointer input is not processed here (allowMouseInput/allowTouchInput are only kept).
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -58,15 +58,7 @@ namespace Rewired.Integration.UnityUI
             if (es.currentSelectedGameObject == null) return;
             bool used = doMove && SendMove(es, move);
             if (!used && Pressed(player, submitButton))
-            {
-                var data = new BaseEventData(es);
-                ExecuteEvents.Execute(es.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
-                used = data.used;
-            }
-            if (!used && Pressed(player, cancelButton))
-            {
-                ExecuteEvents.Execute(es.currentSelectedGameObject, new BaseEventData(es), ExecuteEvents.cancelHandler);
-            }
+                ExecuteEvents.Execute(es.currentSelectedGameObject, new BaseEventData(es), ExecuteEvents.submitHandler);
         }
 
         private static float Axis(Player player, string action) => string.IsNullOrEmpty(action) ? 0f : player.GetAxis(action);

@@ -120,13 +120,7 @@ namespace UnityEngine.UI
         public virtual string text
         {
             get => m_Text;
-            set
-            {
-                string v = value ?? "";
-                if (v == m_Text) return;
-                m_Text = v;
-                UIHostEvents.RaiseTextChanged(this, v);
-            }
+            set => UIHostEvents.SetText(this, ref m_Text, value);
         }
     }
 }

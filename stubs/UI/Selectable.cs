@@ -17,11 +17,10 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour
     {
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public bool interactable { get; set; } = true;
-        protected bool hasSelection { get; private set; }
 
         public virtual bool IsInteractable() => interactable;
 
@@ -61,16 +60,6 @@ namespace UnityEngine.UI
             }
             return best;
         }
-
-        public virtual void Select()
-        {
-            EventSystem es = EventSystem.current;
-            if (es == null || es.alreadySelecting) return;
-            es.SetSelectedGameObject(gameObject);
-        }
-
-        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler

@@ -15,13 +15,7 @@ namespace TMPro
         public virtual string text
         {
             get => m_Text;
-            set
-            {
-                string v = value ?? "";
-                if (v == m_Text) return;
-                m_Text = v;
-                UIHostEvents.RaiseTextChanged(this, v);
-            }
+            set => UIHostEvents.SetText(this, ref m_Text, value);
         }
 
         public void SetText(string sourceText) => text = sourceText;

@@ -10,7 +10,14 @@ namespace UnityEngine.UI
         // Raised by EventSystem when its selection changes (argument: the new selection, may be null).
         public static event Action<GameObject> SelectionChanged;
 
-        internal static void RaiseTextChanged(Component c, string text) => TextChanged?.Invoke(c, text);
+        // Text's and TMP_Text's text setter: null reads as "", and TextChanged is raised only on a change.
+        internal static void SetText(Component c, ref string text, string value)
+        {
+            string v = value ?? "";
+            if (v == text) return;
+            text = v;
+            TextChanged?.Invoke(c, v);
+        }
         internal static void RaiseSelectionChanged(GameObject go) => SelectionChanged?.Invoke(go);
     }
 }
