@@ -92,7 +92,7 @@ namespace Example
             ReInput.HostAddMapData(ControllerType.Keyboard, "Default", "QWERTY", Keyboard(azerty: false));
             ReInput.HostAddMapData(ControllerType.Keyboard, "Default", "AZERTY", Keyboard(azerty: true));
             ReInput.HostAddMapData(ControllerType.Joystick, "Default", "Default", Joystick());
-            ReInput.HostAddJoystick("Gamepad", GamepadGuid);
+            ReInput.HostAddJoystick(GamepadGuid);
         }
 
         static ActionElementMap Key(string action, KeyboardKeyCode key, Pole pole = Pole.Positive) => new ActionElementMap

@@ -6,7 +6,7 @@
 //       a map as the editor data holds it (hardwareGuid: joystick maps only; empty = any joystick).
 //       Maps whose layoutName is "Default" are loaded (enabled) into every player for every controller of
 //       that type as soon as both exist; other layouts only through controllers.maps.LoadMap.
-//   ReInput.HostAddJoystick(string name, Guid hardwareTypeGuid) -> Joystick   connects a joystick (all players get it).
+//   ReInput.HostAddJoystick(Guid hardwareTypeGuid) -> Joystick   connects a joystick (all players get it).
 //   player.HostSetAxis(string actionName, float value)     the action's value, kept until changed.
 //   player.HostSetButton(string actionName, bool held)     same, as 1 or 0.
 //   player.HostLastActiveController (ControllerType, default Keyboard)   what GetLastActiveController() returns.
@@ -21,20 +21,13 @@ namespace Rewired
     public enum ControllerType { Keyboard = 0, Mouse = 1, Joystick = 2, Custom = 20 }
     public enum AxisRange { Full = 0, Positive = 1, Negative = 2 }
     public enum Pole { Positive = 0, Negative = 1 }
-    public enum ModifierKey { None = 0, Control = 1, Alt = 2, Shift = 3, Command = 4 }
+    public enum ModifierKey { None = 0 }
 
+    // The keys the project and the start's maps name.
     public enum KeyboardKeyCode
     {
-        None, Backspace, Tab, Clear, Return, Pause, Escape, Space, Quote, Comma, Minus, Period, Slash,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Semicolon, Equals, LeftBracket, Backslash, RightBracket, BackQuote,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete,
-        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-        UpArrow, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        Numlock, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        RightCommand, LeftCommand, LeftWindows, RightWindows, AltGr, Help, Print, SysReq, Break, Menu
+        None, Backspace, Tab, Return, Escape, Space, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, A, D, E, Q, R, S, W, Z,
+        UpArrow, DownArrow, RightArrow, LeftArrow, CapsLock, RightShift, LeftShift, LeftControl, RightAlt, LeftAlt, AltGr
     }
 
     public interface IControllerTemplate { }
@@ -42,27 +35,25 @@ namespace Rewired
 
     public sealed class InputAction
     {
-        internal InputAction(int id, string name) { this.id = id; this.name = name; }
+        internal InputAction(int id) { this.id = id; }
         public int id { get; }
-        public string name { get; }
     }
 
     public abstract class Controller
     {
-        internal Controller(ControllerType type, int id, string name) { this.type = type; this.id = id; this.name = name; }
+        internal Controller(ControllerType type, int id) { this.type = type; this.id = id; }
         public ControllerType type { get; }
         public int id { get; }
-        public string name { get; }
     }
 
     public sealed class Keyboard : Controller
     {
-        internal Keyboard() : base(ControllerType.Keyboard, 0, "Keyboard") { }
+        internal Keyboard() : base(ControllerType.Keyboard, 0) { }
     }
 
     public sealed class Joystick : Controller
     {
-        internal Joystick(int id, string name, Guid hardwareTypeGuid) : base(ControllerType.Joystick, id, name) { this.hardwareTypeGuid = hardwareTypeGuid; }
+        internal Joystick(int id, Guid hardwareTypeGuid) : base(ControllerType.Joystick, id) { this.hardwareTypeGuid = hardwareTypeGuid; }
         public Guid hardwareTypeGuid { get; }
     }
 
@@ -116,7 +107,7 @@ namespace Rewired
                 if (playerId < 0) return null;
                 if (!s_Players.TryGetValue(playerId, out Player p))
                 {
-                    p = new Player(playerId);
+                    p = new Player();
                     s_Players[playerId] = p;
                     p.LoadDefaultMaps();
                 }
@@ -153,7 +144,7 @@ namespace Rewired
         public static PlayerHelper players { get; } = new PlayerHelper();
         public static MappingHelper mapping { get; } = new MappingHelper();
 
-        public static void HostDefineAction(int id, string name) => s_Actions[name] = new InputAction(id, name);
+        public static void HostDefineAction(int id, string name) => s_Actions[name] = new InputAction(id);
 
         public static void HostAddMapData(ControllerType type, string categoryName, string layoutName, IEnumerable<ActionElementMap> elements, Guid hardwareGuid = default)
         {
@@ -161,9 +152,9 @@ namespace Rewired
             foreach (Player p in s_Players.Values) p.LoadDefaultMaps();
         }
 
-        public static Joystick HostAddJoystick(string name, Guid hardwareTypeGuid)
+        public static Joystick HostAddJoystick(Guid hardwareTypeGuid)
         {
-            var j = new Joystick(s_Joysticks.Count, name, hardwareTypeGuid);
+            var j = new Joystick(s_Joysticks.Count, hardwareTypeGuid);
             s_Joysticks.Add(j);
             foreach (Player p in s_Players.Values) p.LoadDefaultMaps();
             return j;
@@ -196,15 +187,8 @@ namespace Rewired
         private Dictionary<string, float> m_Previous = new Dictionary<string, float>();
         internal readonly List<ControllerMap> m_Maps = new List<ControllerMap>();
 
-        internal Player(int id)
-        {
-            this.id = id;
-            name = "Player" + id;
-            controllers = new ControllerHelper(this);
-        }
+        internal Player() { controllers = new ControllerHelper(this); }
 
-        public int id { get; }
-        public string name { get; }
         public ControllerHelper controllers { get; }
 
         public ControllerType HostLastActiveController { get; set; } = ControllerType.Keyboard;
@@ -223,7 +207,6 @@ namespace Rewired
         public float GetAxis(string actionName) => Read(m_Current, actionName);
         public bool GetButton(string actionName) => Read(m_Current, actionName) > 0f;
         public bool GetButtonDown(string actionName) => Read(m_Current, actionName) > 0f && !(Read(m_Previous, actionName) > 0f);
-        public bool GetNegativeButton(string actionName) => Read(m_Current, actionName) < 0f;
         public bool GetNegativeButtonDown(string actionName) => Read(m_Current, actionName) < 0f && !(Read(m_Previous, actionName) < 0f);
 
         public bool GetAnyButtonDown()
