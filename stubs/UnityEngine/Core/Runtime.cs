@@ -6,14 +6,13 @@ namespace UnityEngine
 {
     public class Time
     {
-        internal static double timeD, unscaledD, levelLoadD;
+        internal static double timeD, unscaledD;
         static float scale = 1f;
 
         public static float time { get { return (float)timeD; } }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get { return (float)unscaledD; } }
         public static float unscaledDeltaTime { get; private set; }
-        public static float timeSinceLevelLoad { get { return (float)(timeD - levelLoadD); } }
         public static int frameCount { get; private set; }
         public static float timeScale { get { return scale; } set { scale = Math.Max(0f, value); } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -26,10 +25,9 @@ namespace UnityEngine
             deltaTime = dt * scale;
             timeD += deltaTime;
         }
-        internal static void LevelLoaded() { levelLoadD = timeD; }
         internal static void Reset()
         {
-            timeD = unscaledD = levelLoadD = 0;
+            timeD = unscaledD = 0;
             deltaTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             scale = 1f;

@@ -153,10 +153,7 @@ namespace UnityEngine.SceneManagement
         {
             var d = p.scene;
             if (p.mode == LoadSceneMode.Single)
-            {
                 foreach (var other in loaded.ToArray()) if (other != d && other.isLoaded) UnloadNow(other);
-                Time.LevelLoaded();
-            }
             d.building = true;
             var prev = building;
             building = d;
