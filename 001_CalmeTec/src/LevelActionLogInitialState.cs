@@ -62,7 +62,8 @@ public class LevelActionLogInitialState
         int hash = -1624448935;
         foreach(CharacterPosition pos in CharacterPositions)
         {
-            hash = (hash * -1521134295) + pos.GetHashCode();
+            // Summed, so the order of the entries doesn't matter, as in Equals.
+            hash += pos.GetHashCode();
         }
         
         return hash;

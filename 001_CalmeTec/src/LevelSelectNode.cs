@@ -386,6 +386,7 @@ public class LevelSelectNode : UnlockGraphNode {
     IEnumerator BecomeVisibleAnimationCoroutine(float duration) {
         if (AppearAnimatedImages == null || AppearAnimatedImages.Count == 0) {
             HasBecomeVisibleAnimationPlayed = true;
+            SpawnConnectionsIfNeeded();
             yield break;
         }
 

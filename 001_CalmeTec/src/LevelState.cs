@@ -74,7 +74,7 @@ public class VerticalLayerMap {
 		int newLayer = 0;
 		if (LayerReservations.ContainsKey(coords)) {
 			List<LayerReservation> reservations = LayerReservations[coords];
-			if (reservations.Count > 0) {
+			if (reservations.Count > 0 && reservations[0].Obj as CapeTile == null && reservations[0].Obj as Character == null) {
 				newLayer = reservations[0].VerticalLayer + 1;
 			}
 			for (int i = 0; i < reservations.Count; i++) {

@@ -23,6 +23,8 @@ public class SaveSlotController : MonoBehaviour
 
     bool DialogOn;
 
+    Coroutine DeactivateDialogCR;
+
     // --------------------------- Properties ---------------------------
     UIFullscreenEaser DialogUI => _DialogUI;
     /// <summary>
@@ -127,6 +129,13 @@ public class SaveSlotController : MonoBehaviour
             return;
         }
 
+        // A cancel still waiting to hide the dialog must not hide it once it is shown again.
+        if (DeactivateDialogCR != null)
+        {
+            StopCoroutine(DeactivateDialogCR);
+            DeactivateDialogCR = null;
+        }
+
         if (DialogWindow != null)
         {
             // The window must be active before it eases in; the cancel path deactivates it.
@@ -159,7 +168,7 @@ public class SaveSlotController : MonoBehaviour
         }
         // Deactivation waits the same 0.6 s as the ease-out and fader, and DialogOn stays true
         // until then.
-        StartCoroutine(DeactivateDialogIn(0.6f));
+        DeactivateDialogCR = StartCoroutine(DeactivateDialogIn(0.6f));
     }
 
     IEnumerator DeactivateDialogIn(float delay)

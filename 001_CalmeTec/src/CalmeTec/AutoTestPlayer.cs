@@ -25,13 +25,14 @@ namespace CalmeTec
             {
                 OnSceneLoaded(SceneManager.GetSceneAt(i), LoadSceneMode.Additive);
             }
-            // The handler is never unsubscribed; after Stop it stays attached but returns at once.
+            // Stop unsubscribes the handler again.
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
         public void Stop()
         {
             _Instance = null;
+            SceneManager.sceneLoaded -= OnSceneLoaded;
         }
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -132,9 +132,9 @@ public class CameraClickHandler : MonoBehaviour, IClickHandler
 
     public virtual bool IsPointerOverClickableObject( Pointer pointer )
     {
-        // Physics.Raycast reports only the nearest UI-layer hit within 100 units, so a clickable
-        // behind another collider there is not found.
-        if (Physics.Raycast( pointer.GetRay( Cam ), out RaycastHit hit, 100f, 1 << LayerMask.NameToLayer( "UI" ) ))
+        // Physics.Raycast reports only the nearest UI-layer hit within MaxRaycastDistance, so a
+        // clickable behind another collider there is not found.
+        if (Physics.Raycast( pointer.GetRay( Cam ), out RaycastHit hit, MaxRaycastDistance, 1 << LayerMask.NameToLayer( "UI" ) ))
         {
             if (hit.collider.GetComponent<IUIRayClickable>() != null)
             {

@@ -26,7 +26,7 @@ namespace CalmeTec
                 return;
             }
 
-            // A new material is created on every call.
+            // A new material is created on every call, and destroyed after use.
             Material blurMaterial = new Material(blurShader);
             blurMaterial.SetFloat("_StandardDeviation", stdDev);
             // The kernel reaches three standard deviations, given as a fraction of width. For
@@ -34,6 +34,7 @@ namespace CalmeTec
             blurMaterial.SetInt("_KernelSize", Mathf.CeilToInt(stdDev * 3 * source.width));
 
             RunTwoPassFilter(source, destination, blurMaterial);
+            Object.DestroyImmediate(blurMaterial);
         }
 
         public static void AlphaToDistanceField(RenderTexture source, RenderTexture destination, int kernelSize)
@@ -50,6 +51,7 @@ namespace CalmeTec
 
             // This is a single pass, with pass 0 only.
             Graphics.Blit(source, destination, material, 0);
+            Object.DestroyImmediate(material);
         }
 
         public static void DepthLessThan(RenderTexture depthTexture, RenderTexture destination, float comparisonValue)
@@ -65,6 +67,7 @@ namespace CalmeTec
             material.SetFloat("_ComparisonValue", comparisonValue);
 
             Graphics.Blit(depthTexture, destination, material);
+            Object.DestroyImmediate(material);
         }
     }
 }

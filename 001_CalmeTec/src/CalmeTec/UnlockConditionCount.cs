@@ -36,10 +36,10 @@ namespace CalmeTec
 					return 0;
 				}
 				int num = 0;
-				// Null entries are not skipped here and would throw.
+				// An empty slot counts as locked.
 				foreach (UnlockConditionBase condition in Conditions)
 				{
-					if (condition.IsUnlocked())
+					if (condition != null && condition.IsUnlocked())
 					{
 						num++;
 					}
