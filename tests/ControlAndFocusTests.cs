@@ -52,6 +52,18 @@ public class ControlAndFocusTests
     }
 
     [Fact]
+    public void AWindowSwitchedOffUnderAModalTakesFocusWhenSwitchedOnAfterTheModalClosed()
+    {
+        var play = new Play();
+        play.Run("click Options");
+        var title = GameObject.Find("TitleCanvas");
+        title.SetActive(false);
+        play.Run("click Back");
+        title.SetActive(true);
+        Assert.Contains("[selected] Controls", play.Run("down")); // from Options, where it was left
+    }
+
+    [Fact]
     public void TheListScrollsToTheSelectedRowWhichLightsUpAndAKeyPressesBackRestoringTheTitlesSelection()
     {
         var play = new Play();

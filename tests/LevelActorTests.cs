@@ -149,6 +149,18 @@ public class LevelActorTests
     }
 
     [Fact]
+    public void AnInstantMoveAtTheEndOfANonLoopingMoveListStillRuns()
+    {
+        Open("Level2-4");
+        var moves = (System.Collections.IList)Kit.Get(Ch("Walker").AIBehaviour, "Moves");
+        var ringBell = moves[3];
+        moves.RemoveAt(3);
+        moves[moves.Count - 1] = ringBell; // last, after the final step, and taking no turn of its own
+        Kit.Set(ringBell, "_Duration", 0);
+        Assert.Contains("[text] BellSign: Ding! The bell rings.", Play.Run("wait 1", "wait 1", "wait 1", "wait 1", "wait 1"));
+    }
+
+    [Fact]
     public void AnEndScreenWithoutAButtonPlaysTheLevelEndSoundAndLeavesByItself()
     {
         var shown = Open("Level2-4") + Play.Run("wait 5");
@@ -193,7 +205,7 @@ public class LevelActorTests
         Assert.Contains("Moves used: 2", Play.Run("up", "up"));
         Assert.Contains("Moves used: 1", Play.Run("press Undo"));
         Assert.Contains("[audio] GameManager: undo", AudioSource.HostLog);
-        Assert.Contains("Moves used: 0", Play.Run("press ResetLevel"));
+        Assert.Contains("Moves used: 2", Play.Run("press ResetLevel")); // the reset takes the next count
         Assert.Equal((0, 0), At("Knight"));
         Assert.Contains("Moves used: 1", Play.Run("press Undo"));
         Assert.Equal((0, 1), At("Knight"));

@@ -105,6 +105,24 @@ public class LevelRuleTests
         Assert.Equal(new Vector3Int(8, 0, 6), Ch("Iron").Mover.CurrentMoveAction.EndState.GridPivot);
     }
 
+    [Fact]
+    public void SkippingToAMarkerPassesAnEarlierOneAndLeavesATrackThatAlreadyReachedIt()
+    {
+        Play = new Play(start: false);
+        var sequencer = new GameObject("Sequencer").AddComponent<ActionSequencer>();
+        sequencer.SyncTrack(0, "first");
+        sequencer.SyncTrack(0, "second");
+        sequencer.QueueWaitWithDuration(0, 5, true);
+        Assert.True(sequencer.SkipToNextSyncMarker(0, "second"));
+        Assert.False(sequencer.IsTrackComplete(0)); // the wait after the marker is left
+
+        sequencer.SyncTracks(new System.Collections.Generic.List<int> { 1, 2 }, "joined");
+        sequencer.QueueWaitWithDuration(2, 5, true);
+        Play.Host.Frame(); // track 2 completes the marker and drops its copy; track 1 drops its own next frame
+        Assert.True(sequencer.SkipToNextSyncMarker(1, "joined"));
+        Assert.False(sequencer.IsTrackComplete(2));
+    }
+
     // ------------------------------------------------------------------ 4 walls, support, ramps, doors
 
     [Fact]

@@ -28,6 +28,15 @@ public class LevelSelectMapTests
     }
 
     [Fact]
+    public void ARayFromOutsideARectMeetsItWhereItEntersBothSlabsAndMissesItPointingAway()
+    {
+        var rect = new Rect(0, 0, 2, 2);
+        Assert.True(rect.IntersectRay(new Ray2D(new Vector2(-1, -2), new Vector2(1, 1)), out float distance));
+        Assert.Equal(2 * Mathf.Sqrt(2), distance, 3); // at (1, 0) on the bottom edge
+        Assert.False(rect.IntersectRay(new Ray2D(new Vector2(4, 4), new Vector2(1, 1)), out _));
+    }
+
+    [Fact]
     public void AHiddenGateCannotBeSelected()
     {
         var play = new Play();

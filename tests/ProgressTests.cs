@@ -49,6 +49,18 @@ public class ProgressTests
     }
 
     [Fact]
+    public void ASceneReplacedBelowAPushedLayerStaysInItsOwnLayer()
+    {
+        var play = new Play();
+        play.Run("click Options");
+        Assert.True(SceneStack.Instance.ReplaceScene(Scenes.TitleBackground, Scenes.World1Background));
+        play.Host.Settle();
+        play.Run("click Back");
+        Assert.True(SceneManager.GetSceneByName("World1Background").isLoaded);
+        Assert.False(SceneStack.Instance.IsAnySceneLoading);
+    }
+
+    [Fact]
     public void StackCallsAreRefusedWhileFadingOrLoading()
     {
         var play = new Play();

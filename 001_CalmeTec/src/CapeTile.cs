@@ -317,7 +317,7 @@ public class CapeTile : LevelObject, CapePuller
 		}
 
 		Path3 rawPath = GetRelativeTilePath(Grid, state.PathBack, state.PathFront, state.VerticalLayer,
-			state.Puller != null ? Puller.GetState(levelState).VerticalLayer : state.VerticalLayer,
+			state.Puller != null ? state.Puller.GetState(levelState).VerticalLayer : state.VerticalLayer,
 			nextPieceVerticalLayer);
 		// The visible path is replaced by one segment, which drops any two-segment path left from
 		// a move animation.

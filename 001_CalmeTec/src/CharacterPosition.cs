@@ -35,8 +35,11 @@ public class CharacterPosition
         return (CharacterId == other.CharacterId || (CharacterId == "bishop" && other.CharacterId == "lady") || (CharacterId == "lady" && other.CharacterId == "bishop")) && TileCoordinates == other.TileCoordinates;
     }
     
+    /// <summary>
+    /// A lady hashes as a bishop, so the two that Equals matches land in the same bucket.
+    /// </summary>
     public override int GetHashCode()
     {
-        return ((unchecked(-1624448935 * -1521134295) + EqualityComparer<string>.Default.GetHashCode(CharacterId)) * -1521134295) + EqualityComparer<Vector3Int>.Default.GetHashCode(TileCoordinates);
+        return ((unchecked(-1624448935 * -1521134295) + EqualityComparer<string>.Default.GetHashCode(CharacterId == "lady" ? "bishop" : CharacterId)) * -1521134295) + EqualityComparer<Vector3Int>.Default.GetHashCode(TileCoordinates);
     }
 }

@@ -446,6 +446,12 @@ public class ClothCapeTile : CapeTile
             MeshGeometryNeedsUpdate = false;
         }
 
+        // Without a prefab config no renderer was made, so there is nothing to set.
+        if (CurrentTransformedRenderer == null)
+        {
+            return;
+        }
+
         const float dirtOffset = 0.05f;
         // Material parameters are pushed every frame, including the stain height raised by 0.05.
         CurrentTransformedRenderer.material.SetFloat("_DirtyWorldCoordinates", DirtyWorldCoordinates + dirtOffset);

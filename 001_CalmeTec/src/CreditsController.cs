@@ -43,6 +43,12 @@ public class CreditsController : MonoBehaviour
 
     private void Update()
     {
+        // The player is set once the scene stack and input are ready.
+        if (Player == null)
+        {
+            return;
+        }
+
         var verticalAxis = Player.GetAxis("UIVertical");
         if (Scroller != null)
         {

@@ -118,8 +118,9 @@ public class FollowMoveListBehaviour : AIBehaviour
                     state.subIndex = 0;
                 }
                 if (state.moveIndex >= Moves.Count)
-                {                    
-                    return null;
+                {
+                    // Instantaneous moves collected before the end still run.
+                    return outputAction;
                 }
             }
             var currentAction = Moves[state.moveIndex];
@@ -189,6 +190,7 @@ public class FollowMoveListBehaviour : AIBehaviour
                 }
             }
         }
-        return null;
+        // A pass that ended on instantaneous moves still runs them.
+        return outputAction;
     }
 }

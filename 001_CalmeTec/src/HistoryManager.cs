@@ -84,9 +84,9 @@ public partial class HistoryManager
         var result = History[resetIndex].State;
         if (undoableReset)
         {
-            // Re-adds the same container instead of cutting history, so undo returns to the
-            // pre-reset state; the re-added entry keeps its old ActionCount.
-            History.Add(History[resetIndex]);
+            // Commits the reset state again instead of cutting history, so undo returns to the
+            // pre-reset state; the new entry takes the next ActionCount.
+            Commit(result, History[resetIndex].IsCheckpoint);
             return result;
         }
         History.RemoveRange(resetIndex + 1, History.Count - (resetIndex + 1));

@@ -1460,7 +1460,7 @@ public class Level : AutoTestActor
         startState.UndoRecommended = LevelState.UndoRecommendedType.Yes;
         // From world 2 onward the hint is shown 8 real seconds late. Real time is used so the wait
         // is not affected by time scale.
-        if (Metadata.LevelSelectWorldNumber > 1)
+        if (Metadata != null && Metadata.LevelSelectWorldNumber > 1)
         {
             yield return new WaitForSecondsRealtime(8);
         }

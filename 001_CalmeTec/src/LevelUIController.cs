@@ -296,7 +296,11 @@ public class LevelUIController : MonoBehaviour
 
         // Reset UIs for nicer transition
         PauseMenu.SetEasedOut();
-        LevelEndUI.SetEasedOut();
+        // A level may have no end screen, and then leaves straight away.
+        if (LevelEndUI != null)
+        {
+            LevelEndUI.SetEasedOut();
+        }
         
         if (InLevelMenuFader != null)
         {

@@ -63,11 +63,13 @@ public class ActionSequencer : MonoBehaviour
 
         ActionSequencerTrack lookupTrack = Tracks[ lookupTrackIndex ];
         uint tracksToSyncMask = 0;
+        SyncMarker targetMarker = null;
         foreach (SequenceItem item in lookupTrack.Items)
         {
             if (item is SyncMarker syncMarker && syncMarker.Id == id)
             {
                 tracksToSyncMask = syncMarker.TracksSelectedMask;
+                targetMarker = syncMarker;
                 break;
             }
         }
@@ -75,7 +77,9 @@ public class ActionSequencer : MonoBehaviour
         bool shouldSkipToEndCompleted = true;
         for (int trackIndex = 0; trackIndex < Tracks.Count; trackIndex++)
         {
-            if ((( 1 << trackIndex ) & tracksToSyncMask) == 0)
+            // A track that already reached the marker, and may have removed its copy in Update,
+            // has nothing before it left to skip.
+            if ((( 1 << trackIndex ) & tracksToSyncMask) == 0 || targetMarker.IsTrackComplete( trackIndex ))
                 continue;
             while (Tracks[ trackIndex ].Items.Count > 0)
             {
@@ -84,6 +88,13 @@ public class ActionSequencer : MonoBehaviour
                     if (syncMarker.Id == id)
                     {
                         syncMarker.MarkTrackComplete( trackIndex );
+                        break;
+                    }
+                    // An earlier marker is passed as SkipToEnd passes one: the tracks it joins
+                    // are skipped to it, so it is removed.
+                    if (!SkipToNextSyncMarker( trackIndex, syncMarker.Id ))
+                    {
+                        shouldSkipToEndCompleted = false;
                         break;
                     }
                 }
@@ -256,6 +267,9 @@ public class ActionSequencer : MonoBehaviour
         {
             TracksCompleteMask |= 1u << trackIndex;
         }
+
+        public bool IsTrackComplete( int trackIndex ) =>
+            ( TracksCompleteMask & ( 1u << trackIndex ) ) != 0;
     }
 }
 

@@ -682,7 +682,7 @@ namespace CalmeTec
                             allValid = false;
                     }
 
-                    if (allValid)
+                    if (allValid && FirstConfig != null)
                     {
                         var concat = string.Join(FirstConfig.CornerIdSeparator, cornerIds);
                         
@@ -824,6 +824,9 @@ namespace CalmeTec
                 toCoords.z++;
             }
 
+            // Both boxes take the min corner alignment before the position is copied, so it means
+            // the same corner on each.
+            other.SetAlignmentAndTransformKeepingGridBox(Vector3Int.one);
             TileCornerIdRows = other.TileCornerIdRows;
             LocalCoordinatesSize = other.LocalCoordinatesSize;
             transform.localPosition = other.transform.localPosition;

@@ -63,6 +63,11 @@ namespace CalmeTec
         {
             AutoTileGrid3Plane grid = GetComponent<AutoTileGrid3Plane>();
             grid.OnTilesRegenerated -= SetMatrixOnMaterials;
+            // The provider may live on, so it must no longer hold or tell this object.
+            if (MatrixProvider != null && MatrixProvider.CameraMatrixUsers != null)
+            {
+                MatrixProvider.CameraMatrixUsers.Remove(this);
+            }
         }
     }
 }

@@ -63,9 +63,11 @@ namespace CalmeTec
             }
             catch
             {
+                // The camera must not keep the released texture, and the caller learns of the failure.
+                cam.targetTexture = null;
                 RenderTexture.ReleaseTemporary(outputWorkingArea);
                 RenderTexture.ReleaseTemporary(temporary);
-                return;
+                throw;
             }
 
             if (CameraMatrixUsers != null)

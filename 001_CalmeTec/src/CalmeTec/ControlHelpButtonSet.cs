@@ -120,7 +120,7 @@ namespace CalmeTec
                 {
                     // A slash is added only before a newly created button that isn't the first,
                     // and only when a prefab and slash sprite exist.
-                    if (buttonsCurrentlyShown > 0 && Config.ImagePrefab != null && Config.Sprites.SlashSprite != null)
+                    if (buttonsCurrentlyShown > 0 && Config.ImagePrefab != null && Config.Sprites != null && Config.Sprites.SlashSprite != null)
                     {
                         VisibleElement slashElement = new VisibleElement();
                         slashElement.Image = Instantiate(Config.ImagePrefab, transform);

@@ -78,8 +78,9 @@ public static class RectExtensions
             return true;
         }
 
-        // Entering one slab after leaving the other means the ray misses the rect.
-        if (ty1 > tx2 || tx1 > ty2)
+        // Entering one slab after leaving the other means the ray misses the rect, and so does an
+        // exit behind the origin.
+        if (ty1 > tx2 || tx1 > ty2 || tx2 < 0 || ty2 < 0)
         {
             distance = -1;
             return false;
@@ -92,7 +93,7 @@ public static class RectExtensions
         else if (ty1 < 0)
             distance = tx1 * ray.direction.magnitude;
         else
-            distance = Mathf.Min( tx1, ty1 ) * ray.direction.magnitude;
+            distance = Mathf.Max( tx1, ty1 ) * ray.direction.magnitude;
 
         return true;
     }

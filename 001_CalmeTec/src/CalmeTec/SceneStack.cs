@@ -149,8 +149,13 @@ namespace CalmeTec
             }
 
             // A scene requested through this class already has a Loading tracker with the same
-            // path, so it is filled in rather than added twice.
-            SceneTracker tracker = CurrentScenesStack[CurrentScenesStack.Count - 1].Find((s) => s.Path == scene.path);
+            // path, in the layer that asked for it (ReplaceScene may ask from a lower layer), so it
+            // is filled in rather than added twice.
+            SceneTracker tracker = null;
+            for (int i = CurrentScenesStack.Count - 1; i >= 0 && tracker == null; i--)
+            {
+                tracker = CurrentScenesStack[i].Find((s) => s.Path == scene.path && s.State == SceneTracker.SceneState.Loading);
+            }
             if (tracker != null)
             {
                 tracker.Scene = scene;

@@ -124,6 +124,12 @@ namespace CalmeTec
             TransitionInProgress = false;
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops the running transition's coroutine, so it is no longer in progress.
+            TransitionInProgress = false;
+        }
+
         private void SetEasedOutT(float easeOutT)
         {
             if(Transform == null)

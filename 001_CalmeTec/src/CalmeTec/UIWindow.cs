@@ -157,6 +157,16 @@ namespace CalmeTec
 			}
 		}
 
+		private void OnDestroy()
+		{
+			// The scene may stay loaded, so its callbacks must not reach a destroyed window.
+			if (Scene != null)
+			{
+				Scene.OnSceneAddedOnTop = (UnityAction)Delegate.Remove(Scene.OnSceneAddedOnTop, new UnityAction(OnSceneAddedOnTop));
+				Scene.OnScenesClearedOnTop = (UnityAction)Delegate.Remove(Scene.OnScenesClearedOnTop, new UnityAction(OnScenesClearedOnTop));
+			}
+		}
+
 		private void OnEnable()
 		{
 			// A modal opening takes focus from every window already active, including modals
@@ -172,11 +182,9 @@ namespace CalmeTec
 				}
 				ActiveModalDialogStack.Add(this);
 			}
-			else if (ActiveModalDialogStack.Count > 0)
-			{
-				// A window opened while a modal is up starts without focus.
-				AnotherModalDialogPreventsFocus = true;
-			}
+			// A window opened while a modal is up starts without focus, and one opened with none up
+			// (or as the new top modal) drops a block left from before it was disabled.
+			AnotherModalDialogPreventsFocus = ActiveModalDialogStack.Count > 0 && ActiveModalDialogStack[ActiveModalDialogStack.Count - 1] != this;
 			// Added after the loop above, so a modal never blocks itself.
 			ActiveWindows.Add(this);
 		}
