@@ -15,10 +15,10 @@ namespace CalmeTec
         public static void WrapIndex<T>(ref int index, IEnumerable<T> list)
         {
             // An empty list makes the modulo divide by zero.
-            int num = list.Count<T>();
-            // C# % keeps the sign of the dividend, so num is added before the second modulo. With
+            int count = list.Count<T>();
+            // C# % keeps the sign of the dividend, so count is added before the second modulo. With
             // 5 items, -1 becomes 4 and 7 becomes 2.
-            index = (index % num + num) % num;
+            index = (index % count + count) % count;
         }
 
         /// <summary>

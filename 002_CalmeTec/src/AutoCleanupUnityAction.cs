@@ -28,12 +28,12 @@ namespace CalmeTec
                 // into slot i. Count is read on every pass, so handlers added during Invoke run in
                 // the same pass.
                 for(int i = 0; i < this.Actions.Count;) {
-                    var obj = this.Actions[i].Target as UnityEngine.Object;
-                    var component = obj as UnityEngine.Component;
+                    var owner = this.Actions[i].Target as UnityEngine.Object;
+                    var component = owner as UnityEngine.Component;
                     // Only handlers whose Target is a live UnityEngine.Object survive. Static
                     // methods, closures over locals and destroyed owners are all removed here
                     // without running.
-                    if(!obj) {
+                    if(!owner) {
                         this.Actions.RemoveAt(i);
                         continue;
                     }

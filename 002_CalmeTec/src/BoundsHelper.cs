@@ -23,11 +23,11 @@ namespace CalmeTec
             {
                 // The collider's own world pose is passed in, so the result is in world space.
                 Vector3 localizedClosest = Physics.ClosestPoint(position, coll, coll.transform.position, coll.transform.rotation);
-                float distSqr = Vector3.Distance(localizedClosest, position);
-                if(distSqr < closestDistance)
+                float distance = Vector3.Distance(localizedClosest, position);
+                if(distance < closestDistance)
                 {
                     closestPoint = localizedClosest;
-                    closestDistance = distSqr;
+                    closestDistance = distance;
                 }
             }
 

@@ -55,18 +55,18 @@ namespace CalmeTec
         {
             // The piece count rounds to the nearest whole number. With repeatLength 1, a length of
             // 2.4 gives 2 pieces and 2.6 gives 3. repeatLength must not be zero.
-            int num = Mathf.RoundToInt(newLength / repeatLength);
-            if(num < repeats.Count) 
+            int repeatCount = Mathf.RoundToInt(newLength / repeatLength);
+            if(repeatCount < repeats.Count) 
             {
                 // Destroy only takes effect at the end of the frame, so the pieces are also
                 // removed from the list now to keep the count right.
-                for(int i = num; i < repeats.Count; i++) 
+                for(int i = repeatCount; i < repeats.Count; i++) 
                 {
                     Destroy(repeats[i].gameObject);
                 }
-                repeats.RemoveRange(num, repeats.Count - num);
+                repeats.RemoveRange(repeatCount, repeats.Count - repeatCount);
             }
-            while(repeats.Count < num) 
+            while(repeats.Count < repeatCount) 
             {
                 var repeat = Instantiate(repeatPrefab).transform;
                 repeat.SetParent(transform, false);

@@ -34,8 +34,8 @@ namespace CalmeTec
             // A null camera suits a Screen Space Overlay canvas. The point is in the parent's
             // local space, so it matches anchoredPosition when the anchors sit at the parent's
             // pivot.
-            RectTransformUtility.ScreenPointToLocalPointInRectangle (parentRect, screenPoint, null, out var worldObject_ScreenPosition);
-            this.RectTransform.anchoredPosition = worldObject_ScreenPosition;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle (parentRect, screenPoint, null, out var localPoint);
+            this.RectTransform.anchoredPosition = localPoint;
         }
 
         void Update()

@@ -16,24 +16,24 @@ namespace CalmeTec.Timeline
 
             foreach (var clip in track.GetClips())
             {
-                var timeskipClip = clip.asset as TimeSkipAsset;
+                var timeSkipAsset = clip.asset as TimeSkipAsset;
                 // If two clips share a marker name, the later clip in track order overwrites the
                 // earlier one. Every clip on the track is assumed to be a TimeSkipAsset, since a
                 // null cast here would throw.
-                if (timeskipClip.Action == TimeSkipAsset.TimeSkipActionType.Marker || timeskipClip.Action == TimeSkipAsset.TimeSkipActionType.HoldTimeWhile)
+                if (timeSkipAsset.Action == TimeSkipAsset.TimeSkipActionType.Marker || timeSkipAsset.Action == TimeSkipAsset.TimeSkipActionType.HoldTimeWhile)
                 {
-                    MarkerClipsByName[timeskipClip.MarkerName] = clip;
+                    MarkerClipsByName[timeSkipAsset.MarkerName] = clip;
                 }
             }
 
             foreach (var clip in track.GetClips())
             {
-                var timeskipClip = clip.asset as TimeSkipAsset;
+                var timeSkipAsset = clip.asset as TimeSkipAsset;
                 // A missing marker is only logged here; the dictionary lookup in ProcessFrame will
                 // still throw if that clip becomes active.
-                if (timeskipClip.Action == TimeSkipAsset.TimeSkipActionType.SkipToMarker && !MarkerClipsByName.ContainsKey(timeskipClip.MarkerName))
+                if (timeSkipAsset.Action == TimeSkipAsset.TimeSkipActionType.SkipToMarker && !MarkerClipsByName.ContainsKey(timeSkipAsset.MarkerName))
                 {
-                    Debug.LogError("Could not find a matching marker for a SkipToMarker clip: " + timeskipClip.MarkerName);
+                    Debug.LogError("Could not find a matching marker for a SkipToMarker clip: " + timeSkipAsset.MarkerName);
                 }
             }
         }
