@@ -247,16 +247,16 @@ public class CapeTile : LevelObject, CapePuller
 		childSegments.Add(backToMiddlePath);
 
 		// Make it sag when changing horizontal direction.
-		Vector3 newMiddleControrPoint = middlePath.ControlPoint0;
+		Vector3 newMiddleControlPoint = middlePath.ControlPoint0;
 		if (extraSmooth)
 		{
 			// The sag pushes the middle control point away from the summed end directions, which
 			// points into the outer side of the turn, scaled by 0.2.
-			newMiddleControrPoint += -(backLocalOffset.ToTopDownSpace() + frontLocalOffset.ToTopDownSpace())
+			newMiddleControlPoint += -(backLocalOffset.ToTopDownSpace() + frontLocalOffset.ToTopDownSpace())
 				.FromTopDownToWorldSpace() * 0.2f;
 		}
 
-		childSegments.Add(new Path3(backToMiddlePath.EndPoint, newMiddleControrPoint, frontToMiddlePath.StartPoint));
+		childSegments.Add(new Path3(backToMiddlePath.EndPoint, newMiddleControlPoint, frontToMiddlePath.StartPoint));
 		childSegments.Add(frontToMiddlePath);
 
 		return new Path3(childSegments);
@@ -274,10 +274,10 @@ public class CapeTile : LevelObject, CapePuller
 	{
 		// The seam height is weighted 60% toward the higher layer, or 70% when either side is on
 		// layer -1. Layers 0 and 1 give a seam at 0.6.
-		float variable = 0.6f;
+		float higherLayerWeight = 0.6f;
 		if (verticalLayer == -1 || nextPieceVerticalLayer == -1)
 		{
-			variable = 0.7f;
+			higherLayerWeight = 0.7f;
 		}
 
 		// We have to move it a little further, so it doesn't stick two levels into the ideally higher layer.
@@ -285,10 +285,10 @@ public class CapeTile : LevelObject, CapePuller
 		{
 			// For gaps above one layer the weight is capped at 0.6, so the seam stays nearer the
 			// middle. Layers 0 and 3 give 1.8, not 2.1.
-			variable = Mathf.Min(variable, 0.6f);
+			higherLayerWeight = Mathf.Min(higherLayerWeight, 0.6f);
 		}
 
-		return Mathf.Min(verticalLayer, nextPieceVerticalLayer) * (1 - variable) + Mathf.Max(verticalLayer, nextPieceVerticalLayer) * variable;
+		return Mathf.Min(verticalLayer, nextPieceVerticalLayer) * (1 - higherLayerWeight) + Mathf.Max(verticalLayer, nextPieceVerticalLayer) * higherLayerWeight;
 	}
 	#endregion
 
@@ -557,9 +557,7 @@ public class CapeTile : LevelObject, CapePuller
 			return DisallowMoveReason.CharacterStandingOnCape;
 		}
 
-		bool willThisTileTearIfMoved = WillThisTileTearIfMoved();
-
-		if (willThisTileTearIfMoved)
+		if (WillThisTileTearIfMoved())
 		{
 			// A tile that tears needs support other than itself or a character. Otherwise the move
 			// is refused.

@@ -129,15 +129,15 @@ public class Caped : MonoBehaviour, CharacterMoveListener, CharacterMoveRule, Ca
                 specialTileIndex++;
             }
 
-            var newCapeTransform = Instantiate(prefab, nextPosition + CapeOffsetToWorldSpace(capePieceOffset),
+            var newCapeTile = Instantiate(prefab, nextPosition + CapeOffsetToWorldSpace(capePieceOffset),
                     Quaternion.identity, levelsTransform)
                 .GetComponent<CapeTile>();
-            puller.NextCapePiece = newCapeTransform;
+            puller.NextCapePiece = newCapeTile;
 
             // The new tile becomes the puller of the next one, so the character pulls only the
             // first tile.
-            puller = newCapeTransform;
-            nextPosition = newCapeTransform.transform.position;
+            puller = newCapeTile;
+            nextPosition = newCapeTile.transform.position;
         }
 
         // Only the first tile gets OnSpawned, with index 0. The rest of the chain must be set up
@@ -317,7 +317,7 @@ public class Caped : MonoBehaviour, CharacterMoveListener, CharacterMoveRule, Ca
             adjustedProgress);
 
         var endToStartOffset = Character.Grid.GetWorldVectorFromGridVector(
-            (Vector3)(endState.GridPivot - startState.GridPivot)) * (adjustedProgress);
+            endState.GridPivot - startState.GridPivot) * (adjustedProgress);
         var capePosOffsetMod = endToStartOffset;
 
         if (endState.NextCapePiece != null)
@@ -356,13 +356,13 @@ public class Caped : MonoBehaviour, CharacterMoveListener, CharacterMoveRule, Ca
     {
         if (CapeStartBone != null && NextCapePiece != null)
         {
-            var captrueVisibleFrontWorldPosition = NextCapePiece.VisibleFrontWorldPosition;
+            var visibleFrontWorldPosition = NextCapePiece.VisibleFrontWorldPosition;
             if (NextCapePiece is RigidCapeTile) // rigid cape above grid
             {
                 // Offset from the ground level grid position, aka the hip height of the character, not the animated Character.AppliedGridPivot position which will be lower or higher than ground level grid position depending on the slope.
-                captrueVisibleFrontWorldPosition += Character.Grid.GetWorldVectorFromGridVector((Vector3Int.up * ClothCapeVerticalOffset));
+                visibleFrontWorldPosition += Character.Grid.GetWorldVectorFromGridVector((Vector3Int.up * ClothCapeVerticalOffset));
             }
-            CapeStartBone.position = captrueVisibleFrontWorldPosition;
+            CapeStartBone.position = visibleFrontWorldPosition;
             // Inclination 0.5 gives no tilt. Each unit away from it adds 60 degrees, so 0 gives
             // -30 and 1 gives +30.
             CapeStartBone.localRotation = Quaternion.Euler(

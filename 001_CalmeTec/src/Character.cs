@@ -406,8 +406,8 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
         // The bounds span both start and end so that a box resting over either footprint
         // suppresses the hop. Without this a carried box could be left behind visually.
         startBounds.Encapsulate(endBounds);
-        bool isOnTopOfBox = Level.GetBoxesOnTopOf(startBounds, this).Count() > 0;
-        if(!isOnTopOfBox)
+        bool hasBoxOnTop = Level.GetBoxesOnTopOf(startBounds, this).Count() > 0;
+        if(!hasBoxOnTop)
         {
             CharacterAnimator?.SetTriggerIfExists(MoveConfig.HopAnimationTrigger);
         }
@@ -461,7 +461,7 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
                         // The glance target is pushed 10 units in the move direction and 5
                         // forward, with a small random jitter. The jitter makes repeated failures
                         // look slightly different.
-                        HeadTurner.RelativeGlanceAt((Vector3)(topDownDirection.FromTopDownToWorldSpace() * 10)
+                        HeadTurner.RelativeGlanceAt(topDownDirection.FromTopDownToWorldSpace() * 10
                          + transform.forward * 5f + UnityEngine.Random.insideUnitSphere * 0.1f);
                     }
                 }
@@ -729,7 +729,7 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
         BoundsInt boundsInColumnColliderHeight = GetGridBoundsFromPivot(endCharacterState.GridPivot,
             endCharacterState.FacingDirection.FromTopDownToWorldSpace(), Vector3Int.up);
         bool headDown = false;
-        Character characterStackedOnTopOfThis = null;
+        Character characterBelowAtEnd = null;
         foreach (Grid3IntBox box in Level.GetBoxesVerticallyAdjacent(boundsInColumnColliderHeight, this))
         {
             // A box whose bottom meets the top of this character's column means something sits on
@@ -745,9 +745,9 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
                 Character character = box as Character;
                 if(character != null)
                 {
-                    CharacterState boxOnTopState = endStateOut.GetStateForObject(character) as CharacterState;
-                    boxOnTopState.HeadDown = true;
-                    characterStackedOnTopOfThis = character;
+                    CharacterState characterBelowState = endStateOut.GetStateForObject(character) as CharacterState;
+                    characterBelowState.HeadDown = true;
+                    characterBelowAtEnd = character;
                 }
             }
         }
@@ -762,7 +762,7 @@ public class Character : LevelObject, CharacterMoveRule, CharacterMoveListener
 
         return new CharacterMoveAction(Mover, startCharacterState, endCharacterState,
             startState, endStateOut,
-            moveMiddleCoordinates, characterStackedOnTopOfThis,
+            moveMiddleCoordinates, characterBelowAtEnd,
             progressAtStart);
     }
 }

@@ -150,17 +150,17 @@ public class ClothCapeTile : CapeTile
 
     public override LevelObjectState InitStateFromTransform()
     {
-        Vector3Int pathBack;
         Vector3Int pathFront;
+        Vector3Int pathBack;
 
-        InitPathBackAndFront(out pathBack, out pathFront);
+        InitPathBackAndFront(out pathFront, out pathBack);
 
         Vector3Int gridCoordinates = Grid.GetIntGridCoordinatesFromWorldPosition(transform.position);
 
-        Vector2Int direction = pathBack.ToClampedTopDownDirection();
+        Vector2Int direction = pathFront.ToClampedTopDownDirection();
         // The state pivot is lifted by ClothCapeVerticalOffset while the ground coordinates stay
         // at the transform's cell.
-        return new CapeTileState(this, gridCoordinates + Vector3Int.up * this.ClothCapeVerticalOffset, direction, 0.5f, 0, gridCoordinates, NextCapePiece, Puller, pathBack, pathFront, false, false);
+        return new CapeTileState(this, gridCoordinates + Vector3Int.up * this.ClothCapeVerticalOffset, direction, 0.5f, 0, gridCoordinates, NextCapePiece, Puller, pathFront, pathBack, false, false);
     }
 
     protected override void UpdateVisiblePathFromState(CapeTileState state, LevelState levelState)

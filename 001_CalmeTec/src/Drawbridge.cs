@@ -46,7 +46,7 @@ public class Drawbridge : LevelObject, OnMoveReaction, AfterMoveReaction
     public override LevelObjectState InitStateFromTransform()
     {
         var gridPivot = Grid.GetIntGridCoordinatesFromWorldPosition(transform.position);
-        var facingDirection = ((Vector3Int) Vector3Int.RoundToInt(transform.rotation * Vector3.forward)).ToTopDownSpace();
+        var facingDirection = Vector3Int.RoundToInt(transform.rotation * Vector3.forward).ToTopDownSpace();
         return new DrawbridgeState(this, gridPivot, facingDirection, 0.5f, 0, Down);
     }
     

@@ -198,19 +198,19 @@ public class HeadTurner : MonoBehaviour
     
     /// <summary>
     /// Turns at most maxTurnAngle degrees from the current local rotation, and at most
-    /// maxTurnMultiplier of the full turn. Example: diff 40, max 20, multiplier 0.3 gives mult 0.5,
-    /// then 0.3 of the way.
+    /// maxTurnMultiplier of the full turn. Example: diff 40, max 20, multiplier 0.3 gives
+    /// angleLimitedFraction 0.5, then 0.3 of the way.
     /// </summary>
     private Quaternion GetLimitedRotationTowardsTarget(Quaternion targetRotation, Transform forTransform, float maxTurnAngle, float maxTurnMultiplier=1)
     {
         var diff = Quaternion.Angle(targetRotation, forTransform.localRotation);
         // When diff is 0 this divides by zero, giving infinity, which Min clamps to 1, so no slerp
         // happens.
-        var mult = Mathf.Min(maxTurnAngle / diff, 1);
-        var mult2 = Mathf.Min(maxTurnMultiplier, mult);
-        if (mult2 < 1)
+        var angleLimitedFraction = Mathf.Min(maxTurnAngle / diff, 1);
+        var turnFraction = Mathf.Min(maxTurnMultiplier, angleLimitedFraction);
+        if (turnFraction < 1)
         {
-            targetRotation = Quaternion.Slerp(forTransform.localRotation, targetRotation, mult2);
+            targetRotation = Quaternion.Slerp(forTransform.localRotation, targetRotation, turnFraction);
         }
 
         return targetRotation;

@@ -55,9 +55,6 @@ public class RigidCapeTile : CapeTile, CharacterMoveRule
     {
         base.OnCapeStartMove(levelStartState, levelEndState, pullerEndState);
         CharacterAnimator.SetTriggerIfExists(this.HopAnimationTrigger);
-
-        CapeTileState startState = levelStartState.GetStateForObject(this) as CapeTileState;
-        CapeTileState endState = levelEndState.GetStateForObject(this) as CapeTileState;
     }
 
     public override void PerformCapeMoveAnimation(LevelState levelStartState, LevelState levelEndState, float horizontalProgress)
@@ -75,12 +72,12 @@ public class RigidCapeTile : CapeTile, CharacterMoveRule
         // Placed half a cell behind the front point along its facing.
         Vector3 localPosition = Path.GetPosition(this.PathFrontT, IgnoreTopSegmentLength) + this.transform.rotation * (Vector3.back) * 0.5f;
 
-        Vector3 startWorldPos = Grid.GetWorldPositionFromGridCoordinates(endState.GridPivot);
+        Vector3 endPivotWorldPos = Grid.GetWorldPositionFromGridCoordinates(endState.GridPivot);
 
         // Height comes from the midpoint between back and front, so the piece tilts less sharply
         // at slope edges.
         localPosition.y = Path.GetPosition((this.PathFrontT + this.PathBackT) * 0.5f, IgnoreTopSegmentLength).y;
-        this.transform.position = startWorldPos + localPosition;
+        this.transform.position = endPivotWorldPos + localPosition;
         
         this.DisplaySlopeInclination = Mathf.Lerp(startState.SlopeInclination, endState.SlopeInclination, horizontalProgress);
     }
@@ -146,12 +143,12 @@ public class RigidCapeTile : CapeTile, CharacterMoveRule
     {
         base.UpdateCapeMaterials(materials);
 
-        foreach (var mr in this.GetComponentsInChildren<Renderer>(true))
+        foreach (var renderer in this.GetComponentsInChildren<Renderer>(true))
         {
             // Black is treated as "no colour set" and leaves the clothes material alone.
             if (materials.LadyDressColorDark != Color.black)
             {
-                mr.SubstituteMaterialColor("Lackey_Clothes", materials.LadyDressColorDark, "_BaseColor");
+                renderer.SubstituteMaterialColor("Lackey_Clothes", materials.LadyDressColorDark, "_BaseColor");
             }
         }
     }
