@@ -34,10 +34,10 @@ public class DecorativeLevelSettings : MonoBehaviour
         // one exists.
         if (DisableWaterWavesOnAwake)
         {
-            var obj = GameObject.Find("WaterPlane");
-            if (obj != null)
+            var waterPlane = GameObject.Find("WaterPlane");
+            if (waterPlane != null)
             {
-                Water = obj.GetComponent<MeshRenderer>();
+                Water = waterPlane.GetComponent<MeshRenderer>();
                 Water.material.SetVector("_WaveAmplitude", Vector4.zero);
                 Water.material.SetFloat("_WaveSpeed", 0);
                 Water.material.SetFloat("_NormalTextureScrollSpeed", 0);

@@ -50,23 +50,23 @@ public class EnvironmentMaterials : MonoBehaviour
     {
         if (ExtraTileSets != null && ExtraTileSets.Count > 0)
         {
-            var ps = groundTiles.GetComponent<CalmeTec.AutoTileGrid3Plane>();
-            if (ps != null)
+            var tilePlane = groundTiles.GetComponent<CalmeTec.AutoTileGrid3Plane>();
+            if (tilePlane != null)
             {
                 bool configAdded = false;
                 foreach (var config in ExtraTileSets)
                 {
-                    if (!ps.HasConfig(config))
+                    if (!tilePlane.HasConfig(config))
                     {
                         // Regeneration runs at most once, and only when at least one config was
                         // actually added.
                         configAdded |= true;
-                        ps.AddConfig(config);
+                        tilePlane.AddConfig(config);
                     }
                 }
                 if (configAdded)
                 {
-                    ps.RegenerateTiles();
+                    tilePlane.RegenerateTiles();
                 }
             }
         }

@@ -516,14 +516,14 @@ public class Level : AutoTestActor
             var min = plane.GridBounds.min;
             var max = plane.GridBounds.max;
             min = CeilToGameplayGridCoordinates(min);
-            var temp = min;
-            for (temp.x = min.x; temp.x < max.x; temp.x += GamePlayStepLength)
+            var tileCoordinates = min;
+            for (tileCoordinates.x = min.x; tileCoordinates.x < max.x; tileCoordinates.x += GamePlayStepLength)
             {
-                for (temp.z = min.z; temp.z < max.z; temp.z += GamePlayStepLength)
+                for (tileCoordinates.z = min.z; tileCoordinates.z < max.z; tileCoordinates.z += GamePlayStepLength)
                 {
-                    if (plane.GetTileCornerIdAtGridCoordinates(temp) == "M")
+                    if (plane.GetTileCornerIdAtGridCoordinates(tileCoordinates) == "M")
                     {
-                        verticalLayerMap.ReserveLayer(null, -2, temp);
+                        verticalLayerMap.ReserveLayer(null, -2, tileCoordinates);
                     }
                 }
             }
@@ -558,8 +558,7 @@ public class Level : AutoTestActor
     public Vector3Int GetMoveDestinationCoordinates(Vector3Int startTile, Vector2Int topDownDirection)
     {
         var verticalMove = GetVerticalMove(startTile, topDownDirection, out int _, out var _);
-        var destinationCoordinates = startTile + topDownDirection.FromTopDownToWorldSpace() * GamePlayStepLength + Vector3Int.up * verticalMove;
-        return destinationCoordinates;
+        return startTile + topDownDirection.FromTopDownToWorldSpace() * GamePlayStepLength + Vector3Int.up * verticalMove;
     }
 
     public Vector3Int GetMoveDestinationCoordinates(Vector3Int startTile, Vector2Int topDownDirection, out float destinationSlope, out Vector3Int moveMiddleCoordinates)
@@ -568,8 +567,7 @@ public class Level : AutoTestActor
         // The midpoint is one grid unit along the move, half a gameplay step, and only the start
         // ramp's rise is applied to it.
         moveMiddleCoordinates = startTile + topDownDirection.FromTopDownToWorldSpace() + Vector3Int.up * rampFromStart;
-        var destinationCoordinates = startTile + topDownDirection.FromTopDownToWorldSpace() * GamePlayStepLength + Vector3Int.up * verticalMove;
-        return destinationCoordinates;
+        return startTile + topDownDirection.FromTopDownToWorldSpace() * GamePlayStepLength + Vector3Int.up * verticalMove;
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ using UnityEngine;
 public class LevelObject : Grid3IntBox, MoveAnimationPerformer
 {
     /// <summary>
-    /// Declared but not read in the code shown; GetAndCachePossibleMove caches regardless.
+    /// Declared but not read; GetAndCachePossibleMove caches regardless.
     /// </summary>
     const bool EnableCachedMoves = true;
     
@@ -60,7 +60,7 @@ public class LevelObject : Grid3IntBox, MoveAnimationPerformer
     public virtual LevelObjectState InitStateFromTransform()
     {
         var gridPivot = Grid.GetIntGridCoordinatesFromWorldPosition(transform.position);
-        var facingDirection = ((Vector3Int) Vector3Int.RoundToInt(transform.rotation * Vector3.forward)).ToTopDownSpace();
+        var facingDirection = Vector3Int.RoundToInt(transform.rotation * Vector3.forward).ToTopDownSpace();
         return new LevelObjectState(this, gridPivot, facingDirection, 0.5f, 0);
     }
     
@@ -81,7 +81,7 @@ public class LevelObject : Grid3IntBox, MoveAnimationPerformer
         transform.rotation = Quaternion.LookRotation(endState.FacingDirection.FromTopDownToWorldSpace());
 
         transform.position = Grid.GetWorldPositionFromGridCoordinates(startState.GridPivot) +
-                             Grid.GetWorldVectorFromGridVector((Vector3) (endState.GridPivot - startState.GridPivot)) * progress;
+                             Grid.GetWorldVectorFromGridVector(endState.GridPivot - startState.GridPivot) * progress;
     }
 
     public virtual void StartMoveFailedAnimation(Vector2Int topDownDirection)

@@ -86,16 +86,16 @@ public class LevelPlayerController
                 
                 // Repeat interval speeds up the longer Undo is held: 0.2s at first, 0.1s after 3s
                 // held, 1/15s (about 15 undos per second) after 7s.
-                float DeltaTime = 0.2F;
+                float repeatInterval = 0.2F;
                 
-                if (UndoTimer > 3.0F) { DeltaTime = 0.1F; }
+                if (UndoTimer > 3.0F) { repeatInterval = 0.1F; }
                 
-                if (UndoTimer > 7.0F) { DeltaTime = 1.0F / 15.0F; }
+                if (UndoTimer > 7.0F) { repeatInterval = 1.0F / 15.0F; }
                 
                 // Keeps repeats on a fixed schedule from the first repeat, but never schedules the
                 // next one earlier than half a frame from now, so a long frame cannot fire several
                 // catch-up undos in a row.
-                NextUndoTime = Mathf.Max(NextUndoTime + DeltaTime, UndoTimer + Time.deltaTime * 0.5F);
+                NextUndoTime = Mathf.Max(NextUndoTime + repeatInterval, UndoTimer + Time.deltaTime * 0.5F);
             }
         }
 

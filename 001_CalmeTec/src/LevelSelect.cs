@@ -88,11 +88,11 @@ public class LevelSelect : UnlockGraph
         bool selectedLevelInProgress = false;
 
         // The level that was last played gets focus. If several levels match, the last one wins.
-        foreach (var l in world.Levels)
+        foreach (var level in world.Levels)
         {
-            if(l.Scene.ScenePath == LevelSceneInStack.LatestLevelScenePath)
+            if(level.Scene.ScenePath == LevelSceneInStack.LatestLevelScenePath)
             {
-                UIWindow.Select(l.gameObject, UISelectable.SelectReason.Default);
+                UIWindow.Select(level.gameObject, UISelectable.SelectReason.Default);
                 selectedLevelInProgress = true;
             }
         }

@@ -15,7 +15,7 @@ public class LevelSelectGate : LevelSelectNode {
         var goalsCondition = _AdditionalUnlockConditions[0] as CalmeTec.UnlockConditionCount;
         this.ConditionsCompletedText?.SetText(goalsCondition.GetText());
 
-        var buyTime = base.UpdateState();
+        var updated = base.UpdateState();
 
         // Wait to unlock the gates visually until goals completion time
         // When on completion is unlocked, we know goals have been visually seen,
@@ -25,6 +25,6 @@ public class LevelSelectGate : LevelSelectNode {
             return true;
         }
 
-        return buyTime;
+        return updated;
     }
 }

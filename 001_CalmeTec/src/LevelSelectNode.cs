@@ -234,14 +234,14 @@ public class LevelSelectNode : UnlockGraphNode {
             unlockedBy.GetComponent<RectTransform>().rect.IntersectRay(ray2, out distance2);
             // The end point is converted from the other node's local space into this node's space,
             // where the path lives.
-            var end = (Vector3)transform.InverseTransformPoint(unlockedBy.transform.TransformPoint((Vector3)(ray2.origin + distance2 * ray2.direction)));
+            var end = transform.InverseTransformPoint(unlockedBy.transform.TransformPoint(ray2.origin + distance2 * ray2.direction));
 
             path.UpdateLocalPath(new Path3(end, start));
         }
     }
 
     public override bool UpdateState() {
-        var wasUnlocked = base.UpdateState();
+        var updated = base.UpdateState();
 
         if (ActiveWhenUnlocked != null) {
             ActiveWhenUnlocked.SetActive(IsUnlocked);
@@ -254,7 +254,7 @@ public class LevelSelectNode : UnlockGraphNode {
 
         UpdateVisual();
 
-        return wasUnlocked;
+        return updated;
     }
 
     /// <summary>

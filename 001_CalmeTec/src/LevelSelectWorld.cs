@@ -132,7 +132,7 @@ public class LevelSelectWorld : MonoBehaviour
                 }
             }
         }
-        return (_FirstLevel as LevelSelectLevel)?.GetComponentInChildren<UnityEngine.UI.Button>().gameObject;
+        return _FirstLevel?.GetComponentInChildren<UnityEngine.UI.Button>().gameObject;
     }
 
     public LevelSelectLevel FirstUnlockedUncompletedLevel
@@ -207,7 +207,7 @@ public class LevelSelectWorld : MonoBehaviour
     {
         // A world with no first level assigned counts as unlocked.
         bool unlocked = true;
-        if (_FirstLevel as LevelSelectLevel != null)
+        if (_FirstLevel != null)
         {
             if (!_FirstLevel.IsUnlocked)
             {

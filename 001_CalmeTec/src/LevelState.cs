@@ -180,15 +180,15 @@ public class LevelState : HistoryManager.IState {
 		// The query is deferred, so it is enumerated again each time it is used, always in the
 		// same reserve order.
 		VerticalLayerObjects = workingLevelObjectsVerticalLayerOrder
-			.Where(objA => objA.HasVerticalLayer)
-			.OrderBy(objA => objA.InitialVerticalLayerReserveOrder);
+			.Where(obj => obj.HasVerticalLayer)
+			.OrderBy(obj => obj.InitialVerticalLayerReserveOrder);
 
 		//Reserve vertical layers in physical level transform order
-		foreach (var gameObject in VerticalLayerObjects) {
-			var state = GetStateForObject(gameObject);
+		foreach (var obj in VerticalLayerObjects) {
+			var state = GetStateForObject(obj);
 			// Initial layers come from stacking objects in reserve order, on top of the layers the
 			// level reserves itself.
-			state.VerticalLayer = VerticalLayerMap.ReserveTopLayer(gameObject, state.GridPivot);
+			state.VerticalLayer = VerticalLayerMap.ReserveTopLayer(obj, state.GridPivot);
 		}
 
 		// Must run before the drawbridge check below, which reads support from the state that was

@@ -423,7 +423,7 @@ public class LevelUIController : MonoBehaviour
             
             if(SelectedButton != null)
             {
-                // Listener is added each time this screen opens, and nothing shown removes it.
+                // Listener is added each time this screen opens and is never removed.
                 SelectedButton.onClick.AddListener(() => OnExitToLevelSelect(false));
             }
         }

@@ -81,7 +81,7 @@ public class OptionsController : MonoBehaviour
                 }
             }
             ResolutionDropdown.RefreshShownValue();
-            ResolutionDropdown.onValueChanged.AddListener((int a) =>
+            ResolutionDropdown.onValueChanged.AddListener((int selectedIndex) =>
             {
                 GameManager.instance.ScreenResolution = new Vector2Int(Resolutions[ResolutionDropdown.value].width, Resolutions[ResolutionDropdown.value].height);
             });
@@ -106,7 +106,7 @@ public class OptionsController : MonoBehaviour
                 }
             }
             RenderScaleDropdown.RefreshShownValue();
-            RenderScaleDropdown.onValueChanged.AddListener((int a) =>
+            RenderScaleDropdown.onValueChanged.AddListener((int selectedIndex) =>
             {
                 GameManager.instance.RenderScale = RenderScales[RenderScaleDropdown.value];
             });
@@ -116,7 +116,7 @@ public class OptionsController : MonoBehaviour
             MouseUIToggle.onValueChanged.RemoveAllListeners();
             // Setting isOn here comes before AddListener, so it does not fire the listener.
             MouseUIToggle.isOn = GameManager.instance.MouseUIAlwaysOn;
-            MouseUIToggle.onValueChanged.AddListener((bool a) =>
+            MouseUIToggle.onValueChanged.AddListener((bool isOn) =>
             {
                 GameManager.instance.MouseUIAlwaysOn = MouseUIToggle.isOn;
             });
@@ -125,7 +125,7 @@ public class OptionsController : MonoBehaviour
         {
             MouseMovementToggle.onValueChanged.RemoveAllListeners();
             MouseMovementToggle.isOn = GameManager.instance.MouseMovementEnabled;
-            MouseMovementToggle.onValueChanged.AddListener((bool a) =>
+            MouseMovementToggle.onValueChanged.AddListener((bool isOn) =>
             {
                 GameManager.instance.MouseMovementEnabled = MouseMovementToggle.isOn;
             });
@@ -134,7 +134,7 @@ public class OptionsController : MonoBehaviour
         {
             FullscreenToggle.onValueChanged.RemoveAllListeners();
             FullscreenToggle.isOn = Screen.fullScreen;
-            FullscreenToggle.onValueChanged.AddListener((bool a) =>
+            FullscreenToggle.onValueChanged.AddListener((bool isOn) =>
             {
                 Screen.fullScreen = FullscreenToggle.isOn;
             });

@@ -225,10 +225,10 @@ public class Path3
     int GetSegmentAndSegmentTIgnoreSegmentLength(float t, out float segmentT)
     {
         // Get segment we need to get position for by dividing into equal segments without looking at their individual length
-        float t1 = t * _ChildSegments.Count;
-        int segment = Mathf.Clamp((int)t1, 0, _ChildSegments.Count - 1);
+        float segmentTAll = t * _ChildSegments.Count;
+        int segment = Mathf.Clamp((int)segmentTAll, 0, _ChildSegments.Count - 1);
         // At t 1 the clamp leaves the last child with segmentT 1, not an out-of-range index.
-        segmentT = t1 - segment;
+        segmentT = segmentTAll - segment;
         return segment;
     }
 

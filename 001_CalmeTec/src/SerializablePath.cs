@@ -358,20 +358,20 @@ public class SerializablePathSegment3
             case PathMode.OneControlPointBezier:
                 {
                     BezierUtil.Split(StartPoint, ControlPoint0, EndPoint, t,
-                        out Vector3 firstEnd, out Vector3 control0, out Vector3 secondStart);
+                        out Vector3 firstEnd, out Vector3 firstControl, out Vector3 secondControl);
                     // Works for any t in (0, 1). The halves meet at firstEnd, so the two new
                     // segments stay contiguous.
-                    first = new SerializablePathSegment3(StartPoint, control0, firstEnd);
-                    second = new SerializablePathSegment3(firstEnd, secondStart, EndPoint);
+                    first = new SerializablePathSegment3(StartPoint, firstControl, firstEnd);
+                    second = new SerializablePathSegment3(firstEnd, secondControl, EndPoint);
                     break;
                 }
             default:
                 {
                     BezierUtil.Split(StartPoint, ControlPoint0, ControlPoint1, EndPoint, t,
                         out Vector3 firstEnd, out Vector3 firstControl0, out Vector3 firstControl1,
-                        out Vector3 secondStart, out Vector3 secondControl0);
+                        out Vector3 secondControl0, out Vector3 secondControl1);
                     first = new SerializablePathSegment3(StartPoint, firstControl0, firstControl1, firstEnd);
-                    second = new SerializablePathSegment3(firstEnd, secondStart, secondControl0, EndPoint);
+                    second = new SerializablePathSegment3(firstEnd, secondControl0, secondControl1, EndPoint);
                     break;
                 }
         }

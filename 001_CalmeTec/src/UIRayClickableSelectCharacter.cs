@@ -61,9 +61,9 @@ public class UIRayClickableSelectCharacter : MonoBehaviour, CalmeTec.IUIRayClick
 
     public void SetMoveArrowsUnclickable()
     {
-        foreach (UIRayClickableMoveCharacter i in DirectionClickables)
+        foreach (UIRayClickableMoveCharacter clickable in DirectionClickables)
         {
-            i.Clickable = false;
+            clickable.Clickable = false;
         }
     }
 
