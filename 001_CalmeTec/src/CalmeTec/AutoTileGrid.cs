@@ -65,9 +65,9 @@ namespace CalmeTec
                     }
                     if (_Configs != null)
                     {
-                        foreach (var c in _Configs)
+                        foreach (var config in _Configs)
                         {
-                            _Caches.Add(new AutoTilePlanePrefabCache(c));
+                            _Caches.Add(new AutoTilePlanePrefabCache(config));
                         }
                     }
                 }
@@ -208,8 +208,8 @@ namespace CalmeTec
 
             // Starts from minus the full size so any label found raises the max. If nothing is
             // found it stays there and the grid collapses to zero size.
-            expandOnMinSide = Vector2Int.zero - ((Vector3Int)LocalCoordinatesSize).ToTopDownSpace();
-            Vector2Int expandOnMaxSide = Vector2Int.zero - ((Vector3Int)LocalCoordinatesSize).ToTopDownSpace();
+            expandOnMinSide = Vector2Int.zero - LocalCoordinatesSize.ToTopDownSpace();
+            Vector2Int expandOnMaxSide = Vector2Int.zero - LocalCoordinatesSize.ToTopDownSpace();
 
             for (var z = 0; z < TileCornerIdRows.Count; z++)
             {
@@ -229,7 +229,7 @@ namespace CalmeTec
 
             // With an all-empty grid the max side is left unchanged so that only the min-side
             // shrink applies.
-            if (expandOnMinSide == Vector2Int.zero - ((Vector3Int)LocalCoordinatesSize).ToTopDownSpace())
+            if (expandOnMinSide == Vector2Int.zero - LocalCoordinatesSize.ToTopDownSpace())
                 expandOnMaxSide = Vector2Int.zero;
                 
             Resize(expandOnMinSide, expandOnMaxSide);
@@ -248,7 +248,7 @@ namespace CalmeTec
             var prevAlignment = GridBoxAlignment;
             SetAlignmentAndTransformKeepingGridBox(Vector3Int.one);
             
-            Vector2Int resizeSize = ((Vector3Int)LocalCoordinatesSize).ToTopDownSpace() + expandOnMaxSide;
+            Vector2Int resizeSize = LocalCoordinatesSize.ToTopDownSpace() + expandOnMaxSide;
             // Size is clamped at zero, so over-shrinking yields an empty box rather than a
             // negative size.
             resizeSize = Vector2Int.Max(resizeSize, Vector2Int.zero);
@@ -256,7 +256,7 @@ namespace CalmeTec
             
             SetAlignmentAndTransformKeepingGridBox(Vector3Int.zero - Vector3Int.one);
 
-            resizeSize = ((Vector3Int)LocalCoordinatesSize).ToTopDownSpace() + expandOnMinSide;
+            resizeSize = LocalCoordinatesSize.ToTopDownSpace() + expandOnMinSide;
             resizeSize = Vector2Int.Max(resizeSize, Vector2Int.zero);
             LocalCoordinatesSize = resizeSize.FromTopDownToWorldSpace();
             
@@ -346,7 +346,7 @@ namespace CalmeTec
         public string GetTileCornerIdAtGridCoordinates(Vector3Int gridCoords)
         {
             var localCoords = GetIntLocalCoordinatesFromGridCoordinates(gridCoords);
-            return GetTileCornerId(((Vector3Int)localCoords).ToTopDownSpace());
+            return GetTileCornerId(localCoords.ToTopDownSpace());
         }
 
         public string GetTileCornerId(Vector2Int coords)
@@ -473,14 +473,14 @@ namespace CalmeTec
             Vector2Int startCoords, Func<string, bool> matchFunc, string fillCornerId, List<Vector2Int> fillNeighborDirections,
             string fillEdgeCornerId = null, List<Vector2Int> edgeCheckDirections = null)
         {
-            Queue<Vector2Int> q = new Queue<Vector2Int>();
+            Queue<Vector2Int> queue = new Queue<Vector2Int>();
             ResizeTileCornerIdRowsIfNeeded();
             // If the start corner does not match, nothing is queued and no corner changes. Start
             // coordinates are not bounds-checked, so an outside start that matches would be
             // written out of range.
             if (matchFunc(GetTileCornerId(startCoords)))
             {
-                q.Enqueue(startCoords);
+                queue.Enqueue(startCoords);
                 SetTileCornerIdUnsafe(startCoords, "__fillTemp");
             }
 
@@ -489,9 +489,9 @@ namespace CalmeTec
 
             if (fillEdgeCornerId == null)
                 fillEdgeCornerId = fillCornerId;
-            while (q.Count > 0)
+            while (queue.Count > 0)
             {
-                var coords = q.Dequeue();
+                var coords = queue.Dequeue();
                 int fillNeighborCount = 0;
                 foreach (var dir in fillNeighborDirections)
                 {
@@ -502,7 +502,7 @@ namespace CalmeTec
                         if (matchFunc(nextId))
                         {
                             SetTileCornerIdUnsafe(nextCoords, "__fillTemp");
-                            q.Enqueue(nextCoords);
+                            queue.Enqueue(nextCoords);
                             fillNeighborCount++;
                         }
                         else if (nextId == "__fillTemp")
@@ -733,13 +733,13 @@ namespace CalmeTec
         /// </summary>
         public bool Mirror(Vector3 gridAxis)
         {
-            var a = Grid.GetWorldVectorFromGridVector(gridAxis);
+            var worldAxis = Grid.GetWorldVectorFromGridVector(gridAxis);
             Vector3 otherAxis = Vector3.right;
-            float leastAngle = Vector3.Angle(transform.rotation * otherAxis, a);
+            float leastAngle = Vector3.Angle(transform.rotation * otherAxis, worldAxis);
             foreach (var dir in CardinalDirections)
             {
                 var dir3 = dir.FromTopDownToWorldSpace();
-                var angle = Vector3.Angle(transform.rotation * dir3, a);
+                var angle = Vector3.Angle(transform.rotation * dir3, worldAxis);
                 if (angle < leastAngle)
                 {
                     otherAxis = dir3;
@@ -810,9 +810,9 @@ namespace CalmeTec
                     var worldPos = GetWorldPositionFromLocalCoordinates(toCoords);
                     worldPos = quaternion * worldPos;
 
-                    var coords = ((Vector3Int)other.GetIntLocalCoordinatesFromWorldPosition(worldPos)).ToTopDownSpace();
+                    var coords = other.GetIntLocalCoordinatesFromWorldPosition(worldPos).ToTopDownSpace();
                     var isBeyondBottomLeft = Vector2Int.Max(Vector2Int.zero - coords, Vector2Int.zero);
-                    var isBeyondTopRight = Vector2Int.Max(coords - ((Vector3Int)other.LocalCoordinatesSize).ToTopDownSpace(), Vector2Int.zero);
+                    var isBeyondTopRight = Vector2Int.Max(coords - other.LocalCoordinatesSize.ToTopDownSpace(), Vector2Int.zero);
                     // When a corner falls below zero the temporary grid grows on the min side and
                     // earlier labels shift with it. The target coordinate is offset to match.
                     other.Resize(isBeyondBottomLeft, isBeyondTopRight);
@@ -841,7 +841,7 @@ namespace CalmeTec
 
     class PrefabWithRotation
     {
-        public GameObject obj;
+        public GameObject prefab;
         public Quaternion localRotation;
     }
 
@@ -870,7 +870,7 @@ namespace CalmeTec
                 for (int i = 0; i <= numRotsToGenerate; i++)
                 {
                     var plan = new PrefabWithRotation();
-                    plan.obj = planeConfig.Prefab;
+                    plan.prefab = planeConfig.Prefab;
                     plan.localRotation = Quaternion.AngleAxis(90 * i, Vector3.up);
 
                     var concat = String.Join(config.CornerIdSeparator, cornerIds);
@@ -896,7 +896,7 @@ namespace CalmeTec
             int rotIndex = Mathf.Clamp(Mathf.FloorToInt(UnityEngine.Random.Range(0f, rots.Count)), 0, rots.Count - 1);
             var plan = rots[rotIndex];
             rotation = plan.localRotation;
-            return plan.obj;
+            return plan.prefab;
         }
     }
 

@@ -205,12 +205,12 @@ namespace CalmeTec
             for (int i = 0; i < 4; i++)
             {
                 // Each pass draws one edge along x, one along y and one along z, 12 in all.
-                var a = new Vector3(min.x, (i & 1) == 0 ? min.y : max.y, (i & 2) == 0 ? min.z : max.z);
-                var b = new Vector3((i & 1) == 0 ? min.x : max.x, min.y, (i & 2) == 0 ? min.z : max.z);
-                var c = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, min.z);
-                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(a), Grid.GetWorldPositionFromGridCoordinates(a + Vector3.right * (max.x - min.x)));
-                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(b), Grid.GetWorldPositionFromGridCoordinates(b + Vector3.up * (max.y - min.y)));
-                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(c), Grid.GetWorldPositionFromGridCoordinates(c + Vector3.forward * (max.z - min.z)));
+                var xEdgeStart = new Vector3(min.x, (i & 1) == 0 ? min.y : max.y, (i & 2) == 0 ? min.z : max.z);
+                var yEdgeStart = new Vector3((i & 1) == 0 ? min.x : max.x, min.y, (i & 2) == 0 ? min.z : max.z);
+                var zEdgeStart = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, min.z);
+                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(xEdgeStart), Grid.GetWorldPositionFromGridCoordinates(xEdgeStart + Vector3.right * (max.x - min.x)));
+                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(yEdgeStart), Grid.GetWorldPositionFromGridCoordinates(yEdgeStart + Vector3.up * (max.y - min.y)));
+                Gizmos.DrawLine(Grid.GetWorldPositionFromGridCoordinates(zEdgeStart), Grid.GetWorldPositionFromGridCoordinates(zEdgeStart + Vector3.forward * (max.z - min.z)));
             }
         }
     }
