@@ -18,7 +18,7 @@ namespace CalmeTec {
                 if(_Data == null) {
                     _Data = new FileBackedKeyValueStorage(
                         FileBackedKeyValueStorage.GetPersistentDataFilePath(SaveFileName),
-                        false, false, ScrambleCodeword);
+                        false, ScrambleSaveData, ScrambleCodeword);
                 }
                 return _Data;
             }
