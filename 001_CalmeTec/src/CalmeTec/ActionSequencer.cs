@@ -74,7 +74,7 @@ public class ActionSequencer : MonoBehaviour
             }
         }
 
-        bool shouldSkipToEndCompleted = true;
+        bool allSkipped = true;
         for (int trackIndex = 0; trackIndex < Tracks.Count; trackIndex++)
         {
             // A track that already reached the marker, and may have removed its copy in Update,
@@ -94,13 +94,13 @@ public class ActionSequencer : MonoBehaviour
                     // are skipped to it, so it is removed.
                     if (!SkipToNextSyncMarker( trackIndex, syncMarker.Id ))
                     {
-                        shouldSkipToEndCompleted = false;
+                        allSkipped = false;
                         break;
                     }
                 }
                 else if (!Tracks[ trackIndex ].TrySkipFirstAsAction())
                 {
-                    shouldSkipToEndCompleted = false;
+                    allSkipped = false;
                     break;
                 }
             }
@@ -117,7 +117,7 @@ public class ActionSequencer : MonoBehaviour
             }
         }
 
-        return shouldSkipToEndCompleted;
+        return allSkipped;
     }
 
     public bool SkipToEnd( int trackIndex )
@@ -125,7 +125,7 @@ public class ActionSequencer : MonoBehaviour
         if (trackIndex >= Tracks.Count)
             return true;
 
-        bool shouldSkipToEndCompleted = true;
+        bool allSkipped = true;
         while (Tracks[ trackIndex ].Items.Count > 0)
         {
             if (Tracks[ trackIndex ].Items[ 0 ] is SyncMarker syncMarker)
@@ -134,18 +134,18 @@ public class ActionSequencer : MonoBehaviour
                 // be removed and this loop move on.
                 if (SkipToNextSyncMarker( trackIndex, syncMarker.Id ))
                     continue;
-                shouldSkipToEndCompleted = false;
+                allSkipped = false;
                 break;
             }
             
             if (!Tracks[ trackIndex ].TrySkipFirstAsAction())
             {
-                shouldSkipToEndCompleted = false;
+                allSkipped = false;
                 break;
             }
         }
 
-        return shouldSkipToEndCompleted;
+        return allSkipped;
     }
 
     private void AddToTrack( int trackIndex, SequenceItem item )

@@ -34,9 +34,9 @@ namespace CalmeTec
             }
         }
 
-        public override void OnMatrixChange(CameraMatrixProvider MatrixProvider)
+        public override void OnMatrixChange(CameraMatrixProvider matrixProvider)
         {
-            CachedCameraVP = MatrixProvider.CameraVP;
+            CachedCameraVP = matrixProvider.CameraVP;
             SetMatrixOnMaterials();
         }
 
@@ -45,11 +45,11 @@ namespace CalmeTec
             if (!string.IsNullOrEmpty(VPMatrixName) && Shader != null)
             {
                 MeshRenderer[] renderers = GetComponentsInChildren<MeshRenderer>();
-                foreach (var r in renderers)
+                foreach (var meshRenderer in renderers)
                 {
                     // In play mode, renderer.material makes a copy per renderer. In edit mode the
                     // shared material is changed, so the scene assets are not filled with copies.
-                    Material material = Application.IsPlaying(this) ? r.material : r.sharedMaterial;
+                    Material material = Application.IsPlaying(this) ? meshRenderer.material : meshRenderer.sharedMaterial;
                     // Only materials using the chosen shader receive the matrix.
                     if(material != null && material.shader == Shader)
                     {

@@ -10,11 +10,11 @@ namespace CalmeTec
     {
         [SerializeField]
         public string VPMatrixName = "_CameraVP";
-        public virtual void OnMatrixChange(CameraMatrixProvider MatrixProvider)
+        public virtual void OnMatrixChange(CameraMatrixProvider matrixProvider)
         {
             if (!string.IsNullOrEmpty(VPMatrixName))
             {
-                Matrix4x4 matrix = MatrixProvider.CameraVP;
+                Matrix4x4 matrix = matrixProvider.CameraVP;
 
                 MeshRenderer renderer = GetComponent<MeshRenderer>();
                 if (renderer == null) { return; }

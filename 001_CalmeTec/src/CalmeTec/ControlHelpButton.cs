@@ -95,11 +95,11 @@ namespace CalmeTec
                     // The key width multiplier sets the space the label gets; for example a 64
                     // size and a 1.5 multiplier give (1.5-0.45)*64 = 67.2, and a wider label is
                     // scaled down, never up.
-                    float heightMultiplier = ControlHelpKeyboardSprites.GetKeyWidthMultiplier(elementId.KeyCode);
+                    float widthMultiplier = ControlHelpKeyboardSprites.GetKeyWidthMultiplier(elementId.KeyCode);
                     Text.SetText(elementId.DisplayName);
                     Vector2 size = Text.GetPreferredValues();
                     Text.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, size.x);
-                    float targetScale = Mathf.Min(1, (heightMultiplier - 0.45f) * Config.DisplaySize / size.x);
+                    float targetScale = Mathf.Min(1, (widthMultiplier - 0.45f) * Config.DisplaySize / size.x);
                     Text.rectTransform.localScale = Vector3.one * targetScale;
                     Text.enabled = true;
                 }

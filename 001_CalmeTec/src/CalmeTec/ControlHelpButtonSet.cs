@@ -173,13 +173,13 @@ namespace CalmeTec
                 currLeft = -totalWidth;
             }
 
-            foreach (var button in VisibleElements)
+            foreach (var visibleElement in VisibleElements)
             {
-                currLeft += button.Width * 0.5f;
-                Vector3 pos = button.transform.localPosition;
+                currLeft += visibleElement.Width * 0.5f;
+                Vector3 pos = visibleElement.transform.localPosition;
                 pos.x = currLeft;
-                button.transform.localPosition = pos;
-                currLeft += button.Width * 0.5f + Config.HorizontalSpacing;
+                visibleElement.transform.localPosition = pos;
+                currLeft += visibleElement.Width * 0.5f + Config.HorizontalSpacing;
             }
         }
     }

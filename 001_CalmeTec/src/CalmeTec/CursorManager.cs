@@ -107,8 +107,8 @@ namespace CalmeTec
                     LastPrimaryPointerPosition = PrimaryPointer.position;
                 }
 
-                Pointer p = Pointer.CreateOnPointerDown();
-                if(p != null && !p.isTouch)
+                Pointer pointerDown = Pointer.CreateOnPointerDown();
+                if(pointerDown != null && !pointerDown.isTouch)
                 {
                     // A pointer press is marked a frame late, and MarkNonPointerInputUsed(true)
                     // cancels it by stopping coroutines. Touch presses are not counted.

@@ -87,10 +87,10 @@ namespace CalmeTec
 			// found only in a child gets no pressed sound.
 			if (!(SoundOnPressed == null))
 			{
-				Button component = GetComponent<Button>();
-				if (component != null)
+				Button button = GetComponent<Button>();
+				if (button != null)
 				{
-					component.onClick.AddListener(PlayPressedSound);
+					button.onClick.AddListener(PlayPressedSound);
 				}
 			}
 		}
@@ -127,15 +127,15 @@ namespace CalmeTec
 		{
 			if (!(obj == null))
 			{
-				UISelectable componentInChildren = obj.GetComponentInChildren<UISelectable>();
-				if (componentInChildren != null)
+				UISelectable uiSelectable = obj.GetComponentInChildren<UISelectable>();
+				if (uiSelectable != null)
 				{
 					// The flag suppresses OnSelect during the EventSystem call; SetCurrentSelected
 					// then runs once with the caller's reason.
-					componentInChildren.SelectCallbackDisabled = true;
-					EventSystem.current.SetSelectedGameObject(componentInChildren.Selectable.gameObject);
-					componentInChildren.SelectCallbackDisabled = false;
-					SetCurrentSelected(componentInChildren, reason);
+					uiSelectable.SelectCallbackDisabled = true;
+					EventSystem.current.SetSelectedGameObject(uiSelectable.Selectable.gameObject);
+					uiSelectable.SelectCallbackDisabled = false;
+					SetCurrentSelected(uiSelectable, reason);
 				}
 				else
 				{

@@ -49,10 +49,10 @@ namespace CalmeTec
 				textBounds.Expand(Padding);
 				// Ratios of world scales turn text-space bounds into the background's local units;
 				// with text scale 2 and background scale 1, a 100 wide bound becomes 200.
-				float num = Text.transform.lossyScale.x / BGRectTransform.transform.lossyScale.x;
-				float num2 = Text.transform.lossyScale.y / BGRectTransform.transform.lossyScale.y;
-				BGRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, textBounds.size.x * num);
-				BGRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, textBounds.size.y * num2);
+				float widthScale = Text.transform.lossyScale.x / BGRectTransform.transform.lossyScale.x;
+				float heightScale = Text.transform.lossyScale.y / BGRectTransform.transform.lossyScale.y;
+				BGRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, textBounds.size.x * widthScale);
+				BGRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, textBounds.size.y * heightScale);
 			}
 		}
 	}

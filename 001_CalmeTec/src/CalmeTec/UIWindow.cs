@@ -150,10 +150,8 @@ namespace CalmeTec
 			}
 			if (Scene != null)
 			{
-				SceneInStack sceneInStack = Scene;
-				sceneInStack.OnSceneAddedOnTop = (UnityAction)Delegate.Combine(sceneInStack.OnSceneAddedOnTop, new UnityAction(OnSceneAddedOnTop));
-				SceneInStack sceneInStack2 = Scene;
-				sceneInStack2.OnScenesClearedOnTop = (UnityAction)Delegate.Combine(sceneInStack2.OnScenesClearedOnTop, new UnityAction(OnScenesClearedOnTop));
+				Scene.OnSceneAddedOnTop = (UnityAction)Delegate.Combine(Scene.OnSceneAddedOnTop, new UnityAction(OnSceneAddedOnTop));
+				Scene.OnScenesClearedOnTop = (UnityAction)Delegate.Combine(Scene.OnScenesClearedOnTop, new UnityAction(OnScenesClearedOnTop));
 			}
 		}
 
@@ -221,10 +219,10 @@ namespace CalmeTec
 
 		private void UpdateHasFocus()
 		{
-			bool flag = LoseFocusIfAnotherSceneOnTop && AnotherSceneOnTop;
+			bool blockedBySceneOnTop = LoseFocusIfAnotherSceneOnTop && AnotherSceneOnTop;
 			// Focus needs all three: allowed, no scene on top when that setting matters, and no
 			// modal blocking it.
-			HasFocus = CanHaveFocus && !flag && !AnotherModalDialogPreventsFocus;
+			HasFocus = CanHaveFocus && !blockedBySceneOnTop && !AnotherModalDialogPreventsFocus;
 		}
 
 		private void Start()

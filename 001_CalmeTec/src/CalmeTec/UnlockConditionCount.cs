@@ -35,16 +35,16 @@ namespace CalmeTec
 				{
 					return 0;
 				}
-				int num = 0;
+				int count = 0;
 				// An empty slot counts as locked.
 				foreach (UnlockConditionBase condition in Conditions)
 				{
 					if (condition != null && condition.IsUnlocked())
 					{
-						num++;
+						count++;
 					}
 				}
-				return num;
+				return count;
 			}
 		}
 

@@ -86,13 +86,13 @@ namespace CalmeTec
 		/// </summary>
 		public static void UpdateGraphState(IEnumerable<UnlockGraphNode> nodes)
 		{
-			bool flag = true;
-			while (flag)
+			bool anyChanged = true;
+			while (anyChanged)
 			{
-				flag = false;
+				anyChanged = false;
 				foreach (UnlockGraphNode item in nodes.OrderBy((UnlockGraphNode node) => node.DepthInGraph))
 				{
-					flag = item.UpdateState() || flag;
+					anyChanged = item.UpdateState() || anyChanged;
 				}
 			}
 		}
@@ -210,16 +210,16 @@ namespace CalmeTec
 		{
 			get
 			{
-				int num = -1;
+				int maxParentDepth = -1;
 				foreach (UnlockGraphNode item in UnlockedBy)
 				{
 					int depthInGraph = item.DepthInGraph;
-					if (depthInGraph > num)
+					if (depthInGraph > maxParentDepth)
 					{
-						num = depthInGraph;
+						maxParentDepth = depthInGraph;
 					}
 				}
-				return num + 1;
+				return maxParentDepth + 1;
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace CalmeTec
 
 		public void ScheduleUnlockAnimations()
 		{
-			if ((bool)_UnlockOnComplete && (UnlockOnCompleteState == UnlockCondition.State.JustUnlocked || UnlockOnCompleteState == UnlockCondition.State.ReUnlocked))
+			if (_UnlockOnComplete != null && (UnlockOnCompleteState == UnlockCondition.State.JustUnlocked || UnlockOnCompleteState == UnlockCondition.State.ReUnlocked))
 			{
 				bool unlockedForFirstTime = UnlockOnCompleteState == UnlockCondition.State.JustUnlocked;
 				// Marked previously unlocked before scheduling, so a second call does not schedule

@@ -119,12 +119,12 @@ namespace CalmeTec
 
         public string GetCompletedPercentageString()
         {
-            var c = GetCompletedRatio();
+            var ratio = GetCompletedRatio();
             // A fixed culture keeps the output stable on every machine; for example, a ratio of
             // 0.4567 becomes "45.7 %" with one decimal digit.
             var format = new CultureInfo("en-US", false).NumberFormat;
             format.PercentDecimalDigits = 1;
-            return c.ToString("P", format);
+            return ratio.ToString("P", format);
         }
     }
 }
