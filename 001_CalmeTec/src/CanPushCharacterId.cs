@@ -11,7 +11,8 @@ public class CanPushCharacterId : Pusher
     /// </summary>
     private bool CanPush(LevelObject obj, Vector2Int topDownDirection)
     {
-        if (!(obj.GetComponent<Character>() is var character) || character == null)
+        var character = obj.GetComponent<Character>();
+        if (character == null)
         {
             return false;
         }

@@ -44,9 +44,9 @@ public class UIRayClickableMoveCharacter : CalmeTec.Grid3Object, CalmeTec.IUIRay
         Collider.size = new Vector3(1, 0.01f, 1);
         gameObject.layer = LayerMask.NameToLayer("UI");
 
-        // Starting position two cells out; UpdateArrowsFromGameState later moves it to the real
-        // destination.
-        transform.position = Grid.GetWorldPositionFromGridCoordinates(Character.GridPivot + (topDownMoveDirection.FromTopDownToWorldSpace() * 2));
+        // Starting position one gameplay step out; UpdateArrowsFromGameState later moves it to the
+        // real destination.
+        transform.position = Grid.GetWorldPositionFromGridCoordinates(Character.GridPivot + (topDownMoveDirection.FromTopDownToWorldSpace() * Level.GamePlayStepLength));
     }
     public void UpdateArrowsFromGameState()
     {

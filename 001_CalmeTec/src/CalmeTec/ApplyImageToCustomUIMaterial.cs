@@ -16,7 +16,6 @@ namespace CalmeTec
         private void Awake()
         {
             var image = GetComponent<Image>();
-            new MaterialPropertyBlock();
             var material = Instantiate(image.material);
             material.SetTexture(ShaderTextureId, image.sprite.texture);
             image.material = material;
